@@ -1,5 +1,4 @@
 using UnityEngine;
-using Phantom;
 
 /// [PERMANENT_EFFECT]
 ///@file  AddSkillNumericsEffect.cs

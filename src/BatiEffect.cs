@@ -1,5 +1,4 @@
 using UnityEngine;
-using Phantom;
 
 /// [NOT_SEE_EFFECT]
 ///@file  BatiEffect.cs

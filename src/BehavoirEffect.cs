@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using System.Linq;
-using Phantom;
 
 /// [BEHAVOIR_EFFECT]
 ///@file  BehavoirEffect.cs

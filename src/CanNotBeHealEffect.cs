@@ -1,5 +1,4 @@
 using UnityEngine;
-using Phantom;
 
 /// [CANT_BE_HEAL_EFFECT]
 /// 标记NPC不能被治疗

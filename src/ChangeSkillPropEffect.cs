@@ -1,5 +1,4 @@
 using UnityEngine;
-using Phantom;
 
 /// [STATIC_EFFECT]
 ///@file  ChangeSkillPropEffect.cs

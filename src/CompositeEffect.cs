@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Phantom;
 
 /// [COMPOSITE_EFFECT]
 ///@file  CompositeEffect.cs

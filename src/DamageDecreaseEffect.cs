@@ -1,5 +1,4 @@
 using UnityEngine;
-using Phantom;
 
 ///@file  DamageDecreaseEffect.cs
 ///@brief 永久递减st方伤害,属性：减免伤害不上限（是否为无限减免伤害） 减伤值 减免类型（魔法或者物理）

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-using engine;
 
 using UnityEngine;
 
-using PVector3 = P31.Vector3;
 using UnityObject = UnityEngine.Object;
 
 /// <summary>

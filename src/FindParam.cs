@@ -11,6 +11,7 @@ public class FindParam : IResetable
     {
         DIRECTION = 0,
         LINE,
+        SQUARE,
     }
     
     public Vector3 attackerPos;             //ÊîªÂáªËÄÖÁöÑÂùêÊ†á

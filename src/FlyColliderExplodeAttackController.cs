@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using P31RestKit;
-using FastJSON;
 
 // 碰撞飞行爆炸攻击特效
 

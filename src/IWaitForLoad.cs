@@ -14,6 +14,7 @@ public class IWaitForLoad
         LOADING,
         LOADED,
         ERROR,
+        WAITING,
     }
     protected STATE m_state;
     protected string m_error = "ok";

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using P31RestKit;
 
 /// <summary>
 /// Gives the player's nation data and the nation's resource bonuses, which come from the

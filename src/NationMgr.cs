@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using P31RestKit;
 
 public class NationMgr {
 	

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
 using System.Linq;
-using LuaInterface;
 public class ResourceManager : XSmartBehaviour {
 #region constant
     public const string S_WEBGL = "WebGL";

@@ -1,5 +1,4 @@
 using UnityEngine;
-using P31;
 
 /// <summary>
 /// 处理竞技场结束奖励，战斗结算页面

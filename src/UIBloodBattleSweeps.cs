@@ -1,5 +1,4 @@
 using DG.Tweening;
-using P31;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -4,13 +4,15 @@ using System.Collections.Generic;
 /// <summary>
 /// These values are matched against the config "type" field; 4 has no member.
 /// </summary>
-enum ITEM_TYPE
+public enum ITEM_TYPE
 {
     ANY = 0,
     CONSUMABLE = 1,
     MATERIAL = 2,
     EQUIP = 3,
     HERO_MEMORY = 5,
+    FINDING = 6,
+    FRAGMENT = 7,
 }
 
 public class UIPacket : XUI

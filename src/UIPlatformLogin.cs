@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using P31;
 
 /// <summary>
 /// Platform login screen with enter-game and switch-account buttons. It needs the login state

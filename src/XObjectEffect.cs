@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using PVector3 = P31.Vector3;
 
 /// <summary>
 /// Area effect that ticks count times over its duration around its master, damaging other camps,

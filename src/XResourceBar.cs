@@ -1,9 +1,5 @@
 using System;
 using UnityEngine;
-using ProtoBuf;
-using UI = UIRPCEvent;
-using C2G = CS2GSProtocol;
-using Config;
 public class XResourceBar : XUIBehaviour
 {
 	private XResourceBar()

@@ -1,5 +1,3 @@
-using UI = UIRPCEvent;
-using C2G = CS2GSProtocol;
 
 
 public class XScrollViewPoint : XUIBehaviour

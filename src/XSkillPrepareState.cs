@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using XTable;
 
 /// <summary>
 /// Plays the skill's wind-up animation and schedules timed teleports, effects and the move to

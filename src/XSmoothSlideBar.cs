@@ -1,4 +1,3 @@
-using Config;
 using UnityEngine;
 
 public class XSmoothSlideBar : XUIBehaviour

@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using JsonMapper = ThirdParty.Json.LitJson.JsonMapper;
-using C2G  = CS2GSProtocol;
 
 public class XStarLevel : XUIBehaviour
 {

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UI = UIRPCEvent;
-using C2G = CS2GSProtocol;
-using Config;
 
 public class XTwmOpponentPanel : XUIBehaviour
 {

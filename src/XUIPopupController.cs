@@ -1,5 +1,4 @@
 using UnityEngine;
-using XLib.XFramework.Rpc;
 using System.Collections.Generic;
 
 /// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.IO;
 using System.Collections.Generic;
-using Phantom;
 
 ///@file caveController.cs
 ///@brief 雷区控制器

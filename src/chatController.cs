@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.IO;
 using System.Collections.Generic;
-using Phantom;
 
 ///@file ChatController.cs
 ///@brief 聊天控制器

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Phantom;
 
 ///@file PropertyCDController.cs
 ///@brief 同步属性cd

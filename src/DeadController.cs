@@ -1,0 +1,6 @@
+/// <summary>
+/// Death handling of a unit (heroes and monsters).
+/// </summary>
+public class DeadController : XObjectBehaviour
+{
+}

@@ -1,0 +1,5 @@
+public enum LOGIN_ADAPTER_STATE
+{
+    NOT_INITED,
+    READY,
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// AI of a monster.
+/// </summary>
+public class MonsterAIController : XObjectBehaviour
+{
+}

@@ -1,0 +1,5 @@
+public enum PAY_ADAPTER_STATE
+{
+    NOT_INITED,
+    READY,
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Senses of a unit (heroes and monsters).
+/// </summary>
+public class SensorController : XObjectBehaviour
+{
+}

@@ -1,0 +1,4 @@
+// Replacement for NGUI's UIWidgetContainer: common base of interactive UI components (buttons, toggles, bars).
+using UnityEngine;
+
+public abstract class UIWidgetContainer : MonoBehaviour { }

@@ -1,0 +1,27 @@
+// Stand-in for UnityEngine.Color32 (Unity engine): RGBA byte colour.
+using System;
+
+namespace UnityEngine
+{
+    public struct Color32 : IEquatable<Color32>
+    {
+        public byte r, g, b, a;
+
+        public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+
+        static byte ToByte(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
+
+        public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
+        public static implicit operator Color32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
+        public static Color32 Lerp(Color32 x, Color32 y, float t)
+        {
+            t = Mathf.Clamp01(t);
+            return new Color32((byte)(x.r + (y.r - x.r) * t), (byte)(x.g + (y.g - x.g) * t), (byte)(x.b + (y.b - x.b) * t), (byte)(x.a + (y.a - x.a) * t));
+        }
+
+        public bool Equals(Color32 o) => r == o.r && g == o.g && b == o.b && a == o.a;
+        public override bool Equals(object o) => o is Color32 c && Equals(c);
+        public override int GetHashCode() => (r << 24) | (g << 16) | (b << 8) | a;
+        public override string ToString() => string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a);
+    }
+}

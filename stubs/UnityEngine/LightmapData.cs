@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.LightmapData (Unity engine): the lightmap textures of one lightmap slot.
+namespace UnityEngine
+{
+    public class LightmapData
+    {
+        public Texture2D lightmapFar;
+        public Texture2D lightmapNear;
+    }
+}

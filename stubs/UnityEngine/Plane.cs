@@ -1,0 +1,27 @@
+// Stand-in for UnityEngine.Plane (Unity engine): infinite plane, ray intersection.
+namespace UnityEngine
+{
+    public struct Plane
+    {
+        Vector3 m_normal;
+        float m_distance;
+
+        public Plane(Vector3 inNormal, float d) { m_normal = inNormal.normalized; m_distance = d; }
+        public Plane(Vector3 inNormal, Vector3 inPoint) { m_normal = inNormal.normalized; m_distance = -Vector3.Dot(m_normal, inPoint); }
+
+        public Vector3 normal { get { return m_normal; } set { m_normal = value; } }
+        public float distance { get { return m_distance; } set { m_distance = value; } }
+
+        public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(m_normal, p) + m_distance;
+        public bool GetSide(Vector3 p) => GetDistanceToPoint(p) > 0f;
+
+        public bool Raycast(Ray ray, out float enter)
+        {
+            float vdot = Vector3.Dot(ray.direction, m_normal);
+            float ndot = -Vector3.Dot(ray.origin, m_normal) - m_distance;
+            if (Mathf.Approximately(vdot, 0f)) { enter = 0f; return false; }
+            enter = ndot / vdot;
+            return enter > 0f;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.SkinnedMeshRenderer (Unity engine): a Renderer with a mesh reference.
+namespace UnityEngine
+{
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh sharedMesh;
+        public Transform[] bones = new Transform[0];
+        public Bounds localBounds;
+    }
+}

@@ -1,0 +1,32 @@
+// Stand-in for UnityEngine.SystemInfo (Unity engine): fixed device description; the device id is stable per data folder.
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace UnityEngine
+{
+    public static class SystemInfo
+    {
+        // MD5 hex of the data folder path: the same folder gives the same device.
+        public static string deviceUniqueIdentifier
+        {
+            get
+            {
+                byte[] h = MD5.HashData(Encoding.UTF8.GetBytes(System.IO.Path.GetFullPath(Engine.DataPath)));
+                return Convert.ToHexString(h).ToLowerInvariant();
+            }
+        }
+        public static string deviceName => "Stand-in Device";
+        public static string deviceModel => "Stand-in Model";
+        public static int systemMemorySize => 4096;
+        public static int graphicsMemorySize => 1024;
+        public static string operatingSystem => System.Runtime.InteropServices.RuntimeInformation.OSDescription;
+        public static int processorCount => Environment.ProcessorCount;
+        public static string processorType => System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString();
+        public static string graphicsDeviceName => "Stand-in GPU";
+        public static string graphicsDeviceVendor => "Stand-in";
+        public static string graphicsDeviceVersion => "OpenGL ES 3.0";
+        public static int graphicsShaderLevel => 30;
+        public static bool supportsRenderTextures => true;
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.TextMesh (Unity engine): 3D text state (not drawn).
+namespace UnityEngine
+{
+    public class TextMesh : Component
+    {
+        public string text = "";
+        public Color color = Color.white;
+        public int fontSize;
+        public float characterSize = 1f;
+        public float lineSpacing = 1f;
+        public bool richText = true;
+    }
+}
