@@ -55,6 +55,11 @@ public class HostShell
         uiCam.transform.SetParent(desktop.transform, false);
         uiCam.AddComponent<Camera>();
         Add(uiCam, "UICamera");
+        // The shade that modal screens clone (XScreenModalShade): a clickable full-screen texture.
+        var shade = new GameObject("ScreenModalShade");
+        shade.transform.SetParent(desktop.transform, false);
+        shade.SetActive(false);
+        foreach (var t in new[] { "XTextureWithScreenMask", "UIButton", "UnityEngine.BoxCollider", "XScreenModalShade" }) Add(shade, t);
         var main = new GameObject("Main Camera") { tag = "MainCamera" };
         main.AddComponent<Camera>();
         UnityEngine.Object.DontDestroyOnLoad(main);
@@ -74,7 +79,9 @@ public class HostShell
                 {
                     var go = GameObject.Find(arg);
                     if (go == null) return "no object " + arg;
-                    go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+                    UICamera.Notify(go, "OnPress", true);
+                    UICamera.Notify(go, "OnPress", false);
+                    UICamera.Notify(go, "OnClick", null);
                     result = "ok";
                     break;
                 }

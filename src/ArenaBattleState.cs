@@ -61,7 +61,7 @@ public class ArenaBattleState : BattleState, ILoadLevelCallback
 
 	IEnumerator InitAPlayerParty()
 	{
-		m_aPlayer = GameObject.Find (MP_SPAWN_POINT);
+		m_aPlayer.SyncTransform(GameObject.Find (MP_SPAWN_POINT));
 		
 		List<GameObject> heros = new List<GameObject> ();
 
@@ -71,21 +71,21 @@ public class ArenaBattleState : BattleState, ILoadLevelCallback
 		List<ReqContext> contexts = new List<ReqContext>();
 
 		foreach(KeyValuePair<string, object> o in teams) {			
-			JsonTree hero = GlobalManager.instance.characterMgr.GetHeroCharacter(o.Key);
+			JsonTree hero = m_aPlayer.GetPropController().GetHero(o.Key);
 
 			JsonTree ps = JsonTree.Create(
 				"uid", o.Key, 
 				"owner", m_aPlayer, 
 				"prototype", hero.prototype);
 
-			ReqContext ctx = ObjectBuilder.PrepareCreateHero(new XEvent("PrepareCreateHero", "", ps));
+			ReqContext ctx = ReqContext.CreateHeroReqContext(hero, ps);
 			contexts.Add(ctx);
 		}
 		
 		m_waitObjectCreated = new WaitForCreateXObjects();
 		m_waitObjectCreated.AddRequestContexts(contexts);
 		
-		yield return m_owner.StartCoroutine( m_waitObjectCreated );
+		yield return m_owner.StartCoroutine( m_waitObjectCreated.StartLoad() );
 
 		GameObject hero_point;
 		if(m_aPlayer == GlobalManager.main_actor) {
@@ -99,9 +99,9 @@ public class ArenaBattleState : BattleState, ILoadLevelCallback
 		int ii = 0;
 		foreach (ReqContext reqCtx in contexts)
 		{
-			GameObject hero = reqCtx.rop.source as GameObject;
+			GameObject hero = reqCtx.xo;
 			heros.Add (hero);			
-			hero.GetBehaviorController().GotoStandState();
+			hero.GetBehaviorController().Idle();
 			hero.transform.position = hero_point.transform.position;
 			hero.transform.rotation = hero_point.transform.rotation;
 			// Heroes stand two units apart along the point's forward line, in team order.
@@ -113,21 +113,21 @@ public class ArenaBattleState : BattleState, ILoadLevelCallback
 		}
 		
 
-		m_aPlayer.GetComponent<FormationController>().SetHeroMemberList(heros);
+		heros.ForEach(m_aPlayer.GetComponent<FormationController>().AddHero);
 
 		if (m_aPlayer == GlobalManager.main_actor)
 		{
-			m_aPlayer.GetBehaviorController().SwitchFormationByIndex(0);
+			m_aPlayer.GetFormationController().InitFormation(true, hero_point, heros);
 		}
 		else
 		{
-			m_aPlayer.GetBehaviorController().GotoState("CombatReady");
+			m_aPlayer.GetFormationController().GotoState("CombatReady");
 		}
 	}
 	
 	IEnumerator InitBPlayerParty()
 	{
-		m_bPlayer = GameObject.Find (OPP_SPAWN_POINT);
+		m_bPlayer.SyncTransform(GameObject.Find (OPP_SPAWN_POINT));
 		FormationController form = m_bPlayer.GetComponent<FormationController> ();
 		
 		List<GameObject> heros = new List<GameObject> ();
@@ -147,41 +147,40 @@ public class ArenaBattleState : BattleState, ILoadLevelCallback
 				"owner", m_bPlayer, 
 				"prototype", hero.prototype);
 			
-			ReqContext ctx = ObjectBuilder.PrepareCreateHero(new XEvent("PrepareCreateHero", "", ps));
+			ReqContext ctx = ReqContext.CreateHeroReqContext(hero, ps);
 			contexts.Add(ctx);
 		}
 		
 		m_waitObjectCreated =  new WaitForCreateXObjects();
 		m_waitObjectCreated.AddRequestContexts(contexts);
 		
-		yield return m_owner.StartCoroutine( m_waitObjectCreated );
+		yield return m_owner.StartCoroutine( m_waitObjectCreated.StartLoad() );
 		
 		int ii = 0;
 		foreach (ReqContext reqCtx in contexts)
 		{
-			GameObject hero = reqCtx.rop.source as GameObject;
+			GameObject hero = reqCtx.xo;
 			// With events off, heroes are cached and hidden, and the formation is filled directly
 			// with no events.
-			if (GlobalManager.evtDispatcher.disableEvents)
+			if (!GlobalManager.instance.eventService.enabled)
 			{
-				hero.CacheComponents();
 				hero.SetActive(false);
 			}
 			heros.Add (hero);			
-			hero.GetBehaviorController().GotoStandState();
+			hero.GetBehaviorController().Idle();
 			hero.transform.position = m_bPlayer.transform.position;
 			hero.transform.rotation = m_bPlayer.transform.rotation;
 
-			hero.transform.position += m_bPlayer.GetFormationController().GetActiveSite().forward*ii*2;
+			hero.transform.position += m_bPlayer.transform.forward*ii*2;
 			ii ++;
 			
 			yield return null;	
 		}
 
-		if (GlobalManager.evtDispatcher.disableEvents == false)
-			form.SetHeroMemberList(heros);
+		if (GlobalManager.instance.eventService.enabled)
+			heros.ForEach(form.AddHero);
 		else
-			form.SetHeroMemberListDirectlly(heros);
+			heros.ForEach(form.AddHero);
 	}
 
 	public override void OnDie(XEvent e)

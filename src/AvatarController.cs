@@ -266,7 +266,7 @@ public class AvatarController : XObjectBehaviour
 		}
 	}
 
-	public void FlowTextByID(string flow_id, string text)
+	public void FlowTextByID(string flow_id, string text = "")
 	{
 		JsonTree tree = ConfigManager.GetConfig("effect_flow_tip", flow_id);
 		if (tree != null)

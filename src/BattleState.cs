@@ -83,6 +83,23 @@ public abstract class BattleState : GameState, ILoadLevelCallback
     // 战斗结束回调
     protected XEventHandler m_onOverCb;
 
+    // 等待创建的对象
+    protected WaitForCreateXObjects m_waitObjectCreated;
+
+    // Passed to the monster level rule with the level range of a wave.
+    protected System.Type classType { get { return GetType(); } }
+
+    // Starts each created unit (null for a failed one) with the effects its "buffs" prop lists.
+    protected void AttachBuffsList(List<GameObject> gos)
+    {
+        foreach (GameObject go in gos)
+        {
+            if (go == null) continue;
+            foreach (string effectID in go.GetPropController().__GetJsonTree().GetStringList("buffs"))
+                go.CheckAddComponent<EffectController>().AddEffect(go, JsonTree.Empty, effectID);
+        }
+    }
+
     public GameObject GetAPlayer()
     {
         return m_aPlayer;

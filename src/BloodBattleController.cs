@@ -413,11 +413,11 @@ public class BloodBattleController : XActorBehaviour
 			{
 				foreach (GameObject item in battleState.aPlayerFormation)
 				{
-					item.GetBehaviorController().SetAutoUseActiveSkill(autoUse: true);
+					item.GetBehaviorController().SetAutoUseActiveSkill(true);
 				}
 				foreach (GameObject item2 in battleState.bPlayerFormation)
 				{
-					item2.GetBehaviorController().SetAutoUseActiveSkill(autoUse: true);
+					item2.GetBehaviorController().SetAutoUseActiveSkill(true);
 				}
 			}
 		});

@@ -89,8 +89,7 @@ public class BloodBattleState : BattleState
     {
         // The player's party is the actor bound to the global character, so hero properties come
         // from the saved character.
-        m_aPlayer =  m_ObjectBuilder.RecoverGameObject(ACTOR_LIFE.DELETE_ON_LOAD_SCENE, ObjectType.None);
-        GlobalManager.instance.globalCharacter.BindCharacterToGameObject(m_aPlayer);
+        m_aPlayer = GlobalManager.main_actor;
 
         m_aPlayerFormation = m_aPlayer.CheckAddComponent<FormationController>();
         m_aPlayerFormation.ClearHeros();
@@ -99,12 +98,12 @@ public class BloodBattleState : BattleState
         Vector3 pt = heroSpawnPoint.transform.position;
         m_aPlayerFormation.transform.position = pt;
 
-        m_aPlayerFormation.Init(this);
+        m_aPlayerFormation.InitFormation(GridManager.instance.GetGridID(heroSpawnPoint), new List<GameObject>());
 
-        JsonTree isptbl = GlobalManager.instance.globalCharacter.GetIspTbl();
+        JsonTree isptbl = m_aPlayer.GetBloodBattleController().team;
 
         List<ReqContext> ctxs = new List<ReqContext>();
-        List<JsonTree> heroProps = GlobalManager.instance.globalCharacter.GetFormationHeroIDs();
+        List<JsonTree> heroProps = HeroController.GetTeamHeros(m_aPlayer.GetPropController().__GetJsonTree(), isptbl);
         foreach (JsonTree prop in heroProps)
         {
             string UID = prop.GetString("uid");
@@ -129,16 +128,16 @@ public class BloodBattleState : BattleState
             }
         }
 
-        yield return m_owner.StartCoroutine(ObjectBuilder.instance.WaitForCreateObjects(ctxs, AttachBuffsList, (lst) => { m_aPlayerFormation.SetHeroList(lst); } ));
+        yield return m_owner.StartCoroutine(ObjectBuilder.instance.WaitForCreateObjects(ctxs, AttachBuffsList, (lst) => { lst.ForEach(m_aPlayerFormation.AddHero); } ));
 
-        List<GameObject> heros = m_aPlayerFormation.GetXObjectListInOrder();
+        List<GameObject> heros = m_aPlayerFormation.GetHeros();
         // The first hero in formation order becomes the main hero; an empty formation has no main
         // hero.
         if (heros.Count >= 1)
         {
             m_aPlayerFormation.SetMainHero(heros[0]);
         }
-        FormationController.Lineup(m_aPlayer, m_formationID, heros);
+        FormationController.Lineup(m_aPlayer, true, heroSpawnPoint, heros);
     }
 
     private IEnumerator InitBParty()
@@ -257,7 +256,7 @@ public class BloodBattleState : BattleState
 
         List<GameObject> lst = new List<GameObject>();
 
-        yield return m_owner.StartCoroutine(ObjectBuilder.instance.WaitForCreateObjects(ctxs, AttachBuffs, (objs) => { lst = objs; }));
+        yield return m_owner.StartCoroutine(ObjectBuilder.instance.WaitForCreateObjects(ctxs, AttachBuffsList, (objs) => { lst = objs; }));
 
         // Objects that failed to build come back as null and are left out of the formation, but
         // they stay in lst for Lineup and the army list.

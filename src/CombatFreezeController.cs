@@ -118,7 +118,7 @@ public class CombatFreezeController : XActorBehaviour
     /// Battle pause freezes everything; a skill freeze freezes sender-less callers and defers to
     /// the sender's own skill rules otherwise.
     /// </summary>
-    public static bool IsShouldBeFreeze( GameObject m_sender, string skillID )
+    public static bool IsShouldBeFreeze( GameObject m_sender, string skillID = null )
     {
         if ( GlobalManager.instance.currentBattleState.IsPause())
         {

@@ -155,7 +155,7 @@ public class DungeonBattleState : BattleState
     /// </summary>
     private IEnumerator InitAPlayerParty()
     {
-        m_aPlayer = ObjectBuilder.instance.CreateEmptyActorSync(ACTOR_LIFE.DELETE_ON_LOAD_SCENE, ObjectType.None);
+        m_aPlayer = GlobalManager.main_actor;
 
         m_aPlayerFormation = m_aPlayer.CheckAddComponent<FormationController>();
 
@@ -164,7 +164,7 @@ public class DungeonBattleState : BattleState
         yield return m_owner.StartCoroutine(ObjectBuilder.instance.CreateFormationAsync
         (
             m_aPlayer,
-            GlobalManager.instance.globalCharacter.aPlayerFormationInfo
+            HeroController.GetTeamHeros(m_aPlayer.GetPropController().__GetJsonTree(), m_team)
         ));
     }
 
@@ -181,7 +181,7 @@ public class DungeonBattleState : BattleState
 
         WaveConfig spawnInfo = SpawnMgr.instance.GetSpawnInfo(m_monsterSpawnGroupName, waveIdx);
 
-        List<ID_Count> monsters = spawnInfo.monsters;
+        List<ID_Count> monsters = spawnInfo.hero_ids;
 
         //添加卡牌
         foreach (ID_Count summonID in spawnInfo.needHeros)
@@ -257,19 +257,19 @@ public class DungeonBattleState : BattleState
             ctxs.Add(ReqContext.CreateMonsterReqContext(objProp));
         }
 
-        yield return m_owner.StartCoroutine(ObjectBuilder.instance.WaitForCreateObjects(ctxs, AttachBuffs, (lst) => { waveMonsters = lst; }));
+        yield return m_owner.StartCoroutine(ObjectBuilder.instance.WaitForCreateObjects(ctxs, AttachBuffsList, (lst) => { waveMonsters = lst; }));
 
         //摆阵
-        string formationPosName = spawnInfo.formationPosName;
+        int headGrid = spawnInfo.head_grid;
         FormationController.Lineup(
             m_bPlayer,
-            SpawnMgr.instance.m_SpawnPoints[formationPosName].GetComponent<Grid>().gridID,
+            headGrid,
             waveMonsters);
 
         foreach (var monster in waveMonsters)
         {
             PropController pc = monster.GetPropController();
-            if (GameObjectEx.IsCorps(monster))
+            if (GameObjectEx.IsCorpse(monster))
             {
                 Debug.Log("卡牌大小" + monster.CheckAddComponent<EntityController>().m_r);
             }

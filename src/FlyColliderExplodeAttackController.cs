@@ -101,7 +101,7 @@ public class FlyColliderExplodeAttackController : FlyColliderAttackController
 			// an empty list deals no damage.
 			foreach(float depth in depthList)
             {
-                target.DoDamage(DamageObject.GetDamageContext(attackCxt), depth);
+                CombatController.DoDamage(target, DamageObject.GetDamageContext(attackCxt), depth);
 			}
 			
 			List<string> effectList = skillProp.GetStringList("fly_collider_explode_effect_ids");

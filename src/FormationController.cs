@@ -353,6 +353,14 @@ public class FormationController : XActorBehaviour, IEnumerable, IEnumerable<Gam
         return m_heros;
     }
 
+    // 主将: the hero leading this formation
+    public GameObject mainHero { get; private set; }
+
+    public void SetMainHero(GameObject hero)
+    {
+        mainHero = hero;
+    }
+
     protected override void OnFrameUpdate()
     {
     }

@@ -268,7 +268,7 @@ public class FriendController : XActorBehaviour
                 UIMgr.instance.ShowMessage(msg);
                 cb();
             }
-        }, sync: true, useCache: true);
+        }, sync: true, isHandleError: true);
     }
 
     public void TakeStamina(string uid, EventDelegate.Callback cb)
@@ -300,7 +300,7 @@ public class FriendController : XActorBehaviour
                 UIFlowTip.FlowGetResourceTip("stamina", Vector3.zero, ConfigManager.misc.GetInt("friend_give_stamina"));
                 cb();
             }
-        }, sync: true, useCache: true);
+        }, sync: true, isHandleError: true);
     }
 
     public void SearchFriendAndFriend(string name_or_id, EventDelegate.Callback cb)

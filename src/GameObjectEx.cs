@@ -98,6 +98,15 @@ public static class GameObjectEx
             yield return go.transform.GetChild(i).gameObject;
         }
     }
+    // Restarts every particle system under go (one-shot scene fx played again on demand).
+    public static void AwakeAllParticleSystems(this GameObject go)
+    {
+        foreach (ParticleSystem p in go.GetComponentsInChildren<ParticleSystem>(true))
+        {
+            p.Clear();
+            p.Play();
+        }
+    }
     public static void DestroyAllChildren(this GameObject go)
     {
         // Destroy is deferred until the end of the frame. childCount therefore does not change
@@ -276,6 +285,12 @@ public static class GameObjectEx
 	public static bool IsCorpse(this GameObject go)
 	{
 		return go.tag == "Corpse";
+	}
+
+	// Runs action(go) on a later frame, skipped if go is gone by then.
+	public static void PostAction(this GameObject go, System.Action<GameObject> action)
+	{
+		GlobalManager.instance.NextFrame((e) => { if (go) action(go); });
 	}
 
     public static bool IsNullOrNotActivate (this GameObject go)

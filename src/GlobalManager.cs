@@ -472,7 +472,7 @@ public class GlobalManager : XSmartBehaviour
 		return GameObject.Find(path);
 	}
 
-	public List<GameObject> FindXObjectsByLineMode(string attackerCamp, TARGET_CAMP targetCamp, Vector3 refPos, int width,int length,  Predicate<GameObject> pred, int num)
+	public List<GameObject> FindXObjectsByLineMode(string attackerCamp, TARGET_CAMP targetCamp, Vector3 refPos, int width,int length,  Predicate<GameObject> pred = null, int num = 0)
 	{
 		FindParam findParam = FindParam.Allocate();
 		findParam.attackerCamp = attackerCamp;
@@ -1075,7 +1075,7 @@ public class GlobalManager : XSmartBehaviour
 		m_fsm.GotoState(name, false, false, cfg);
 	}
 
-	public System.Collections.IEnumerator GotoStateAsync(string name, JsonTree cfg)
+	public System.Collections.IEnumerator GotoStateAsync(string name, JsonTree cfg = null)
 	{
 		m_fsm.GotoState(name, false, false, cfg);
 		while(!currentState.isStartOK){

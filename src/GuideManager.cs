@@ -42,12 +42,12 @@ public class GuideManager : XSmartBehaviour
 	/// Ignored unless IDLE, so a second request while a guide runs or is cancelling is dropped, not
 	/// queued.
 	/// </summary>
-	public void StartGuide(JsonTree guideTypeCfg, JsonTree ps, EventDelegate.Callback on_over)
+	public void StartGuide(JsonTree guideTypeCfg, JsonTree ps = null, EventDelegate.Callback on_over = null)
 	{
 		if (m_state != STATE.IDLE)
 			return;
 		m_guideTypeCfg = guideTypeCfg;
-		m_ps = ps;
+		m_ps = ps ?? JsonTree.Empty;
 		m_onOver = on_over;
 		// Started by name so the Stop context menu can halt it with StopCoroutine by name.
 		this.StartCoroutine("__StartGuide");

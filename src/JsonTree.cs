@@ -409,6 +409,16 @@ public class JsonTree : IEnumerable, IDictionary<string, object>, IResetable
         return result;
     }
 
+    // Actor kind in "type", by name (e.g. "boss") or number; any other value is a plain monster (0).
+    public ACTOR_TYPE type
+    {
+        get
+        {
+            ACTOR_TYPE t;
+            return Enum.TryParse(GetString("type"), true, out t) ? t : 0;
+        }
+    }
+
     public DateTime GetTime(string path)
     {
         // The default is taken at call time, so a missing value reads as the current local time.

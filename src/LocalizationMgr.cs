@@ -177,7 +177,7 @@ public class LocalizationMgr
     }
 
     //属性是否可以显示
-    public static bool IsShowProp(string propName, bool isGrowProp){
+    public static bool IsShowProp(string propName, bool isGrowProp = false){
         // A prop is shown unless its "hide" flag, or "grow_hide" for growth props, is true.
         var hideFlag = true;
         var cfg = ConfigManager.GetConfig("property_desc", propName);

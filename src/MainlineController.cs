@@ -26,7 +26,7 @@ public class MainlineController : XActorBehaviour, IEnumerable<JsonTree>
 	/// <summary>
 	/// enter mainline level
 	/// </summary>
-	public void EnterMainlineLevel(JsonTree levelInfo , JsonTree team)
+	public void EnterMainlineLevel(JsonTree levelInfo , JsonTree team = null)
 	{
 		string levelID = levelInfo.GetString("level_id");
 		string dungeonID = levelInfo.GetString("dungeon_id");
@@ -910,7 +910,7 @@ public class MainlineController : XActorBehaviour, IEnumerable<JsonTree>
 		base.StartCoroutine(ShowLevelUIAsync(levelID, isCheckLevelActivate));
 	}
 
-	public IEnumerator ShowLevelUIAsync(string levelID, bool isCheckLevelActivate)
+	public IEnumerator ShowLevelUIAsync(string levelID, bool isCheckLevelActivate = true)
 	{
 		// The ID "0" means jump to the furthest unlocked level.
 		if (levelID == "0")

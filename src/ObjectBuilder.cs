@@ -163,12 +163,12 @@ public class ObjectBuilder : XSmartBehaviour
 
 	public IEnumerator CreateMonsterAsync(GameObject master, JsonTree prop, Vector3 pos, Quaternion orient)
 	{
-		string id = prop.GetString("object_id");
+		string id = prop.GetString("id");
 		JsonTree hero_prototype;
-		// The prototype is looked up by object_id in actor_grow, not by level as with players.
+		// The prototype is the monster's row in object, looked up by id.
 		if (prop.prototype == null)
 		{
-			hero_prototype = ConfigManager.GetConfig("actor_grow", id);
+			hero_prototype = ConfigManager.GetConfig("object", id);
 			prop.prototype = hero_prototype;
 		}
 		
@@ -196,7 +196,7 @@ public class ObjectBuilder : XSmartBehaviour
 		GameObject hudObj = null;
 		if (prop.type == ACTOR_TYPE.NEWBIE_MONSTER)
 		{
-			hudObj = GlobalManager.CreateEmptyObject(GlobalManager.combatHUD, id + "_hud");
+			hudObj = GlobalManager.CreateEmptyObject(GlobalManager.hudRoot, id + "_hud");
 			hudObj.CheckAddComponent<MonsterHUDController>();
 			hudObj.CheckAddComponent<NewbieMonsterHUDController>();
 		}
@@ -206,7 +206,7 @@ public class ObjectBuilder : XSmartBehaviour
 		// skipped.
 		if (!go.CheckAddComponent<StaticController>().isStatic)
 		{
-			hudObj = GlobalManager.CreateEmptyObject(GlobalManager.combatHUD, id + "_hud");
+			hudObj = GlobalManager.CreateEmptyObject(GlobalManager.hudRoot, id + "_hud");
 				switch(prop.type)
 				{
 					case ACTOR_TYPE.CHAMPION:
@@ -259,7 +259,7 @@ public class ObjectBuilder : XSmartBehaviour
 		if ((prop.type == ACTOR_TYPE.NPC || prop.type == ACTOR_TYPE.NEWBIE_MONSTER || prop.type == ACTOR_TYPE.PASS_MONSTER) &&
 	    	master != null)
 		{
-			GlobalManager.GetPlayerCampId(master, propCtrl);
+			propCtrl.SetString("camp", master.GetPropController().GetString("camp"));
 		}
 		else
 		{
@@ -313,6 +313,43 @@ public class ObjectBuilder : XSmartBehaviour
 		{
 			yield return s;
 		}
+	}
+
+	// Creates the requested objects together, then hands them in request order (null for a failed
+	// one) to attach and then to done.
+	public IEnumerator WaitForCreateObjects(List<ReqContext> ctxs, Action<List<GameObject>> attach, Action<List<GameObject>> done)
+	{
+		WaitForCreateXObjects w = new WaitForCreateXObjects();
+		w.AddRequestContexts(ctxs);
+		yield return StartCoroutine(w.StartLoad());
+
+		List<GameObject> lst = ctxs.ConvertAll((ctx) => ctx.xo);
+		if (attach != null) attach(lst);
+		if (done != null) done(lst);
+	}
+
+	// Creates master's heroes one after another and lines them up at the scene's HeroSpawnPoint.
+	public IEnumerator CreateFormationAsync(GameObject master, List<JsonTree> heros)
+	{
+		List<GameObject> gos = new List<GameObject>();
+		foreach (JsonTree ps in heros)
+		{
+			Coroutine<GameObject> w = StartCoroutine<GameObject>(CreateXObjectAsync(master, ps));
+			yield return w.coroutine;
+			if (w.Value) gos.Add(w.Value);
+		}
+		master.GetFormationController().InitFormation(false, SpawnMgr.instance.SpawnProp("HeroSpawnPoint"), gos);
+	}
+
+	// Props of a hero by object id; null when object has no such row.
+	public JsonTree CreateHeroProp(string id)
+	{
+		return ConfigManager.GetConfig("object", id) == null ? null : JsonTree.Create("id", id);
+	}
+
+	public JsonTree CreateMonsterProp(string id, string uid, int level)
+	{
+		return JsonTree.Create("id", id, "uid", uid, "level", level);
 	}
 
 	public void CreateXObjectAndCallback(GameObject master, JsonTree ps, Vector3 pos, Quaternion orient, XOBJECT_CREATE_CB cb)
@@ -375,7 +412,7 @@ public class ObjectBuilder : XSmartBehaviour
 			SphereCollider sc = go.CheckAddComponent<SphereCollider>();
 			go.transform.parent = master.transform;
 
-			GlobalManager.GetPlayerCampId(master, propCtrl);
+			propCtrl.SetString("camp", master.GetPropController().GetString("camp"));
 		}
 		else
 		{
@@ -385,8 +422,8 @@ public class ObjectBuilder : XSmartBehaviour
 		
 		// Position and orientation are stored as props ("po", "or") and are not written to the
 		// transform here.
-		propCtrl.SetVector3("po", pos);
-		propCtrl.SetVector3("or", orient.eulerAngles);
+		propCtrl.SetObject("po", pos, false);
+		propCtrl.SetObject("or", orient.eulerAngles, false);
 		
 		while (!propCtrl.isStarted)
 		{
@@ -606,7 +643,7 @@ public class ObjectBuilder : XSmartBehaviour
 	/// <summary>
 	/// Creation errors are logged and null is returned, so callers must check for null.
 	/// </summary>
-	public static GameObject CreateBox(Vector3 pos, Quaternion orient, string res_path, JsonTree item, EventDelegate.Callback cb)
+	public static GameObject CreateBox(Vector3 pos, Quaternion orient, string res_path, JsonTree item, EventDelegate.Callback cb = null)
 	{
 		try {
 			GameObject go;

@@ -38,7 +38,7 @@ public class PropController : XSmartBehaviour
     
     // fire event when value change, default not, because..., 
     // it's better to create several interface to handle the problem.
-    public void SetString(string path, string value, bool fireEvent)
+    public void SetString(string path, string value, bool fireEvent = true)
     {
         string old = m_jsonTree.GetString(path);
         if( old != value )
@@ -48,7 +48,7 @@ public class PropController : XSmartBehaviour
         }
     }
     
-    public void SetInt(string path, int value, bool fireEvent)
+    public void SetInt(string path, int value, bool fireEvent = true)
     {
         int old = m_jsonTree.GetInt(path);
         if( old != value )
@@ -58,7 +58,7 @@ public class PropController : XSmartBehaviour
         }
     }
 
-    public void SetFloat(string path, float value, bool fireEvent)
+    public void SetFloat(string path, float value, bool fireEvent = true)
     {
         float old = m_jsonTree.GetFloat(path);
         if( old != value )
@@ -68,7 +68,7 @@ public class PropController : XSmartBehaviour
         }
     }
 
-    public void SetBool(string path, bool value, bool fireEvent)
+    public void SetBool(string path, bool value, bool fireEvent = true)
     {
         bool old = m_jsonTree.GetBool(path);
         if( old != value )

@@ -23,7 +23,7 @@ public class RequestManager : MonoBehaviour {
 		StartCoroutine(RequestSendMainLoop());
 	}
 
-	public IEnumerator RequestAsync(string url, JsonTree req, bool showLoading) {
+	public IEnumerator RequestAsync(string url, JsonTree req, bool showLoading = true) {
 		bool over = false; 
 		string ret_error = string.Empty;
 		JsonTree ret_res = JsonTree.Empty;
@@ -71,13 +71,13 @@ public class RequestManager : MonoBehaviour {
         m_retryRequstStack.Push(req);
     }
 
-	public void Request(string url, JsonTree req, Action<string,JsonTree,string,JsonTree> handler, bool showLoading = true, bool isHandleError = false) {
+	public void Request(string url, JsonTree req, Action<string,JsonTree,string,JsonTree> handler = null, bool sync = true, bool isHandleError = false) {
         Request(
             JsonTree.Create(
                 "url", url,
                 "req", req,
                 "handler", handler,
-                "showLoading", showLoading,
+                "showLoading", sync,
                 "isHandleError", isHandleError,
                 "msg_uid", LocalUIDGenerator.NextUID())
             );

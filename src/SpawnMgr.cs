@@ -10,6 +10,10 @@ public class WaveConfig
 	public int head_grid = -1;
 	public List<ID_Count> hero_ids = new List<ID_Count>();
 	public JsonTree monster_factor = null;
+	// Heroes joining the wave (no spawn field lists any) and the wave's monster level offsets
+	// [min, max] ("wave_<n>_level").
+	public List<ID_Count> needHeros = new List<ID_Count>();
+	public List<int> level = new List<int>();
 }
 
 public class SpawnMgr
@@ -83,6 +87,7 @@ public class SpawnMgr
             }
 
             wc.monster_factor = spawn_config.GetSubJsonTree("wave_" + (wave_index + 1) + "_monster_factor");
+            wc.level = spawn_config.GetIntList("wave_" + (wave_index + 1) + "_level");
             wave_list.Add(wc);
             wave_index++;
         }

@@ -242,16 +242,16 @@ public class UIAdjustTeam : XUI
                 m_heroUIDVbMap.Add(hero.GetString("uid"), componentInChildren);
                 if (IsDeath(hero))
                 {
-                    componentInChildren.SetGray(gray: true);
+                    componentInChildren.SetGray(true);
                     componentInChildren.SetMidText(Localization.Get("s_hero_death"));
                 }
                 else
                 {
                     componentInChildren.SetMidText(string.Empty);
-                    componentInChildren.SetGray(gray: false);
+                    componentInChildren.SetGray(false);
                     if (IsInTeam(hero))
                     {
-                        componentInChildren.SetTick(isTick: true);
+                        componentInChildren.SetTick(true);
                     }
                 }
                 if (m_heroListState != null)
@@ -356,16 +356,16 @@ public class UIAdjustTeam : XUI
                 m_heroUIDVbMap.Add(hero.GetString("uid"), componentInChildren);
                 if (IsDeath(hero))
                 {
-                    componentInChildren.SetGray(gray: true);
+                    componentInChildren.SetGray(true);
                     componentInChildren.SetMidText(Localization.Get("s_hero_death"));
                 }
                 else
                 {
                     componentInChildren.SetMidText(string.Empty);
-                    componentInChildren.SetGray(gray: false);
+                    componentInChildren.SetGray(false);
                     if (IsInTeam(hero))
                     {
-                        componentInChildren.SetTick(isTick: true);
+                        componentInChildren.SetTick(true);
                     }
                 }
                 if (m_heroListState != null)
@@ -519,7 +519,7 @@ public class UIAdjustTeam : XUI
         if (childCount == 0)
         {
             result = XStyleMgr.instance.AddWidget(xHero, "myteam_model_previewer");
-            UIMgr.AdjustDepthRecursive(xHero, onlyPanel: true);
+            UIMgr.AdjustDepthRecursive(xHero, false);
         }
         else
         {
@@ -558,7 +558,7 @@ public class UIAdjustTeam : XUI
                 return i;
             }
         }
-        GlobalManager.Assert(value: false);
+        GlobalManager.Assert(false);
         return 0;
     }
 
@@ -579,7 +579,7 @@ public class UIAdjustTeam : XUI
         UpdateMyTeamPreview();
         if (m_heroUIDVbMap.TryGetValue(hero.GetString("uid"), out XViewBox value))
         {
-            value.SetTick(isTick: true);
+            value.SetTick(true);
         }
     }
 
@@ -590,7 +590,7 @@ public class UIAdjustTeam : XUI
         UpdateMyTeamPreview();
         if (m_heroUIDVbMap.TryGetValue(hero.GetString("uid"), out XViewBox value))
         {
-            value.SetTick(isTick: false);
+            value.SetTick(false);
         }
     }
 
@@ -744,7 +744,7 @@ public class UIAdjustTeam : XUI
         return jsonTree;
     }
 
-    public static void ShowAdjustTeamUI(JsonTree team, EventDelegate.Callback okCB, EventDelegate.Callback goNextCB)
+    public static void ShowAdjustTeamUI(JsonTree team, EventDelegate.Callback okCB, EventDelegate.Callback goNextCB = null)
     {
         ShowAdjustTeamUI(team, null, okCB, goNextCB);
     }

@@ -67,6 +67,6 @@ public class UIAssessTw : XUI
         GlobalManager.requestMgr.Request("/twm/queryTwRange", JsonTree.Create(), delegate(string url, JsonTree req, string error, JsonTree res)
         {
             UIMgr.instance.ShowUI("AssessTwUI", res);
-        }, isShowBusyIndicator: true, isAutoCheckResult: false);
+        }, true, true);
     }
 }

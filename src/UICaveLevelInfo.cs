@@ -52,7 +52,7 @@ public class UICaveLevelInfo : XUI
     void UpdateUI()
     {
         List<JsonTree> caveLevelList = m_caveCtrl.GetCaveLevelList(m_cave);
-        xWidget<UILabel>("Title").NGUISetTextKey(m_cave.GetString("name"));
+        xWidget<UILabel>("Title").SetTextKey(m_cave.GetString("name"));
         XList csList = xWidget<XList>("StageLevelList");
         csList.Resize(caveLevelList.Count);
         int index = 0;
@@ -67,7 +67,7 @@ public class UICaveLevelInfo : XUI
     {
         UIWidget w = xl[i];
 
-        XTextureWithMask tex = w.NGUIGetWidget<XTextureWithMask>("Icon");
+        XTextureWithMask tex = w.GetWidget<XTextureWithMask>("Icon");
         // Icons are chosen by row position, so row 0 uses StageLevel0; reordering levels changes
         // icons.
         tex.SetTextureBySpriteName("StageLevel" + i);
@@ -97,7 +97,7 @@ public class UICaveLevelInfo : XUI
             lockGo.SetActive(false);
             infoGo.SetActive(true);
 
-            UILabel staminaNeedLabel = infoGo.NGUIGetWidget<UILabel>("Stamina");
+            UILabel staminaNeedLabel = infoGo.GetWidget<UILabel>("Stamina");
             staminaNeedLabel.text = "X" + staminaNeed;
             if (isStaminaEnough)
             {
@@ -108,7 +108,7 @@ public class UICaveLevelInfo : XUI
                 staminaNeedLabel.color = XColorTable.NameToColor("red");
             }
 
-            UILabel scrollNeeNumdLabel = infoGo.NGUIGetWidget<UILabel>("ScrollNeedNum");
+            UILabel scrollNeeNumdLabel = infoGo.GetWidget<UILabel>("ScrollNeedNum");
             scrollNeeNumdLabel.text = "X" + scrollNumNeed;
             if (isScrollNumEnough)
             {
@@ -119,7 +119,7 @@ public class UICaveLevelInfo : XUI
                 scrollNeeNumdLabel.color = XColorTable.NameToColor("red");
             }
 
-            var xbItem = infoGo.NGUIGetWidget<XViewBox>("ScrollVb");
+            var xbItem = infoGo.GetWidget<XViewBox>("ScrollVb");
             xbItem.SetItem(m_cave.GetString("cave_scroll_id"));
         }
         else

@@ -119,7 +119,7 @@ public class UIChatMain : XUI
 
     void SendFinish()
     {
-        UILabel words = xWidget<UIWidget>("speak_area").NGUIGetWidget<UILabel>("words");
+        UILabel words = xWidget<UIWidget>("speak_area").GetWidget<UILabel>("words");
         words.GetComponent<UIInput>().value = string.Empty;
     }
 
@@ -177,19 +177,19 @@ public class UIChatMain : XUI
                 JsonTree msg = chatList[i];
                 UIWidget w = chatList_[i];
                 GameObject sender = w.gameObject.FindSubObject("sender");
-                var chat_sprite = sender.NGUIGetWidget<UISprite>("icon_nobility");
-                chat_sprite.NGUISetSpriteName(ConfigManager.GetConfig("nobility", (msg.GetInt("nobility"))).GetString("icon"));
-                sender.NGUIGetWidget<UILabel>("name").text = msg.GetString("name");
+                var chat_sprite = sender.GetWidget<UISprite>("icon_nobility");
+                chat_sprite.SetSpriteName(ConfigManager.GetConfig("nobility", (msg.GetInt("nobility"))).GetString("icon"));
+                sender.GetWidget<UILabel>("name").text = msg.GetString("name");
                 // Only world messages show the sender's nation; an unknown nation id clears the
                 // label instead of leaving a reused row's text.
                 if (m_curChannel == "world")
                 {
                     string nationID = msg.GetString("nation_id");
                     JsonTree nationData = NationMgr.instance.GetNationData(nationID);
-                    UILabel nationLabel = sender.NGUIGetWidget<UILabel>("nation");
+                    UILabel nationLabel = sender.GetWidget<UILabel>("nation");
                     if (nationData!=null)
                     {
-                        nationLabel.NGUISetTextKey(NationMgr.instance.GetNationName(nationID));
+                        nationLabel.SetTextKey(NationMgr.instance.GetNationName(nationID));
                         nationLabel.color = XColorTable.NameToColor(nationData.GetString("color", "white"));
                     }
                     else
@@ -197,7 +197,7 @@ public class UIChatMain : XUI
                         nationLabel.text = string.Empty;
                     }
                 }
-                w.NGUIGetWidget<UILabel>("words").text = msg.GetString("words");
+                w.GetWidget<UILabel>("words").text = msg.GetString("words");
 
                 NGUIEx.SetListener(w.gameObject.GetComponent<UIButton>(), delegate()
                 {
@@ -218,8 +218,8 @@ public class UIChatMain : XUI
                     {
                         target.SetActive(true);
                         JsonTree tJson = ConfigManager.GetConfig("nobility", m_propCtrl.GetInt("arena.nobility"));
-                        target.NGUIGetWidget<UISprite>("icon_nobility").NGUISetSpriteName(tJson.GetString("icon"));
-                        target.NGUIGetWidget<UILabel>("name").text = m_propCtrl.GetString("name");
+                        target.GetWidget<UISprite>("icon_nobility").SetSpriteName(tJson.GetString("icon"));
+                        target.GetWidget<UILabel>("name").text = m_propCtrl.GetString("name");
                     }
                     else
                     {
@@ -228,8 +228,8 @@ public class UIChatMain : XUI
                         {
                             target.SetActive(true);
                             JsonTree tJson = ConfigManager.GetConfig("nobility", fri.GetInt("nobility"));
-                            target.NGUIGetWidget<UISprite>("icon_nobility").NGUISetSpriteName(tJson.GetString("icon"));
-                            target.NGUIGetWidget<UILabel>("name").text = fri.GetString("name");
+                            target.GetWidget<UISprite>("icon_nobility").SetSpriteName(tJson.GetString("icon"));
+                            target.GetWidget<UILabel>("name").text = fri.GetString("name");
                         }
                         else
                         {
@@ -289,7 +289,7 @@ public class UIChatMain : XUI
             // as done here.
             NGUIEx.SetListener(xButton("send"), delegate()
             {
-                UILabel words = xWidget<UIWidget>("speak_area").NGUIGetWidget<UILabel>("words");
+                UILabel words = xWidget<UIWidget>("speak_area").GetWidget<UILabel>("words");
                 string w = words.text;
                 // Whitespace-only input is refused, but the untrimmed text is what gets sent.
                 if (w.Trim().Length == 0)

@@ -314,7 +314,7 @@ public static class NGUIEx{
 
     //一次性平滑滑动scrollview到某gameobject所在的位置
     //假如这个gameobject本身已经可见，则什么也不做
-    public static void SetGameObjectOnView(this UIScrollView sc, GameObject go, bool instant) {
+    public static void SetGameObjectOnView(this UIScrollView sc, GameObject go, bool instant = false) {
         UIPanel panel = sc.gameObject.GetComponent<UIPanel>();
 
         // World corners come in order bottom-left, top-left, top-right, bottom-right, so indices 0

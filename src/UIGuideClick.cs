@@ -181,7 +181,7 @@ public class UIGuideClick : XUI {
         sayArea.GetWidget<UILabel>("Words").SetTextKey(words);
     }
 
-    public static void ShowGuideUI(JsonTree cfg, UIEventCallback cb)
+    public static void ShowGuideUI(JsonTree cfg, UIEventCallback cb = null)
     {
         UIMgr.instance.ShowUI("GuideClickUI", JsonTree.Create("cfg", cfg, "cb", cb));
     }

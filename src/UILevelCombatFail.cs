@@ -136,7 +136,7 @@ public class UILevelCombatFail : XUI
             else if (m_type == "twm")
             {
                 combat.SetActive(true);
-                JsonTree myTeam = GlobalManager.main_actor.GetTwmController().GetAttackTeamHeros();
+                List<JsonTree> myTeam = GlobalManager.main_actor.GetTwmController().GetAttackTeamHeros();
                 int combatPower = HeroController.GetTeamCombatPower(myTeam);
                 combat.GetWidget<UILabel>("Value").text = combatPower.ToString();
             }

@@ -229,6 +229,11 @@ public class UIMgr
 		}
     }
 
+	public IEnumerator ShowUIAsync(string name)
+	{
+		return ShowUIAsync(name, JsonTree.Empty);
+	}
+
 	/// <summary>
 	/// Coroutine that shows the panel and then polls every 0.1 s until XUI reports init is over. It
 	/// stops early if the panel is destroyed or hidden meanwhile, so completion does not guarantee
@@ -353,7 +358,7 @@ public class UIMgr
     /// Forwards the event by SendMessage to the XUI's GameObject. It is ignored unless the panel is
     /// active in the hierarchy, and it does not require a receiver.
     /// </summary>
-    public void OnEvent(string uiname, string eventName, object userdata)
+    public void OnEvent(string uiname, string eventName, object userdata = null)
     {
         GameObject ui = FindUI(uiname);
         if (ui == null || !ui.activeInHierarchy || !ui.activeInHierarchy)
@@ -542,7 +547,7 @@ public class UIMgr
         yield return result;
     }
 
-    public void ShowOKCancelMessageBox(string msg, EventDelegate.Callback ok_cb, EventDelegate.Callback cancel_cb)
+    public void ShowOKCancelMessageBox(string msg, EventDelegate.Callback ok_cb, EventDelegate.Callback cancel_cb = null)
     {
         this.ShowMessageBox(msg, MessageBoxMode.OK_CANCEL, (JsonTree sel) => 
             {
@@ -849,7 +854,7 @@ public class UIMgr
 	/// <returns>The F.</returns>
 	/// <param name="wg">Wg.</param>
 	/// <param name="fx_name">Fx_name.</param>
-	public GameObject PlayFX(UIWidget wg, string fx_name, float time, GameObject parent = null)
+	public GameObject PlayFX(UIWidget wg, string fx_name, float time = 0f, GameObject parent = null)
 	{
 		GameObject fx;
 		if(parent != null)

@@ -64,7 +64,7 @@ public class UINationMain : XUI
 
 	private void UpdateFuncTab()
 	{
-		IEnumerable<GameObject> btnObjs = gameObject.GetSubObjects(m_funcTab.gameObject);
+		IEnumerable<GameObject> btnObjs = m_funcTab.gameObject.GetSubObjects();
 		foreach (GameObject btnObj in btnObjs)
 		{
 			// Every tab except nationStrength shows its lock.

@@ -27,7 +27,7 @@ public class UITest : XUI {
         // int.MaxValue is passed in place of an id typed into the "id" field.
         NGUIEx.SetListener(xButton("test_combat"), () => {
             GlobalManager.instance.StartCoroutine(
-                GlobalManager.main_actor.GetTestController().TestCombat(int.MaxValue));
+                GlobalManager.main_actor.GetTestController().TestCombat(int.MaxValue.ToString()));
         });
 
         NGUIEx.SetListener(xButton("get_all_heros"), () => {

@@ -53,7 +53,7 @@ public class UIWmlLeagues : XUI
         var nobilityConfig = ConfigManager.GetConfig("nobility", ps.GetString("arena.nobility"));
         xTeam.SetListener(()=>
         {
-            UISimpleHeroList.ShowHeroListUI(xTeam.gameObject, heros, isFriend: true, isShowCombatPower: true, hideHeroCount: 0);
+            UISimpleHeroList.ShowHeroListUI(xTeam.gameObject, heros, true, true, 0);
         });
 
         xTeam.GetWidget<UISprite>("nobility").SetSpriteName(nobilityConfig.GetString("icon"));

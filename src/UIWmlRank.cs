@@ -169,8 +169,8 @@ public class UIWmlRank : XUI
                 }
 
 
-                var xState = panel.FindSubObject(WM_TW_RANK_NAME);
-                var xFragments = panel.FindSubObject("fragments_count");
+                var xState = panel.gameObject.FindSubObject(WM_TW_RANK_NAME);
+                var xFragments = panel.gameObject.FindSubObject("fragments_count");
                 if (m_rankName == YIJIE_FRAGMENTS_RANK_NAME)
                 {
                     xState.SetActive(false);

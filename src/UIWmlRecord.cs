@@ -101,7 +101,7 @@ public class UIWmlRecord : XUI
             // Any result other than "success" takes the failure branch.
             if(rec.GetString("result") == "success")
             {
-                var fragment_count = rec.GetSubJsonTree("fragments").GetIDCountObjCount();
+                var fragment_count = JsonTree.GetIDCountObjCount(rec.GetSubJsonTree("fragments"));
                 
 
                 //showinfo : cash

@@ -14,6 +14,21 @@ public class ReqContext {
 		this.ps = ps;
 		this.wait = w;
 	}
+
+	// A request not started yet; WaitForCreateXObjects creates it for its "owner".
+	public bool isMonster;
+
+	public static ReqContext CreateMonsterReqContext(JsonTree ps) {
+		ReqContext ctx = new ReqContext(ps, null);
+		ctx.isMonster = true;
+		return ctx;
+	}
+
+	// The overrides (uid, owner...) lie over the hero's props, which stay their prototype.
+	public static ReqContext CreateHeroReqContext(JsonTree ps, JsonTree overrides) {
+		overrides.prototype = ps;
+		return new ReqContext(overrides, null);
+	}
 }
 
 public class WaitForCreateMonsters : WaitForCreateXObjects {

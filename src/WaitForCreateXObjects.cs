@@ -19,9 +19,27 @@ public class WaitForCreateXObjects : IWaitForLoad
 		m_state = IWaitForLoad.STATE.UNLOADED;
 	}
 
+	public WaitForCreateXObjects () : this (null, new List<JsonTree> ())
+	{
+	}
+
+	public void AddRequestContexts (List<ReqContext> ctxs)
+	{
+		m_deps.AddRange (ctxs);
+	}
+
 	public override IEnumerator StartLoad ()
 	{
 		m_state = IWaitForLoad.STATE.LOADING;
+
+		// Added requests: a hero without "owner" belongs to the battle's A side.
+		foreach (ReqContext ctx in m_deps)
+		{
+			GameObject owner = ctx.ps.GetGameObject ("owner");
+			ctx.wait = ObjectBuilder.instance.StartCoroutine<GameObject> (ctx.isMonster ?
+				ObjectBuilder.instance.CreateMonsterAsync (owner, ctx.ps) :
+				ObjectBuilder.instance.CreateXObjectAsync (owner ?? GlobalManager.main_combat_actor, ctx.ps));
+		}
 
 		foreach (JsonTree ps in m_xoDatas)
 		{

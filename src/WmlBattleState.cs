@@ -51,11 +51,11 @@ public partial class WmlBattleState : BattleState
 		string result = null;
 		// The A side is checked first, so if both parties are wiped out by the same hit the result
 		// is "fail".
-		if (m_aPlayerFormation.IsAllDead(isInTestMode: true))
+		if (m_aPlayerFormation.IsAllDead(isIncludeSummonMonster: true))
 		{
 			result = "fail";
 		}
-		else if (m_bPlayerFormation.IsAllDead(isInTestMode: true))
+		else if (m_bPlayerFormation.IsAllDead(isIncludeSummonMonster: true))
 		{
 			result = "success";
 		}

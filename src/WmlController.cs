@@ -128,7 +128,7 @@ public class WmlController : XActorBehaviour {
 
         // The UI is blocked while the result is submitted, so the player cannot act before the
         // server replies.
-        GlobalManager.requestMgr.Request("/wml/combatOver", msg, OnLeaveReturn, showLoadingWnd: true, blockUI: true);
+        GlobalManager.requestMgr.Request("/wml/combatOver", msg, OnLeaveReturn, true, true);
     }
 
     private void OnLeaveReturn(string url, JsonTree req, string error, JsonTree msg) {
@@ -173,7 +173,7 @@ public class WmlController : XActorBehaviour {
                     // The count lives under "<targetID>.<actorUID>.wml_combat_count". A missing
                     // value counts as 1, so the hint only shows when there is no later combat on
                     // record.
-                    int count = targetActorProp.GetInt(m_targetID + "." + m_targetActorUID + ".wml_combat_count", defaultValue: 1);
+                    int count = targetActorProp.GetInt(m_targetID + "." + m_targetActorUID + ".wml_combat_count", 1);
                     if (count == 1) {
                         // This is deferred a frame so the message shows after the fail screen has
                         // opened.

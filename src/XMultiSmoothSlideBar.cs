@@ -84,9 +84,9 @@ public class XMultiSmoothSlideBar  : XUIBehaviour
 			// The first child's depth becomes the back depth and the second's the front depth.
 			// With a single child, the front depth falls back to back + 1.
 			if (m_backBarObjDepth <= 0) {
-				m_backBarObjDepth = obj.GetDepth ();
+				m_backBarObjDepth = UIMgr.GetDepth (obj);
 			} else if (m_foreBarObjDepth <= 0) {
-				m_foreBarObjDepth = obj.GetDepth ();
+				m_foreBarObjDepth = UIMgr.GetDepth (obj);
 			}
 		}
 		if (m_foreBarObjDepth <= 0)
@@ -120,7 +120,7 @@ public class XMultiSmoothSlideBar  : XUIBehaviour
 		}
 	}
 	
-	public void SetTargetValue (float f, bool animation)
+	public void SetTargetValue (float f, bool animation = false)
 	{
 		SetTargetValue (f, animation, 1);
 	}
@@ -252,9 +252,9 @@ public class XMultiSmoothSlideBar  : XUIBehaviour
 	
 	void ShowBar (int depth, GameObject go)
 	{
-		if (depth != go.GetDepth ()) {
+		if (depth != UIMgr.GetDepth (go)) {
 			go.GetComponent<UIWidget> ().depth = depth;
-			go.AdjustDepthRecursive (true, depth);
+			UIMgr.AdjustDepthRecursive (go, true, depth);
 		}
 		go.SetActive (true);
 	}

@@ -37,7 +37,7 @@ public class CaveController : XActorBehaviour
     /// </summary>
     /// <param name="levelInfo">{cave_id,cave_level_id,activation}</param>
     /// <param name="team"> {hero uid: {ncp_id}}</param>
-    public void EnterCaveLevel(JsonTree levelInfo, JsonTree team)
+    public void EnterCaveLevel(JsonTree levelInfo, JsonTree team = null)
     {
         // Both ids are read from levelInfo; the same tree is stored on success and passed to the
         // battle as "level_info", so /cave/leave can send them back.
