@@ -50,6 +50,7 @@ public class HostShell
         var desktop = new GameObject("Desktop");
         desktop.layer = 5;
         Add(desktop, "UIRoot");
+        Add(desktop, "UIPanel");
         var uiCam = new GameObject("Camera");
         uiCam.layer = 5;
         uiCam.transform.SetParent(desktop.transform, false);

@@ -1,4 +1,4 @@
-// The start: does Unity's part. Usage: Host [DATA_DIR]  (or env GAME_DATA_DIR); reads commands from stdin (see HostShell).
+// The start: does Unity's part. Usage: Host [DATA_DIR [RESOURCES_DIR]]  (or env GAME_DATA_DIR); reads commands from stdin (see HostShell).
 using System;
 using UnityEngine;
 
@@ -6,7 +6,7 @@ class Program
 {
     static int Main(string[] args)
     {
-        HostShell.Setup(null, args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("GAME_DATA_DIR"));
+        HostShell.Setup(args.Length > 1 ? args[1] : null, args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("GAME_DATA_DIR"));
         var shell = new HostShell();
         shell.BuildScene();
         Engine.Step();
