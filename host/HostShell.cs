@@ -43,7 +43,7 @@ public class HostShell
         return go.AddComponent(t);
     }
 
-    // What the start scene holds: /Root, /Desktop (UIRoot) with Camera (Camera, UICamera), the main camera, then GlobalManager on /Root.
+    // What the start scene holds: /Root, /Desktop (UIRoot, UIPanel) with Camera (Camera, UICamera) and ScreenModalShade, the main camera, then GlobalManager on /Root.
     public void BuildScene()
     {
         var root = new GameObject("Root");

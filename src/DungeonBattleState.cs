@@ -166,6 +166,9 @@ public class DungeonBattleState : BattleState
             m_aPlayer,
             HeroController.GetTeamHeros(m_aPlayer.GetPropController().__GetJsonTree(), m_team)
         ));
+        // A hero's death is judged by OnDie (all heroes dead = fail).
+        foreach (GameObject hero in m_aPlayerFormation)
+            hero.GetEventController().SetEventListener("die", null, OnDie);
     }
 
     /// <summary>
@@ -293,6 +296,7 @@ public class DungeonBattleState : BattleState
                     );
             }
 
+            monster.GetEventController().SetEventListener("die", null, OnDie);
             m_bPlayerFormation.AddHero(monster);
         }
     }

@@ -88,7 +88,8 @@ public class EventController : MonoBehaviour
 				list.Remove(l);
 				continue;
 			}
-			l.cb(e);
+			// One failing listener (e.g. a hidden screen's) must not stop the others.
+			try { l.cb(e); } catch (System.Exception ex) { GlobalManager.LogException(ex); }
 		}
 	}
 

@@ -3,6 +3,6 @@ public enum FIND_GRID_RESULT
 {
 	FOUND,
 	REACH,
-	ALREADY,
+	ALREADY = REACH,	// a mover already on its cell: GridManager answers REACH, MoveController reads ALREADY
 	NO_SPACE,
 }

@@ -251,6 +251,7 @@ public class ObjectBuilder : XSmartBehaviour
 		}
 		
 		go.CheckAddComponent<EffectController>();
+		AddCombatParts(go, prop.GetString("res_path"));
 
 		propCtrl.SetJson(prop);
 		
@@ -398,6 +399,7 @@ public class ObjectBuilder : XSmartBehaviour
 		go.CheckAddComponent<StaticController>();
 
 		go.CheckAddComponent<DeadController>();
+		AddCombatParts(go, heroProp.GetString("res_path"));
         
 		propCtrl.SetJson(heroProp);
 
@@ -440,6 +442,20 @@ public class ObjectBuilder : XSmartBehaviour
 		yield return go;
 
 		go.PostAction((xo)=>{GlobalManager.instance.eventService.FireEvent("hero_create", JsonTree.Create("master", go, xo));});
+	}
+
+	// A fighting unit: tagged as a logic object, its model (res_path) under it, and the controllers
+	// that the behaviour states, skills and HUD look up on it.
+	static void AddCombatParts(GameObject go, string res_path)
+	{
+		go.tag = GlobalManager.TAG_LOGIC_OBJECT;
+		GlobalManager.CreatePrefab(go, res_path);
+		go.CheckAddComponent<AnimationController>();
+		go.CheckAddComponent<CombatController>();
+		go.CheckAddComponent<MoveController>();
+		go.CheckAddComponent<EffectController>();
+		go.CheckAddComponent<ActiveSkillController>();
+		go.CheckAddComponent<AvatarController>();
 	}
 
 	public void DestroyXObject(GameObject go)

@@ -132,6 +132,8 @@ public class PropController : XSmartBehaviour
     {
         // if we dont' care more details... don't send any params.. just return empty JsonTree....
         string eventName = "property_change." + path;
+        // A value set before OnStart (ObjectBuilder sets "camp" at once) still finds the controller.
+        if (m_eventCtrl == null) m_eventCtrl = gameObject.GetComponent<EventController>();
         // Listeners get JsonTree.Empty, so they must read the new value from this controller
         // themselves.
         m_eventCtrl.FireEvent(eventName, JsonTree.Empty); 

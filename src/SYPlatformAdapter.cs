@@ -51,6 +51,11 @@ public class SYPlatformAdapter : ILoginAdapter, IPayAdapter, ISyPlatformListener
             UIMgr.instance.CloseUI("LoginUI");
             m_loginResult = JsonTree.Create("error", error, "userID", userID, "token", token);
         }
+        else if (UIMgr.instance.IsUIActive("LoginUI") || UIMgr.instance.IsUIActive("RegisterUI"))
+        {
+            // A refused sign-in keeps the dialog open for another try, as an SDK's login screen does.
+            UIMgr.instance.ShowMessage(error);
+        }
         else
         {
             m_loginResult = JsonTree.Create("error", error);

@@ -39,6 +39,8 @@ namespace GameServer
                     if (level >= maxLevel) e = Math.Min(e, need);
                     c.Set("hero." + kv.Key + ".level", level);
                     c.Set("hero." + kv.Key + ".exp", e);
+                    foreach (var se in Player.SoulEquips(Player.GetStr(h, "id"), level).Where(se => Player.GetPath(h, "soul_equips." + se.Key) == null).ToList())
+                        c.Set("hero." + kv.Key + ".soul_equips." + se.Key, se.Value.DeepClone());
                 }
                 return null;
             };
@@ -96,7 +98,8 @@ namespace GameServer
                 c.Set(path + ".equips", new JsonObject());
                 return null;
             };
-            // items {item_id: count}: energy = sum(enchant_item.energy * count); levels by enchant_grow need_energy.
+            // items {item_id: count}: energy = sum(enchant_item.energy * count); enchant_grow[level].need_energy takes level to level + 1,
+            // while the hero's level reaches the next row's activate_level.
             Routes["soul_equip/enchant"] = c =>
             {
                 var h = Hero(c, c.Str("hero_uid"));
@@ -104,19 +107,14 @@ namespace GameServer
                 var items = c.Req["items"] as JsonObject;
                 if (items == null || items.Sum(kv => Player.GetInt(items, kv.Key)) == 0) throw new RouteError("s_error_pls_select_enchant_items");
                 int energy = Player.GetInt(c.Actor, path + ".enchant_energy"), level = Player.GetInt(c.Actor, path + ".enchant_level");
-                var next = NextEnchant(id, level);
-                if (next == null || Player.GetInt(next, "activate_level") > Player.GetInt(h, "level")) throw new RouteError("s_error_sequip_enchant_max_level");
+                Func<int, bool> open = l => Grow(l + 1) != null && Player.GetInt(Grow(l + 1), "activate_level") <= Player.GetInt(h, "level");
+                if (!open(level)) throw new RouteError("s_error_sequip_enchant_max_level");
                 foreach (var kv in items)
                 {
                     Player.TakeItem(c, kv.Key, Player.GetInt(items, kv.Key), "s_error_enchant_item_use_up");
                     energy += Player.GetInt(Player.Row("enchant_item", kv.Key), "energy") * Player.GetInt(items, kv.Key);
                 }
-                while (next != null && Player.GetInt(next, "activate_level") <= Player.GetInt(h, "level") && energy >= Player.GetInt(next, "need_energy"))
-                {
-                    energy -= Player.GetInt(next, "need_energy");
-                    level = Player.GetInt(next, "enchant_level");
-                    next = NextEnchant(id, level);
-                }
+                while (open(level) && energy >= Player.GetInt(Grow(level), "need_energy")) energy -= Player.GetInt(Grow(level++), "need_energy");
                 if (Player.GetPath(c.Actor, path) == null) c.Set(path, new JsonObject { ["id"] = id, ["star_level"] = 0, ["equips"] = new JsonObject() });
                 c.Set(path + ".enchant_level", level);
                 c.Set(path + ".enchant_energy", energy);
@@ -132,6 +130,25 @@ namespace GameServer
                 if (Player.GetInt(cfg, "sale_get_money") > 0) c.Add("money", Player.GetInt(cfg, "sale_get_money") * n);
                 if (Player.GetInt(cfg, "sale_get_diamond") > 0) c.Add("diamond", Player.GetInt(cfg, "sale_get_diamond") * n);
                 return null;
+            };
+            // Opens count boxes: each gives one entry of item.random_box_item_list [id, count, weight, ...], drawn by weight; reply item_list [id, count, ...].
+            Routes["item/openRandomBox"] = c =>
+            {
+                string id = c.Str("item_id");
+                int n = Math.Max(1, c.Int("count"));
+                var list = (Player.Row("item", id)?["random_box_item_list"] as JsonArray)?.Select(x => x?.ToString()).ToList() ?? new List<string>();
+                if (list.Count < 3) throw new RouteError("s_not_enough_items");
+                Player.TakeItem(c, id, n, "s_error_item_use_up");
+                var got = new Dictionary<string, int>();
+                for (int k = 0; k < n; k++)
+                {
+                    int r = m_boxRand.Next(Enumerable.Range(0, list.Count / 3).Sum(i => int.Parse(list[i * 3 + 2])));
+                    for (int i = 0; i + 2 < list.Count; i += 3)
+                        if ((r -= int.Parse(list[i + 2])) < 0) { got[list[i]] = got.GetValueOrDefault(list[i]) + int.Parse(list[i + 1]); break; }
+                }
+                var items = new JsonArray();
+                foreach (var kv in got) { Player.GiveItem(c, kv.Key, kv.Value); items.Add(kv.Key); items.Add(kv.Value); }
+                return new JsonObject { ["item_list"] = items };
             };
             // Fills skill_points up to max_skill_points for buy_resource[vip.buy_sp_times].buy_sp diamonds, vip[vip_level].buy_sp_times a day.
             Routes["vip/buySkillPoints"] = c =>
@@ -178,6 +195,8 @@ namespace GameServer
             Player.GiveItem(c, id, 1);
         }
 
+        readonly Random m_boxRand = new Random();
+
         JsonObject Hero(Ctx c, string uid) => Player.GetPath(c.Actor, "hero." + uid) as JsonObject ?? throw new RouteError("s_error_unknown_hero");
 
         JsonObject Skill(Ctx c, out string path)
@@ -213,7 +232,6 @@ namespace GameServer
             return ids == null || starLevel < 1 || starLevel > ids.Count ? null : Player.Row("soul_equip_star_level", ids[starLevel - 1]?.ToString());
         }
 
-        JsonObject NextEnchant(string soulEquipId, int level) =>
-            level == 0 ? Player.Row("enchant_grow", Player.GetStr(Player.Row("soul_equip", soulEquipId), "enchant_begin_level")) : Player.Row("enchant_grow", (level + 1).ToString());
+        JsonObject Grow(int level) => Player.Table("enchant_grow")?.Select(kv => kv.Value as JsonObject).FirstOrDefault(r => Player.GetInt(r, "enchant_level") == level);
     }
 }

@@ -14,6 +14,7 @@ namespace GameServer
         {
             Routes["quavenorUserMgr/login"] = c =>
             {
+                if (c.Str("username") == "") throw new RouteError("s_username_can_not_empty");
                 var a = Player.ByName(c.Str("username"));
                 if (a == null) throw new RouteError("s_error_user_not_exist");
                 if (a.Password != c.Str("password")) throw new RouteError("s_error_wrong_password");

@@ -67,11 +67,11 @@ namespace GameServer
                 ["skill_points"] = 10, ["wml_power"] = 0, ["vip_level"] = 0, ["mail_count"] = 0, ["is_tester"] = false,
                 ["nation_id"] = nationId, ["mainland_id"] = mainlandId, ["create_time"] = Now(),
                 ["hero"] = new JsonObject(), ["items"] = new JsonObject(),
-                ["vip"] = new JsonObject(), ["arena"] = new JsonObject { ["nobility"] = 1, ["rank"] = -1, ["team"] = new JsonObject() },
-                ["twm"] = new JsonObject { ["team"] = new JsonObject() }, ["wml"] = new JsonObject(), ["mainline"] = new JsonObject(),
+                ["vip"] = new JsonObject { ["package"] = new JsonObject() }, ["recharge_diamond"] = 0, ["arena"] = new JsonObject { ["nobility"] = 1, ["rank"] = -1, ["team"] = new JsonObject() },
+                ["twm"] = new JsonObject { ["team"] = new JsonObject() }, ["wml"] = new JsonObject(), ["mainline"] = new JsonObject { ["team"] = new JsonObject() },
                 ["explore"] = new JsonObject(), ["cave"] = new JsonObject(), ["chat"] = new JsonObject(), ["guide"] = new JsonObject(),
                 ["tasks"] = new JsonObject(), ["signin"] = new JsonObject(), ["friend"] = new JsonObject(), ["blood_battle"] = new JsonObject(),
-                ["property_cd"] = new JsonObject(), ["lottery"] = new JsonObject(), ["shop"] = new JsonObject(),
+                ["property_cd"] = new JsonObject(), ["lottery"] = new JsonObject { ["money"] = new JsonObject { ["free_times"] = GetInt(Table("misc"), "max_lottery_money_free_times"), ["free_lottery_time"] = "2000-01-01 00:00:00" }, ["diamond"] = new JsonObject { ["times"] = 0, ["free_lottery_time"] = "2000-01-01 00:00:00" } }, ["shop"] = new JsonObject(),
             };
             // One starting hero: the first open main-actor hero of the "object" table when the tables are given.
             var first = Table("object")?.FirstOrDefault(kv => kv.Value is JsonObject o && IsTrue(o["main_actor"])
@@ -93,7 +93,17 @@ namespace GameServer
                 skills[id] = new JsonObject { ["id"] = id, ["level"] = Math.Max(1, GetInt(cfg, "init_skill_level")), ["usable"] = usable, ["activate_skill_point"] = 0 };
             }
             return new JsonObject { ["uid"] = uid, ["id"] = heroId, ["level"] = 1, ["exp"] = 0, ["quality"] = 1, ["sub_quality"] = 0,
-                ["skill"] = skills, ["soul_equips"] = new JsonObject() };
+                ["skill"] = skills, ["soul_equips"] = SoulEquips(heroId, 1) };
+        }
+
+        // The hero's soul equips (object row soul_equip_ids) that its level has opened: {id: {id, activate, star_level, equips}}.
+        public JsonObject SoulEquips(string heroId, int level)
+        {
+            var r = new JsonObject();
+            foreach (var id in (Row("object", heroId)?["soul_equip_ids"] as JsonArray ?? new JsonArray()).Select(n => n?.ToString()))
+                if (Row("soul_equip", id) != null && GetInt(Row("soul_equip", id), "activate_level") <= level)
+                    r[id] = new JsonObject { ["id"] = id, ["activate"] = true, ["star_level"] = 0, ["equips"] = new JsonObject() };
+            return r;
         }
 
         // Dot-path access with the client's ChangeSet semantics (JsonTree.SetObject / Remove).

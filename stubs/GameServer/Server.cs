@@ -78,6 +78,10 @@ namespace GameServer
             WwwDir = wwwDir;
             AddLoginRoutes();
             AddHeroRoutes();
+            AddShopRoutes();
+            AddDailyRoutes();
+            AddSocialRoutes();
+            AddMainlineRoutes();
         }
 
         // The actor of the account that entered the world last (null before).
