@@ -131,7 +131,7 @@ public partial class CombatTestController : TestControllerBase
 			
 			// Each listed hero id must exist among the cloned heroes, otherwise found_hero is null
 			// here.
-			def_team.SetSubJsonTree (found_hero.GetString ("uid"), JsonTree.Create ());
+			def_team.SetSubJsonTree (found_hero.GetString ("uid"), found_hero);
 
 		}
 

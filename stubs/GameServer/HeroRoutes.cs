@@ -1,4 +1,4 @@
-// Stand-in for the game server's hero routes: activate, exp items, skills, soul equips, memories (costs from the config tables).
+// Stand-in for the game server's hero and item routes: activate, exp items, skills, soul equips, memories, compound, sale, random boxes (costs from the config tables).
 using System;
 using System.Collections.Generic;
 using System.Linq;

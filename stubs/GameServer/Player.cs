@@ -67,10 +67,10 @@ namespace GameServer
                 ["skill_points"] = 10, ["wml_power"] = 0, ["vip_level"] = 0, ["mail_count"] = 0, ["is_tester"] = false,
                 ["nation_id"] = nationId, ["mainland_id"] = mainlandId, ["create_time"] = Now(),
                 ["hero"] = new JsonObject(), ["items"] = new JsonObject(),
-                ["vip"] = new JsonObject { ["package"] = new JsonObject() }, ["recharge_diamond"] = 0, ["arena"] = new JsonObject { ["nobility"] = 1, ["rank"] = -1, ["team"] = new JsonObject() },
+                ["vip"] = new JsonObject { ["package"] = new JsonObject() }, ["recharge_diamond"] = 0, ["arena"] = new JsonObject { ["nobility"] = 1, ["rank"] = -1, ["team"] = new JsonObject(), ["challenge_times"] = GetInt(Row("nobility", "1"), "max_challenge_times"), ["match_times"] = GetInt(Table("misc"), "max_match_times") },
                 ["twm"] = new JsonObject { ["team"] = new JsonObject() }, ["wml"] = new JsonObject(), ["mainline"] = new JsonObject { ["team"] = new JsonObject() },
                 ["explore"] = new JsonObject(), ["cave"] = new JsonObject(), ["chat"] = new JsonObject(), ["guide"] = new JsonObject(),
-                ["tasks"] = new JsonObject(), ["signin"] = new JsonObject(), ["friend"] = new JsonObject(), ["blood_battle"] = new JsonObject(),
+                ["tasks"] = new JsonObject(), ["signin"] = new JsonObject(), ["friend"] = new JsonObject(), ["blood_battle"] = new JsonObject { ["current_challenge_level"] = 1, ["reset_times"] = GetInt(Table("misc"), "blood_battle_max_reset_times") },
                 ["property_cd"] = new JsonObject(), ["lottery"] = new JsonObject { ["money"] = new JsonObject { ["free_times"] = GetInt(Table("misc"), "max_lottery_money_free_times"), ["free_lottery_time"] = "2000-01-01 00:00:00" }, ["diamond"] = new JsonObject { ["times"] = 0, ["free_lottery_time"] = "2000-01-01 00:00:00" } }, ["shop"] = new JsonObject(),
             };
             // One starting hero: the first open main-actor hero of the "object" table when the tables are given.

@@ -82,6 +82,9 @@ namespace GameServer
             AddDailyRoutes();
             AddSocialRoutes();
             AddMainlineRoutes();
+            AddPvpRoutes();
+            AddModeRoutes();
+            AddTestRoutes();
         }
 
         // The actor of the account that entered the world last (null before).
