@@ -65,7 +65,7 @@ public class ArenaBattleState : BattleState, ILoadLevelCallback
 		
 		List<GameObject> heros = new List<GameObject> ();
 
-		JsonTree teams = m_aPlayer.GetPropController ().GetSubJsonTree ("arena.team");
+		JsonTree teams = m_aPlayer.GetPropController ().GetSubJsonTree (name == "twm" ? "twm.team" : "arena.team");
 
 		//set create contexts
 		List<ReqContext> contexts = new List<ReqContext>();
@@ -101,6 +101,7 @@ public class ArenaBattleState : BattleState, ILoadLevelCallback
 		{
 			GameObject hero = reqCtx.xo;
 			heros.Add (hero);			
+			hero.GetEventController().SetEventListener("die", null, OnDie);
 			hero.GetBehaviorController().Idle();
 			hero.transform.position = hero_point.transform.position;
 			hero.transform.rotation = hero_point.transform.rotation;
@@ -132,7 +133,7 @@ public class ArenaBattleState : BattleState, ILoadLevelCallback
 		
 		List<GameObject> heros = new List<GameObject> ();
 		
-		JsonTree teams = m_bPlayer.GetPropController ().GetSubJsonTree ("arena.defense_team");
+		JsonTree teams = m_bPlayer.GetPropController ().GetSubJsonTree (name == "twm" ? "twm.defense_team" : "arena.defense_team");
 		
 		//set create contexts
 		List<ReqContext> contexts = new List<ReqContext>();
@@ -167,6 +168,7 @@ public class ArenaBattleState : BattleState, ILoadLevelCallback
 				hero.SetActive(false);
 			}
 			heros.Add (hero);			
+			hero.GetEventController().SetEventListener("die", null, OnDie);
 			hero.GetBehaviorController().Idle();
 			hero.transform.position = m_bPlayer.transform.position;
 			hero.transform.rotation = m_bPlayer.transform.rotation;

@@ -138,6 +138,9 @@ public class BloodBattleState : BattleState
             m_aPlayerFormation.SetMainHero(heros[0]);
         }
         FormationController.Lineup(m_aPlayer, true, heroSpawnPoint, heros);
+        // A hero's death is judged by OnDie (all heroes dead = fail).
+        foreach (GameObject hero in heros)
+            hero.GetEventController().SetEventListener("die", null, OnDie);
     }
 
     private IEnumerator InitBParty()

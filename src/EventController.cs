@@ -4,8 +4,9 @@ using UnityEngine;
 // Events by name on one object (and the global ones on GlobalManager / UIMgr). Listeners are
 // called in the order they were set. A listener is identified by its owner and its method (or,
 // without an owner, by the delegate's target and method): setting it again replaces its callback
-// instead of adding a second one. Listeners whose owner was destroyed are dropped. Listeners
-// added during a dispatch get the next event; those removed during a dispatch are not called.
+// instead of adding a second one. Listeners whose owner was destroyed are dropped, those whose
+// owner is inactive skipped. Listeners added during a dispatch get the next event; those removed
+// during a dispatch are not called.
 public class EventController : MonoBehaviour
 {
 	class Listener
@@ -86,6 +87,11 @@ public class EventController : MonoBehaviour
 			{
 				l.removed = true;
 				list.Remove(l);
+				continue;
+			}
+			// A hidden owner (a screen not shown) hears nothing until it is shown again.
+			if (l.hasOwner && !l.owner.gameObject.activeInHierarchy)
+			{
 				continue;
 			}
 			// One failing listener (e.g. a hidden screen's) must not stop the others.

@@ -374,7 +374,7 @@ public class ObjectBuilder : XSmartBehaviour
 		// Heroes take their prototype from the "hero" config by id.
 		if (heroProp.prototype == null)
 		{
-			 hero_prototype = ConfigManager.GetConfig("hero", id);
+			 hero_prototype = ConfigManager.GetConfig("object", id);
 			heroProp.prototype = hero_prototype;
 		}
 		

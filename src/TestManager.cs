@@ -147,7 +147,7 @@ public class TestManager : XSmartBehaviour
     [ContextMenu("google test")]
     void GooglePlayTest()
     {
-        string url = "http://192.168.1.30/paycb/google-play?orderId=GPA.0000-0000-0000-00000&callbackInfo=CALLBACK_INFO_PLACEHOLDER&originalJson={\"orderId\":\"GPA.0000-0000-0000-00000\",\"packageName\":\"com.example.game\",\"productId\":\"103\",\"purchaseTime\":1434004590223,\"purchaseState\":0,\"developerPayload\":\"c-45498993-1\",\"purchaseToken\":\"PURCHASE_TOKEN_PLACEHOLDER\"}&sign=SIGNATURE_PLACEHOLDER";
+        string url = ResourceManager.serverConfig.GetString("pay_cb_url") + "/google-play?orderId=GPA.0000-0000-0000-00000&callbackInfo=CALLBACK_INFO_PLACEHOLDER&originalJson={\"orderId\":\"GPA.0000-0000-0000-00000\",\"packageName\":\"com.example.game\",\"productId\":\"103\",\"purchaseTime\":1434004590223,\"purchaseState\":0,\"developerPayload\":\"c-45498993-1\",\"purchaseToken\":\"PURCHASE_TOKEN_PLACEHOLDER\"}&sign=SIGNATURE_PLACEHOLDER";
         GlobalManager.instance.http.Get(url, (url2, error, text) =>
         {
             Debug.Log(error);

@@ -36,6 +36,7 @@ public partial class WmlBattleState
 
 		List<GameObject> heros = new List<GameObject>();
 		yield return m_owner.StartCoroutine(ObjectBuilder.instance.WaitForCreateObjects(ctxs, AttachBuffsList, (lst) => { heros = lst.FindAll((go) => go != null); }));
+		heros.ForEach((go) => go.GetEventController().SetEventListener("die", null, OnDie));
 		player.GetFormationController().InitFormation(false, GameObject.Find(spawnPoint), heros);
 	}
 }

@@ -190,7 +190,7 @@ public class GGPay : MonoBehaviour {
 		string hash_param		= GG.instance.token+"|"+GG.instance.app_id+"|"+GG.instance.app_secret;
 		string hash_value 		= GG.GetMD5(hash_param);
 
-		string url  = "http://paymentapi.coinshop.example/GG_wallet/GG_WalletService.svc/GG_Wallet/GetCoinBalanceAPI";
+		string url  = Host("http://paymentapi.coinshop.example/GG_wallet/GG_WalletService.svc/GG_Wallet/GetCoinBalanceAPI");
 
 		JSONClass json = new JSONClass();
 		json["token"] 		= GG.instance.token;
@@ -376,7 +376,7 @@ public class GGPay : MonoBehaviour {
 			hash_param	= GG.instance.app_id + "|" + transaction_id + "|" + unixtimestamp +"|"+ GG.instance.app_secret;
 			hash_value 	= GG.GetMD5(hash_param);
 			
-			url = "http://203.0.113.10/platform/requestdlp.php?";
+			url = Host("http://203.0.113.10/platform/requestdlp.php?");
 			url +="app_id="			+ GG.instance.app_id;		 
 			url +="&transaction_id="+ transaction_id;		
 			url +="&unixtimestamp="	+ unixtimestamp;
@@ -435,7 +435,7 @@ public class GGPay : MonoBehaviour {
 	}
 
 	IEnumerator UpdateIP () {
-		WWW www = new WWW("http://203.0.113.10/platform/getip.php");
+		WWW www = new WWW(Host("http://203.0.113.10/platform/getip.php"));
 		yield return www;
 		if(www.error == null){
 			GG.instance.ip_address = www.text;
@@ -450,7 +450,7 @@ public class GGPay : MonoBehaviour {
 		WWWForm form = new WWWForm();
 		form.AddField("param",GG.GetHashParam(param));
 
-		WWW www = new WWW("http://203.0.113.10/platform/hash.php",form);
+		WWW www = new WWW(Host("http://203.0.113.10/platform/hash.php"),form);
 		yield return www;
 		if(www.error == null){
 			tmp_hash = www.text;
@@ -471,14 +471,17 @@ public class GGPay : MonoBehaviour {
 		return encoding.GetBytes(c.ToString());
 	}
 
+	// The hosts' base address is a setting (PlayerPrefs "ggpay_base_url"); unset, the URLs stay as written.
+	public static string Host (string url) { string b = PlayerPrefs.GetString("ggpay_base_url", ""); return b == "" ? url : b + url.Substring(url.IndexOf('/', 7)); }
+
 	//Static API Addresses
 	static class API {
-		public static string get_price_plan 			= "http://payment.coinshop.example/payment_gateway/sdkv2/getpriceplan.ashx?";
-		public static string deduct_coin 				= "http://payment.coinshop.example/payment_gateway/sdkv2/deductcoin/deductcoinapi.ashx?";
-		public static string get_deduct_coin_result 	= "http://payment.coinshop.example/payment_gateway/sdkv2/deductcoin/getdeductresultAPI.ashx?";
-		public static string request_dlp_transaction_id	= "http://payment.coinshop.example/payment_gateway/sdkv2/PaymentService/RequestDLPtransactionID.ashx?";
-		public static string request_dlp				= "http://payment.coinshop.example/payment_gateway/sdkv2/PaymentService/RequestDLP.aspx?";
-		public static string request_dlp_result			= "http://payment.coinshop.example/payment_gateway/sdkv2/PaymentService/RequestDLPResult.ashx?";
+		public static string get_price_plan 			= Host("http://payment.coinshop.example/payment_gateway/sdkv2/getpriceplan.ashx?");
+		public static string deduct_coin 				= Host("http://payment.coinshop.example/payment_gateway/sdkv2/deductcoin/deductcoinapi.ashx?");
+		public static string get_deduct_coin_result 	= Host("http://payment.coinshop.example/payment_gateway/sdkv2/deductcoin/getdeductresultAPI.ashx?");
+		public static string request_dlp_transaction_id	= Host("http://payment.coinshop.example/payment_gateway/sdkv2/PaymentService/RequestDLPtransactionID.ashx?");
+		public static string request_dlp				= Host("http://payment.coinshop.example/payment_gateway/sdkv2/PaymentService/RequestDLP.aspx?");
+		public static string request_dlp_result			= Host("http://payment.coinshop.example/payment_gateway/sdkv2/PaymentService/RequestDLPResult.ashx?");
 	}
 }
 }

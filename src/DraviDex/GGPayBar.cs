@@ -20,7 +20,7 @@ public class GGPayBar : MonoBehaviour {
 	}
 
 	public IEnumerator UpdateUserProfile () {
-		string url  = "http://api.coinshop.example/WCF_Platform_V2_PublicProfile/WCF_Platform_V2_PublicProfile.svc/get_PublicProfile_by_UID?";
+		string url  = GGPay.Host("http://api.coinshop.example/WCF_Platform_V2_PublicProfile/WCF_Platform_V2_PublicProfile.svc/get_PublicProfile_by_UID?");
 		url += "UID="+GG.instance.uid;
 		WWW get = new WWW(url);
 		yield return get;

@@ -51,17 +51,21 @@ public class GG : MonoBehaviour
         {
             if (s_instance == null)
             {
-                GameObject go = new GameObject("GG");
+                // The SDK's prefab (Resources "GG": this object with the GGPay screens) when there is one.
+                GameObject prefab = Resources.Load<GameObject>("GG");
+                GameObject go = prefab != null ? (GameObject)Instantiate(prefab) : new GameObject("GG");
                 DontDestroyOnLoad(go);
-                s_instance = go.AddComponent<GG>();
+                s_instance = go.GetComponent<GG>() ?? go.AddComponent<GG>();
             }
             return s_instance;
         }
     }
 
+    // The payment hosts are the billing stand-in on this machine: GGPay reads their base address from PlayerPrefs "ggpay_base_url".
     void Awake()
     {
         s_instance = this;
+        PlayerPrefs.SetString("ggpay_base_url", GGBilling.Start());
     }
 
     public void Init(string app_id, string app_secret, string option, ProductionState state)
@@ -70,6 +74,7 @@ public class GG : MonoBehaviour
         this.app_id = app_id;
         this.app_secret = app_secret;
         production_state = state;
+        lock (GGBilling.apps) GGBilling.apps[app_id] = app_secret;
     }
 
     public void SetLayer(string layerName)
@@ -192,6 +197,7 @@ public class GG : MonoBehaviour
         JSONClass profile = new JSONClass();
         profile["Data"] = data;
         user_profile = profile;
+        lock (GGBilling.apps) { GGBilling.tokens[token] = uid; GGBilling.names[uid] = userName; }
         if (didSuccessToken != null)
             didSuccessToken(token);
         if (didSuccessUserProfile != null)

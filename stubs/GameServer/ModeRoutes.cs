@@ -11,12 +11,14 @@ namespace GameServer
     {
         // The blood battle stage each account entered and has not left yet.
         readonly Dictionary<Account, string> m_inBlood = new Dictionary<Account, string>();
+        // The cave level ("cave_id.cave_level_id") each account entered and has not left yet.
+        readonly Dictionary<Account, string> m_inCave = new Dictionary<Account, string>();
 
         static double ModeF(JsonObject o, string path) => double.TryParse(Player.GetPath(o ?? new JsonObject(), path)?.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out double v) ? v : 0;
 
         void AddModeRoutes()
         {
-            // Marks the stages the actor's level has opened and gives the current stage its armies (the stage row's match) once.
+            // Marks the stages the actor's level has opened and gives the current stage its armies (the stage row's match) and boss once.
             Routes["blood_battle/checkAndMatchCurrentLevelArmy"] = c =>
             {
                 foreach (var kv in Player.Table("blood_battle") ?? new JsonObject())
@@ -24,7 +26,15 @@ namespace GameServer
                         c.Set("blood_battle.levels." + kv.Key + ".activate", true);
                 string cur = BloodCur(c);
                 if (Player.GetPath(c.Actor, "blood_battle.levels." + cur + ".match") == null)
-                    c.Set("blood_battle.levels." + cur + ".match", Player.Row("blood_battle", cur)?["match"]?.DeepClone() ?? new JsonObject());
+                {
+                    // Each army member's state carries a uid of its own, so the fight's army_state maps back to it.
+                    var match = Player.Row("blood_battle", cur)?["match"]?.DeepClone() as JsonObject ?? new JsonObject();
+                    foreach (var army in match)
+                        foreach (var k in new[] { "1", "2" })
+                            if (army.Value?["player" + k + "_state"] is JsonObject st && !Player.IsTrue(st["death"])) st["uid"] = army.Key + "_" + k;
+                    c.Set("blood_battle.levels." + cur + ".match", match);
+                }
+                if (Player.GetPath(c.Actor, "blood_battle.levels." + cur + ".boss_state") == null) c.Set("blood_battle.levels." + cur + ".boss_state", new JsonObject());
                 return null;
             };
             Routes["blood_battle/updateTeam"] = c =>
@@ -45,7 +55,7 @@ namespace GameServer
                 m_inBlood[c.Account] = cur;
                 return null;
             };
-            // Heroes missing from hero_state died; a living boss keeps its hp for the next try. A win passes the stage:
+            // Heroes missing from hero_state died; living army members (army_state by uid) and boss keep their hp for the next try. A win passes the stage:
             // money = blood_money_factor_1 x (1 + level / f2) x (1 + stage / f3), b_score from the stage row; a new best time
             // (while top_score_count < blood_battle_max_top_score_count) doubles both.
             Routes["blood_battle/leave"] = c =>
@@ -56,6 +66,16 @@ namespace GameServer
                 var alive = c.Req["hero_state"] as JsonObject ?? new JsonObject();
                 foreach (var kv in (Player.GetPath(c.Actor, "blood_battle.team") as JsonObject ?? new JsonObject()).ToList())
                     c.Set("blood_battle.hero_state." + kv.Key, alive[kv.Key]?.DeepClone() ?? new JsonObject { ["death"] = true });
+                var armyState = c.Req["army_state"] as JsonObject ?? new JsonObject();
+                foreach (var army in (Player.GetPath(c.Actor, lp + ".match") as JsonObject ?? new JsonObject()).ToList())
+                    foreach (var k in new[] { "1", "2" })
+                    {
+                        string uid = Player.GetStr(army.Value?["player" + k + "_state"] as JsonObject, "uid");
+                        if (uid == "") continue;
+                        var st = armyState[uid]?.DeepClone() as JsonObject ?? new JsonObject { ["death"] = true };
+                        st["uid"] = uid;
+                        c.Set(lp + ".match." + army.Key + ".player" + k + "_state", st);
+                    }
                 var boss = c.Req["boss_state"] as JsonObject;
                 c.Set(lp + ".boss_state", boss != null && boss.Count > 0 ? boss.DeepClone() : new JsonObject { ["death"] = true });
                 if (c.Str("result") != "success") return new JsonObject { ["rewards"] = new JsonObject() };
@@ -130,20 +150,151 @@ namespace GameServer
                 return new JsonObject { ["name"] = Player.GetStr(best, "name"), ["level"] = Player.GetInt(best, "level"),
                     ["use_time"] = ModeF(best, p + ".min_use_time").ToString("F2", CultureInfo.InvariantCulture), ["score"] = Player.GetInt(best, p + ".battle_score") };
             };
+
+            // Entering the world, the actor gets a team per cave and the cave levels and explore grades its level has opened.
+            var enterWorld = Routes["userMgr/enterWorld"];
+            Routes["userMgr/enterWorld"] = c =>
+            {
+                var a = Player.ByUserID(c.Str("userID"))?.Actor;
+                if (a != null) { CaveOpen(a); ExploreOpen(a); }
+                return enterWorld(c);
+            };
+            // An opened level of the cave, with the level's stamina and cave scrolls at hand.
+            Routes["cave/enter"] = c =>
+            {
+                string cave = c.Str("cave_id"), id = c.Str("cave_level_id");
+                var cfg = Player.Row("cave_levels", id);
+                if (cfg == null || Player.GetStr(cfg, "cave_id") != cave || !Player.IsTrue(Player.GetPath(c.Actor, "cave.caves." + cave + ".levels." + id + ".activate")))
+                    throw new RouteError("s_cave_level_not_activated");
+                var team = BloodTeamCheck(c, false);
+                if (c.Get("stamina") < Player.GetInt(cfg, "need_stamina")) throw new RouteError("s_stamina_not_enough");
+                if (ModeItemCount(c, Player.GetStr(Player.Row("caves", cave), "cave_scroll_id")) < Player.GetInt(cfg, "need_cave_scrolls")) throw new RouteError("s_cave_scrolls_not_enough");
+                c.Set("cave.team." + cave, team);
+                m_inCave[c.Account] = cave + "." + id;
+                return new JsonObject { ["drop_info"] = new JsonObject { ["common_drop_items"] = new JsonObject(), ["boss_drop_items"] = new JsonObject() } };
+            };
+            // A win costs the level's stamina and scrolls and gives its money, actor and hero exp and one of each cave drop item.
+            Routes["cave/leave"] = c =>
+            {
+                string cave = c.Str("cave_id"), id = c.Str("cave_level_id");
+                if (!m_inCave.TryGetValue(c.Account, out string entered) || entered != cave + "." + id) return new JsonObject { ["repeat_request"] = true };
+                m_inCave.Remove(c.Account);
+                if (c.Str("result") != "success") return new JsonObject { ["rewards"] = new JsonObject() };
+                var cfg = Player.Row("cave_levels", id);
+                var caveCfg = Player.Row("caves", cave);
+                c.Spend("stamina", Player.GetInt(cfg, "need_stamina"), "s_stamina_not_enough");
+                ModeTakeItem(c, Player.GetStr(caveCfg, "cave_scroll_id"), Player.GetInt(cfg, "need_cave_scrolls"), "s_cave_scrolls_not_enough");
+                c.Add("cave.caves." + cave + ".levels." + id + ".pass_count", 1);
+                int money = Player.GetInt(cfg, "money"), actorExp = Player.GetInt(cfg, "actor_exp");
+                c.Add("money", money);
+                c.Add("exp", actorExp);
+                var drops = new JsonObject();
+                foreach (var item in EcoStrs(caveCfg?["drop_item_ids"])) { Player.GiveItem(c, item, 1); drops[item] = 1; }
+                return new JsonObject { ["rewards"] = new JsonObject { ["star_level"] = Math.Max(1, 3 - c.Int("dead_count")), ["money"] = money, ["actor_exp"] = actorExp,
+                    ["drop_items"] = drops, ["level_up_heros"] = ModeHeroExp(c, Player.GetPath(c.Actor, "cave.team." + cave) as JsonObject, Player.GetInt(cfg, "hero_exp")) } };
+            };
+
+            // Each run of an opened grade costs its need_energy and finds medal, actor_exp and one of its drop_item_ids in turn;
+            // every box_event_every-th run of the grade is a treasure chest instead: box_item_id and twice the medals.
+            Routes["explore/doExplore"] = c =>
+            {
+                string grade = c.Str("grade_id");
+                var cfg = Player.Row("explore", grade);
+                if (cfg == null || !Player.IsTrue(Player.GetPath(c.Actor, "explore.grade." + grade + ".activate"))) throw new RouteError("s_error_param");
+                int times = Player.IsTrue(c.Req["multi"]) ? Player.GetInt(Player.Table("misc"), "multi_explore_times") : 1;
+                c.Spend("energy", Player.GetInt(cfg, "need_energy") * times, "s_not_enough_energy");
+                var rewards = new JsonObject();
+                for (int i = 0; i < times; i++)
+                {
+                    int n = c.Get("explore.grade." + grade + ".times") + 1;
+                    c.Set("explore.grade." + grade + ".times", n);
+                    bool box = n % Math.Max(1, Player.GetInt(cfg, "box_event_every")) == 0;
+                    var drops = EcoStrs(cfg["drop_item_ids"]);
+                    string item = box ? Player.GetStr(cfg, "box_item_id") : drops.Count == 0 ? null : drops[n % drops.Count];
+                    int medal = Player.GetInt(cfg, "medal") * (box ? 2 : 1), exp = Player.GetInt(cfg, "actor_exp");
+                    var items = new JsonObject();
+                    if (!string.IsNullOrEmpty(item)) { Player.GiveItem(c, item, 1); c.Add("explore.today_get_items." + item, 1); items[item] = 1; }
+                    c.Add("e_medal", medal);
+                    c.Add("explore.medal_weekly", medal);
+                    if (c.Get("e_medal") > c.Get("max_e_medal")) c.Set("max_e_medal", c.Get("e_medal"));
+                    c.Add("exp", exp);
+                    rewards[i.ToString()] = new JsonObject { ["event"] = box ? "2" : "1", ["medal"] = medal, ["actor_exp"] = exp, ["drop_items"] = items };
+                }
+                var actors = ExploreRanked();
+                int rank = actors.IndexOf(c.Actor) + 1, size = Player.Accounts.Count(a => a.Actor != null);
+                double highest = ModeF(c.Actor, "explore.highest_rank_percent"), current = (double)(size - rank) / size;
+                c.Set("explore.rank", rank);
+                c.Set("explore.rank_size", size);
+                if (current > highest) c.Set("explore.highest_rank_percent", current);
+                return new JsonObject { ["rewards"] = rewards, ["highest_rank_percent"] = highest, ["current_rank_percent"] = current, ["explore_rank_weekly_diamonds"] = 0 };
+            };
+            // This week's explorers by medals won.
+            Routes["explore/getRankList"] = c => new JsonObject { ["rank"] = new JsonArray(ExploreRanked().Select(a => (JsonNode)new JsonObject {
+                ["name"] = Player.GetStr(a, "name"), ["nobility"] = Player.GetInt(a, "arena.nobility", 1), ["medal_weekly"] = Player.GetInt(a, "explore.medal_weekly") }).ToArray()) };
         }
 
         string BloodCur(Ctx c) => Math.Max(1, c.Get("blood_battle.current_challenge_level")).ToString();
 
-        JsonObject BloodTeam(Ctx c)
+        JsonObject BloodTeam(Ctx c) => BloodTeamCheck(c, true);
+
+        // The request's team: at least one hero, all the actor's own (and, in the blood battle, not dead in this run).
+        JsonObject BloodTeamCheck(Ctx c, bool blood)
         {
             var team = c.Req["team"] as JsonObject ?? new JsonObject();
             if (team.Count == 0) throw new RouteError("s_no_enough_team_hero");
             foreach (var kv in team)
             {
                 Hero(c, kv.Key);
-                if (Player.IsTrue(Player.GetPath(c.Actor, "blood_battle.hero_state." + kv.Key + ".death"))) throw new RouteError("s_error_param");
+                if (blood && Player.IsTrue(Player.GetPath(c.Actor, "blood_battle.hero_state." + kv.Key + ".death"))) throw new RouteError("s_error_param");
             }
             return team;
+        }
+
+        void CaveOpen(JsonObject a)
+        {
+            foreach (var kv in Player.Table("caves") ?? new JsonObject())
+            {
+                if (Player.GetPath(a, "cave.team." + kv.Key) == null) Player.SetPath(a, "cave.team." + kv.Key, new JsonObject());
+                foreach (var id in EcoStrs(kv.Value?["level_ids"]))
+                    if (Player.GetInt(a, "level") >= Player.GetInt(Player.Row("cave_levels", id), "activate_level"))
+                        Player.SetPath(a, "cave.caves." + kv.Key + ".levels." + id + ".activate", true);
+            }
+        }
+
+        void ExploreOpen(JsonObject a)
+        {
+            foreach (var kv in Player.Table("explore") ?? new JsonObject())
+                if (Player.GetInt(a, "level") >= Player.GetInt(kv.Value as JsonObject, "activate_level")) Player.SetPath(a, "explore.grade." + kv.Key + ".activate", true);
+            if (Player.GetPath(a, "explore.rank") == null) Player.SetPath(a, "explore.rank", -1);
+        }
+
+        List<JsonObject> ExploreRanked() => Player.Accounts.Where(a => a.Actor != null && Player.GetInt(a.Actor, "explore.medal_weekly") > 0).Select(a => a.Actor)
+            .OrderByDescending(a => Player.GetInt(a, "explore.medal_weekly")).ToList();
+
+        int ModeItemCount(Ctx c, string id) => ((JsonObject)c.Actor["items"]).Select(kv => kv.Value as JsonObject).Where(o => Player.GetStr(o, "id") == id).Sum(o => Player.GetInt(o, "count"));
+
+        void ModeTakeItem(Ctx c, string id, int count, string error)
+        {
+            if (count <= 0) return;
+            if (ModeItemCount(c, id) < count) throw new RouteError(error);
+            var it = ((JsonObject)c.Actor["items"]).Select(kv => kv.Value as JsonObject).First(o => Player.GetStr(o, "id") == id);
+            int left = Player.GetInt(it, "count") - count;
+            c.Set("items." + Player.GetStr(it, "uid") + (left > 0 ? ".count" : ""), left > 0 ? left : null);
+        }
+
+        // Hero exp to every hero of the team, levelling up by hero_grow; returns {uid: true} for those that levelled up.
+        JsonObject ModeHeroExp(Ctx c, JsonObject team, int exp)
+        {
+            var levelUp = new JsonObject();
+            foreach (var kv in (team ?? new JsonObject()).ToList())
+            {
+                var h = Hero(c, kv.Key);
+                int level = Player.GetInt(h, "level"), e = Player.GetInt(h, "exp") + exp;
+                while (NeedExp(level) > 0 && e >= NeedExp(level)) { e -= NeedExp(level); level++; levelUp[kv.Key] = true; }
+                c.Set("hero." + kv.Key + ".level", level);
+                c.Set("hero." + kv.Key + ".exp", e);
+            }
+            return levelUp;
         }
 
         int BloodMoney(Ctx c, string stage)

@@ -64,13 +64,13 @@ namespace GameServer
             {
                 ["uid"] = NewUid(), ["id"] = "main_actor", ["name"] = name, ["level"] = 1, ["exp"] = 0,
                 ["money"] = 10000, ["diamond"] = 500, ["honor"] = 0, ["stamina"] = GetInt(grow, "max_stamina", 100), ["energy"] = 50,
-                ["skill_points"] = 10, ["wml_power"] = 0, ["vip_level"] = 0, ["mail_count"] = 0, ["is_tester"] = false,
+                ["skill_points"] = 10, ["max_skill_points"] = 10, ["wml_power"] = 0, ["vip_level"] = 0, ["mail_count"] = 0, ["is_tester"] = false,
                 ["nation_id"] = nationId, ["mainland_id"] = mainlandId, ["create_time"] = Now(),
                 ["hero"] = new JsonObject(), ["items"] = new JsonObject(),
-                ["vip"] = new JsonObject { ["package"] = new JsonObject() }, ["recharge_diamond"] = 0, ["arena"] = new JsonObject { ["nobility"] = 1, ["rank"] = -1, ["team"] = new JsonObject(), ["challenge_times"] = GetInt(Row("nobility", "1"), "max_challenge_times"), ["match_times"] = GetInt(Table("misc"), "max_match_times") },
+                ["vip"] = new JsonObject { ["package"] = new JsonObject() }, ["recharge_diamond"] = 0, ["arena"] = new JsonObject { ["nobility"] = 1, ["rank"] = -1, ["team"] = new JsonObject(), ["challenge_times"] = GetInt(Row("nobility", "1"), "max_challenge_times"), ["match_times"] = GetInt(Table("misc"), "max_match_times"), ["stars"] = 0, ["stars_weekly"] = 0, ["consec_wins"] = 0, ["hero_cd"] = new JsonObject() },
                 ["twm"] = new JsonObject { ["team"] = new JsonObject() }, ["wml"] = new JsonObject(), ["mainline"] = new JsonObject { ["team"] = new JsonObject() },
                 ["explore"] = new JsonObject(), ["cave"] = new JsonObject(), ["chat"] = new JsonObject(), ["guide"] = new JsonObject(),
-                ["tasks"] = new JsonObject(), ["signin"] = new JsonObject(), ["friend"] = new JsonObject(), ["blood_battle"] = new JsonObject { ["current_challenge_level"] = 1, ["reset_times"] = GetInt(Table("misc"), "blood_battle_max_reset_times") },
+                ["tasks"] = new JsonObject(), ["signin"] = new JsonObject(), ["friend"] = new JsonObject(), ["blood_battle"] = new JsonObject { ["current_challenge_level"] = 1, ["team"] = new JsonObject(), ["hero_state"] = new JsonObject(), ["hired_friends"] = new JsonObject(), ["reset_times"] = GetInt(Table("misc"), "blood_battle_max_reset_times") },
                 ["property_cd"] = new JsonObject(), ["lottery"] = new JsonObject { ["money"] = new JsonObject { ["free_times"] = GetInt(Table("misc"), "max_lottery_money_free_times"), ["free_lottery_time"] = "2000-01-01 00:00:00" }, ["diamond"] = new JsonObject { ["times"] = 0, ["free_lottery_time"] = "2000-01-01 00:00:00" } }, ["shop"] = new JsonObject(),
             };
             // One starting hero: the first open main-actor hero of the "object" table when the tables are given.

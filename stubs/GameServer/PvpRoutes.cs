@@ -99,7 +99,235 @@ namespace GameServer
             Routes["arena/getWorldReports"] = c => new JsonObject { ["reports"] = new JsonArray(m_arenaWorldReports.Select(r => r.DeepClone()).ToArray()) };
             // The nth purchase (up to vip[vip_level].buy_arena_times a day) costs buy_resource[n].buy_arena_times diamonds.
             Routes["vip/buyArenaChallengeTimes"] = c => { PvpBuy(c, "arena", "challenge_times"); return null; };
+            AddWmlRoutes();
+            AddTwmRoutes();
         }
+
+        // ---- twm: the tower war score (tw) is assessed from the heroes' combat power; the rank is among all players by tw ----
+
+        void AddTwmRoutes()
+        {
+            Routes["twm/queryTwRange"] = c => new JsonObject { ["min_tw"] = CombatPower(c.Actor) * 9 / 10, ["max_tw"] = CombatPower(c.Actor) * 11 / 10 };
+            // Every place climbed above the unranked end pays twm_rank_diamond diamonds.
+            Routes["twm/assessTw"] = c =>
+            {
+                if (c.Get("twm.tw") > 0) throw new RouteError("s_twm_had_assessed");
+                var all = Player.Accounts.Where(a => a.Actor != null && a.Actor != c.Actor).Select(a => a.Actor).ToList();
+                int tw = CombatPower(c.Actor), oldRank = all.Count, rank = all.Count(a => Player.GetInt(a, "twm.tw") > tw);
+                int diamonds = (oldRank - rank) * Misc("twm_rank_diamond");
+                c.Set("twm.tw", tw);
+                c.Set("twm.max_tw", tw);
+                c.Set("twm.rank", rank);
+                c.Set("twm.best_rank", rank);
+                c.Set("twm.challenge_times", Misc("twm_max_challenge_times"));
+                c.Add("diamond", diamonds);
+                return new JsonObject { ["best_rank"] = rank, ["rank"] = rank, ["old_rank"] = oldRank, ["twm_rank_diamonds"] = diamonds };
+            };
+            Routes["twm/syncData"] = c => null;
+            Routes["twm/updateAttackTeam"] = c => { TwmTeam(c, "twm.team"); return null; };
+            Routes["twm/updateDefenseTeam"] = c => { TwmTeam(c, "twm.defense_team"); return null; };
+            // The three players with the next higher scores (or the highest ones).
+            Routes["twm/matchOpponents"] = c =>
+            {
+                var opps = new JsonObject();
+                int tw = c.Get("twm.tw");
+                foreach (var a in Others().Select(x => x.Actor).OrderBy(a => Player.GetInt(a, "twm.tw") > tw ? 0 : 1).ThenBy(a => Math.Abs(Player.GetInt(a, "twm.tw") - tw)).Take(3))
+                {
+                    var t = PvpActor(a, "twm.team");
+                    Player.SetPath(t, "arena.nobility", Player.GetInt(a, "arena.nobility", 1));
+                    Player.SetPath(t, "twm.tw", Player.GetInt(a, "twm.tw"));
+                    Player.SetPath(t, "twm.rank", TwmRank(Player.GetInt(a, "twm.tw"), a));
+                    opps[Uid(a)] = t;
+                }
+                c.Set("twm.match", new JsonObject { ["opponents"] = opps });
+                return null;
+            };
+            Routes["twm/startCombat"] = c =>
+            {
+                if (Player.GetPath(c.Actor, "twm.match.opponents." + c.Str("opponent_uid")) == null) throw new RouteError("s_error_unknown_opponent");
+                if (c.Get("twm.challenge_times") <= 0) throw new RouteError("s_arena_no_challenge_times");
+                if (DateTime.TryParse(Player.GetStr(c.Actor, "twm.challenge_cd"), out DateTime cd) && cd > DateTime.Now) throw new RouteError("s_in_cd");
+                m_pvpFight["twm" + Uid(c.Actor)] = c.Str("opponent_uid");
+                return null;
+            };
+            // A win takes a tenth of the opponent's score; a loss starts the challenge cooldown (twm_challenge_cd seconds).
+            Routes["twm/endCombat"] = c =>
+            {
+                string me = Uid(c.Actor), opp = c.Str("opponent_uid");
+                bool win = c.Str("result") == "success";
+                if (!m_pvpFight.TryGetValue("twm" + me, out string started) || started != opp || win && (c.Req["seq"] as JsonArray)?.Count is null or 0)
+                    return new JsonObject { ["repeat_request"] = true };
+                m_pvpFight.Remove("twm" + me);
+                var o = Player.GetPath(c.Actor, "twm.match.opponents." + opp) as JsonObject;
+                c.Add("twm.challenge_times", -1);
+                int oldTw = c.Get("twm.tw"), oldRank = c.Get("twm.rank"), best = c.Get("twm.best_rank"), diamonds = 0;
+                if (win)
+                {
+                    c.Add("twm.tw", Math.Max(1, Player.GetInt(o, "twm.tw") / 10));
+                    c.Set("twm.max_tw", Math.Max(c.Get("twm.max_tw"), c.Get("twm.tw")));
+                    c.Set("twm.rank", TwmRank(c.Get("twm.tw"), c.Actor));
+                    if (c.Get("twm.rank") < best)
+                    {
+                        diamonds = (best - c.Get("twm.rank")) * Misc("twm_rank_diamond");
+                        c.Add("diamond", diamonds);
+                        c.Set("twm.best_rank", c.Get("twm.rank"));
+                    }
+                }
+                else c.Set("twm.challenge_cd", DateTime.Now.AddSeconds(Misc("twm_challenge_cd")).ToString("yyyy-MM-dd HH:mm:ss"));
+                return new JsonObject { ["result"] = win ? "success" : "fail", ["old_tw"] = oldTw, ["tw"] = c.Get("twm.tw"), ["old_rank"] = oldRank, ["rank"] = c.Get("twm.rank"),
+                    ["old_bonus_add_p"] = 0, ["bonus_add_p"] = 0, ["twm_rank_diamonds"] = diamonds, ["best_rank"] = c.Get("twm.best_rank") };
+            };
+            Routes["twm/clearChallengeCD"] = c =>
+            {
+                c.Spend("diamond", Player.GetInt(Player.Table("formula"), "twm_reset_challenge_cd_cost"), "s_error_no_enough_diamond");
+                c.Set("twm.challenge_cd", Player.Now());
+                return null;
+            };
+            Routes["vip/buyTwmChallengeTimes"] = c => { PvpBuy(c, "twm", "challenge_times"); return null; };
+        }
+
+        void TwmTeam(Ctx c, string path)
+        {
+            var team = c.Req["team"] as JsonObject ?? new JsonObject();
+            foreach (var kv in team) Hero(c, kv.Key);
+            c.Set(path, team);
+        }
+
+        // 0-based place of a score among all other players.
+        int TwmRank(int tw, JsonObject self) => Player.Accounts.Count(a => a.Actor != null && a.Actor != self && Player.GetInt(a.Actor, "twm.tw") > tw);
+
+        // ---- wml: a signed contract hunts three targets (other players with their shards); beating every team of a target takes its shards ----
+
+        void AddWmlRoutes()
+        {
+            // Shards cost yijie_fragments.price gold each, at most nation_grow.wml_fragment_count; the contract starts with full hunting power.
+            Routes["wml/signContract"] = c =>
+            {
+                if (Player.IsTrue(Player.GetPath(c.Actor, "wml.is_sign"))) return null;
+                var frags = c.Req["fragments"] as JsonObject ?? new JsonObject();
+                var team = c.Req["defense_team"] as JsonObject ?? new JsonObject();
+                int count = frags.Sum(kv => (int)kv.Value), max = Player.GetInt(Player.Row("nation_grow", "1"), "wml_fragment_count");
+                if (count < Math.Max(1, Misc("wml_least_buy_fragments_count")) || count > max) throw new RouteError("s_error_only_can_buy_n_fragment");
+                if (team.Count == 0) throw new RouteError("s_error_select_wml_defense_team");
+                foreach (var kv in team) Hero(c, kv.Key);
+                foreach (var kv in frags)
+                {
+                    var cfg = Player.Row("yijie_fragments", kv.Key) ?? throw new RouteError("s_error_unknown_item");
+                    if (Player.GetInt(cfg, "activate_level") > c.Get("level")) throw new RouteError("s_error_fragment_activate_n_level");
+                    c.Spend("money", Player.GetInt(cfg, "price") * (int)kv.Value, "s_error_no_enough_money");
+                }
+                c.Set("wml.is_sign", true);
+                c.Set("wml.mode", c.Str("mode"));
+                c.Set("wml.fragments", frags);
+                c.Set("wml.defense_team", team);
+                c.Set("wml.team", team);
+                c.Set("wml.wm_tw", 0);
+                c.Set("wml.lottery_times", 0);
+                c.Set("wml.wm_tw_rank", -1);
+                c.Set("wml.yj_fragment_rank", -1);
+                c.Set("wml_power", Misc("max_wml_power"));
+                WmlTargets(c);
+                return null;
+            };
+            Routes["wml/syncData"] = c => { if (Player.IsTrue(Player.GetPath(c.Actor, "wml.is_sign"))) WmlTargets(c); return null; };
+            Routes["wml/updateDefenseTeam"] = c =>
+            {
+                var team = c.Req["team"] as JsonObject ?? new JsonObject();
+                foreach (var kv in team) Hero(c, kv.Key);
+                c.Set("wml.defense_team", team);
+                return null;
+            };
+            // A fight costs wml_power_cost hunting power.
+            Routes["wml/combatBegin"] = c =>
+            {
+                if (!Player.IsTrue(Player.GetPath(c.Actor, "wml.is_sign"))) throw new RouteError("s_error_sign_contract_first");
+                string id = c.Str("target_id");
+                var target = Player.GetPath(c.Actor, "wml.targets." + id) as JsonObject ?? throw new RouteError("s_error_unknown_wml_target");
+                if (WmlTeamOf(target, c.Str("target_actor_uid")) == null) throw new RouteError("s_error_unknown_wml_target");
+                c.Spend("wml_power", Misc("wml_power_cost"), "s_wml_power_not_enough");
+                var team = c.Req["team"] as JsonObject ?? new JsonObject();
+                foreach (var kv in team) Hero(c, kv.Key);
+                c.Set("wml.team", team);
+                c.Set("wml.targets_info." + id + ".state", "in_attack");
+                m_pvpFight["wml" + Uid(c.Actor)] = id + "/" + c.Str("target_actor_uid");
+                return null;
+            };
+            // A win beats that team; when the target and all its leagues are beaten the hunt passes: its shards, a draw and its hunt score are taken.
+            Routes["wml/combatOver"] = c =>
+            {
+                string me = Uid(c.Actor), id = c.Str("target_id"), uid = c.Str("target_actor_uid");
+                if (!m_pvpFight.TryGetValue("wml" + me, out string started) || started != id + "/" + uid) return new JsonObject { ["repeat_request"] = true };
+                m_pvpFight.Remove("wml" + me);
+                string path = "wml.targets." + id;
+                var target = (JsonObject)Player.GetPath(c.Actor, path);
+                if (c.Str("result") != "success")
+                {
+                    c.Set("wml.hero_state", c.Req["hero_state"] as JsonObject ?? new JsonObject());
+                    return new JsonObject();
+                }
+                c.Set(Player.GetStr(target, "uid") == uid ? path + ".defeat" : path + ".wml.leagues." + uid + ".defeat", true);
+                c.Set("wml.hero_state", new JsonObject());
+                target = (JsonObject)Player.GetPath(c.Actor, path);
+                bool pass = Player.IsTrue(target["defeat"]) && ((target["wml"]?["leagues"] as JsonObject) ?? new JsonObject()).All(kv => Player.IsTrue(kv.Value?["defeat"]));
+                double oldTw = Player.GetInt(c.Actor, "wml.wm_tw");
+                int oldTwRank = c.Get("wml.wm_tw_rank"), oldFragRank = c.Get("wml.yj_fragment_rank");
+                int addTw = Player.GetInt(target, "level");
+                var got = new JsonObject();
+                if (pass)
+                {
+                    foreach (var kv in (target["wml"]?["fragments"] as JsonObject) ?? new JsonObject())
+                    {
+                        got[kv.Key] = (int)kv.Value;
+                        c.Add("wml.fragments." + kv.Key, (int)kv.Value);
+                    }
+                    c.Add("wml.lottery_times", 1);
+                    c.Set("wml.targets_info." + id + ".state", "in_cd");
+                    c.Set("wml.targets_info." + id + ".next_match_time", DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss"));
+                }
+                c.Add("wml.wm_tw", addTw);
+                // Ranks (0 = first) among all players by hunt score and by shards.
+                var all = Player.Accounts.Where(a => a.Actor != null).Select(a => a.Actor).ToList();
+                int Shards(JsonObject a) => ((Player.GetPath(a, "wml.fragments") as JsonObject) ?? new JsonObject()).Sum(kv => (int)kv.Value);
+                c.Set("wml.wm_tw_rank", all.Count(a => Player.GetInt(a, "wml.wm_tw") > c.Get("wml.wm_tw")));
+                c.Set("wml.yj_fragment_rank", all.Count(a => Shards(a) > Shards(c.Actor)));
+                return new JsonObject { ["pass"] = pass, ["add_nation_power"] = 0, ["old_yj_fragment_rank"] = oldFragRank, ["old_wm_tw_rank"] = oldTwRank,
+                    ["old_wm_tw"] = oldTw, ["add_lottery_times"] = pass ? 1 : 0, ["add_wm_tw"] = addTw, ["drop_fragments"] = new JsonObject(), ["add_fragments"] = got };
+            };
+            Routes["wmlLotteryMgr/getLotteryBoxs"] = c => new JsonObject();
+        }
+
+        // Three targets: the other players nearest in level, each with its heroes, its shards and a defense team; open for an hour.
+        void WmlTargets(Ctx c)
+        {
+            if (Player.GetPath(c.Actor, "wml.targets") is JsonObject t && t.Count > 0) return;
+            var targets = new JsonObject();
+            var info = new JsonObject();
+            int n = 0;
+            var ids = Player.Table("yijie_fragments")?.Select(kv => kv.Key).ToList() ?? new List<string>();
+            foreach (var a in Opponents(c))
+            {
+                string id = (++n).ToString();
+                if (Player.GetPath(a, "wml.fragments") == null && ids.Count > 0) Player.SetPath(a, "wml.fragments", new JsonObject { [ids[0]] = 1 + n % 2 });
+                var tree = PvpActor(a, "wml.team");
+                tree["target_id"] = id;
+                tree["nation_id"] = Player.GetStr(a, "nation_id");
+                tree["level_l"] = Math.Max(1, Player.GetInt(a, "level") - 2);
+                tree["level_r"] = Player.GetInt(a, "level") + 2;
+                Player.SetPath(tree, "arena.nobility", Player.GetInt(a, "arena.nobility", 1));
+                Player.SetPath(tree, "wml.fragments", Player.GetPath(a, "wml.fragments").DeepClone());
+                Player.SetPath(tree, "wml.leagues", new JsonObject());
+                Player.SetPath(tree, "wml.wm_tw", Player.GetInt(a, "wml.wm_tw"));
+                Player.SetPath(tree, "wml.defense_team_cp_l", 0.9);
+                Player.SetPath(tree, "wml.defense_team_cp_r", 1.1);
+                targets[id] = tree;
+                info[id] = new JsonObject { ["state"] = "normal", ["time_out"] = DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss"), ["next_match_time"] = Player.Now() };
+            }
+            c.Set("wml.targets", targets);
+            c.Set("wml.targets_info", info);
+        }
+
+        static JsonObject WmlTeamOf(JsonObject target, string uid) =>
+            Player.GetStr(target, "uid") == uid ? target : Player.GetPath(target, "wml.leagues." + uid) as JsonObject;
 
         void PvpBuy(Ctx c, string mode, string prop)
         {

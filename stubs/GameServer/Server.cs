@@ -194,7 +194,8 @@ namespace GameServer
             string text = null;
             if (name == "ping") text = "pong";
             else if (p.Length == 3 && name == p[1] + "_update.json") text = UpdateIndex().ToJsonString();
-            else if (p.Length == 3 && name.StartsWith("notice_") && name.EndsWith(".txt"))
+            // No notice to give (no text, status ok, no newer version) = no notice file (404).
+            else if (p.Length == 3 && name.StartsWith("notice_") && name.EndsWith(".txt") && (NoticeTitle + NoticeContent != "" || NoticeStatus != "ok" || NoticeVersion != null))
                 text = new JsonObject { ["status"] = NoticeStatus, ["version"] = NoticeVersion ?? p[1], ["force_update"] = false, ["url"] = "" }.ToJsonString()
                     + "\n" + NoticeTitle + "\n" + NoticeContent;
             else if (name == "server.json") text = new JsonObject { ["server_url"] = self, ["down_url"] = self }.ToJsonString();

@@ -40,7 +40,7 @@ namespace UnityEngine
 
         public static void Step()
         {
-            WWW.WaitForAny(FrameTime);
+            WWW.WaitForAny(10f);
             Time.Advance(1.0 / 30.0);
             RunStarts();
             s_fixedAccum += Time.deltaTime;

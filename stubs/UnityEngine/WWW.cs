@@ -70,13 +70,14 @@ namespace UnityEngine
             catch (Exception e) { m_error = e is TaskCanceledException ? "Request timeout" : (e.InnerException ?? e).Message; }
         }
 
-        // Called by Engine.Step before a frame: waits up to maxSeconds of real time for a pending answer, then publishes finished ones.
+        // Called by Engine.Step before a frame: waits up to maxSeconds of real time for the pending answers, then publishes finished ones
+        // (so an answer arrives at the same simulated time however slow the machine is).
         internal static void WaitForAny(float maxSeconds)
         {
             WWW[] pending;
             lock (s_pending) pending = s_pending.ToArray();
             if (pending.Length == 0) return;
-            if (!pending.Any(w => w.m_task.IsCompleted)) Task.WaitAny(pending.Select(w => w.m_task).ToArray(), (int)(maxSeconds * 1000));
+            Task.WaitAll(pending.Select(w => w.m_task).ToArray(), (int)(maxSeconds * 1000));
             foreach (var w in pending)
                 if (w.m_task.IsCompleted) { w.m_done = true; lock (s_pending) s_pending.Remove(w); }
         }

@@ -32,7 +32,7 @@ public class InProcessGame : IDisposable
         }
         var sj = Path.Combine(Resources, "server.json");
         File.WriteAllText(sj, File.ReadAllText(sj).Replace("127.0.0.1:18080", "127.0.0.1:" + port));
-        Server = new GameServer.Server(GameRun.Res) { Log = s => { } };
+        Server = new GameServer.Server(GameRun.Res) { Log = s => { }, NoticeTitle = "News" };
         Server.Start(port);
         Engine.LogToConsole = false;
         HostShell.Setup(Resources, Path.Combine(Dir, "data"));

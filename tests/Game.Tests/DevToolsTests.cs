@@ -1,19 +1,19 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using DraviDex;
 using GameServer;
+using UnityEngine;
 using Xunit;
 
-// Developer tools and sample scripts: the test panel and its server commands, the combat test state, the GGPay kit samples, the tween samples.
+// Developer tools (issue 17): the test panel, its server commands and test combat, the total test into the combat test state.
 public class DevToolsTests
 {
-    static readonly string[] Login = { "wait 5", "click /Desktop/NoticeUI/UI/ok", "wait 2", "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2",
-        "input /Desktop/LoginUI/UI/username player", "input /Desktop/LoginUI/UI/password 123456", "click /Desktop/LoginUI/UI/Login", "wait 5" };
-
-    static readonly string[] ToTestUI = { "click /Desktop/MainUI/UI/portrait_area", "wait 1", "click /Desktop/ActorDetailUI/UI/category/setting", "wait 1",
+    static readonly string[] ToTestUI = { "wait 5", "click /Desktop/NoticeUI/UI/ok", "wait 2", "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2",
+        "input /Desktop/LoginUI/UI/username player", "input /Desktop/LoginUI/UI/password 123456", "click /Desktop/LoginUI/UI/Login", "wait 5",
+        "click /Desktop/MainUI/UI/portrait_area", "wait 1", "click /Desktop/ActorDetailUI/UI/category/setting", "wait 1",
         "click /Desktop/ActorDetailUI/UI/setting_area/test", "wait 1" };
 
+    // A tester whose arena team is its first hero.
     static JsonObject Tester(GameRun run)
     {
         var a = run.Server.Player.AddAccount("player", "123456", "sy", true).Actor;
@@ -23,15 +23,131 @@ public class DevToolsTests
     }
 
     [Fact]
-    public void Debug()
+    public void TestPanelCommandsChangeThePlayersStateOnTheServer()
     {
-        var script = Environment.GetEnvironmentVariable("DEVTOOLS_SCRIPT");
-        if (script == null) return;
         using (var run = new GameRun())
         {
             Tester(run);
-            string o = run.Play(Login.Concat(File.ReadAllLines(script)).ToArray());
-            File.WriteAllText("/tmp/devtools-out/out.txt", o + "\n----ERR\n" + run.Errors + "\n----STATE\n" + run.Server.State?.ToJsonString());
+            string o = run.Play(ToTestUI.Concat(new[] { "screen", "click /Desktop/TestUI/UI/get_all_heros", "wait 1", "input /Desktop/TestUI/UI/level 5",
+                "click /Desktop/TestUI/UI/hero_full_level", "wait 1", "input /Desktop/TestUI/UI/item_id 6001", "input /Desktop/TestUI/UI/item_count 3",
+                "click /Desktop/TestUI/UI/add_item", "wait 1", "click /Desktop/TestUI/UI/activateMainline", "wait 1",
+                "click /Desktop/TestUI/UI/rebind_actor", "wait 0.2", "screen" }).ToArray());
+            Assert.Contains("/Desktop/TestUI/UI/get_all_heros: [button]", o);
+            var heros = ((JsonObject)run.Server.State["hero"]).Select(kv => (JsonObject)kv.Value).ToList();
+            Assert.Equal(new[] { "10001", "10002" }, heros.Select(h => Player.GetStr(h, "id")).OrderBy(s => s));
+            Assert.All(heros, h => Assert.Equal(5, Player.GetInt(h, "level")));
+            Assert.Equal(3, Player.ItemCount(run.Server.State, "6001"));
+            Assert.True(Player.IsTrue(Player.GetPath(run.Server.State, "mainline.areas.1.dungeons.1.levels.1001.pass")));
+            // An empty actor name is stopped before any request: the message shows and the player keeps its actor.
+            var screens = o.Split("/Desktop/TestUI/UI/ok/Label: ok");
+            Assert.DoesNotContain("actor name is empty", screens[0]);
+            Assert.Contains("actor name is empty", screens[1]);
+            Assert.Equal("player", Player.GetStr(run.Server.State, "name"));
         }
+    }
+
+    [Fact]
+    public void TestCombatWithAFormationFightsTheCloneAndReopensThePanel()
+    {
+        using (var run = new GameRun())
+        {
+            Tester(run);
+            string o = run.Play(ToTestUI.Concat(new[] { "input /Desktop/TestUI/UI/id 10", "click /Desktop/TestUI/UI/play_with", "wait 5", "screen", "wait 25", "screen" }).ToArray());
+            var screens = o.Split("/Desktop/CombatUI/UI/arena_info/b_player/actor_name: player_clone");
+            Assert.Equal(2, screens.Length);
+            Assert.Contains("/Desktop/TestUI/UI/ok: [button]", screens[1]);
+            Assert.Contains("/Desktop/MainUI/", screens[1]);
+        }
+    }
+
+    [Fact]
+    public void TotalTestRunsTheControllersTestsIntoTheCombatTestState()
+    {
+        using (var run = new GameRun())
+        {
+            Tester(run);
+            string o = run.Play(ToTestUI.Concat(new[] { "click /Desktop/TestUI/UI/total_test", "wait 1", "screen", "wait 3", "screen" }).ToArray());
+            int begin = o.LastIndexOf("/Desktop/AutoHiddenMessageUI/UI/Label: begin test");
+            Assert.True(begin > 0, o);
+            // The grid test's battle (state combat_test) against the clone of the main actor, then the formation test's.
+            Assert.Contains("/Desktop/CombatUI/UI/arena_info/b_player/actor_name: player_clone", o.Substring(begin));
+            Assert.DoesNotContain("GridTestController", run.Errors);
+            Assert.DoesNotContain("CombatTestBattleState", run.Errors);
+        }
+    }
+}
+
+// The GG pay kit samples and the tween samples, tapped in the shared in-process game (their objects are not under /Desktop).
+[Collection("InProcessGame")]
+public class DevToolsSampleTests
+{
+    static void Tap(string path)
+    {
+        GameObject.Find(path).SendMessage("OnMouseDown");
+        Engine.Run(1);
+    }
+
+    [Fact]
+    public void GGPaySampleListsThePricePlanAndEndsUnpaid()
+    {
+        new GameObject("GoodGameExample").AddComponent<GoodGameExample>();
+        Engine.Run(1);
+        new GameObject("GoodGameExample2").AddComponent<GoodGameExample2>();
+        Engine.Run(1);
+        Assert.StartsWith("http://127.0.0.1:", PlayerPrefs.GetString("ggpay_base_url"));
+        Assert.True(GameObject.Find("/GG(Clone)/GGPay/slider/page0").activeSelf);
+        // Signed in at the GG portal that the first sample opened.
+        GG.instance.StartCoroutine(GG.instance.AuthenSSO("tester", "secret"));
+        Tap("/GG(Clone)/GGPay/slider/page0/coin");
+        var items = Object.FindObjectsOfType<GGPayItem>();
+        Assert.Equal(new[] { "10", "50", "100" }, items.Select(i => i.amount_t.text).OrderBy(int.Parse));
+        Tap("/GG(Clone)/GGPay/slider/page1/list/" + items.First(i => i.amount == "10").name);
+        Assert.Contains("10  Coin?", GameObject.Find("/GG(Clone)/GGPay/popup/description").GetComponent<TextMesh>().text);
+        Tap("/GG(Clone)/GGPay/popup/two/yes");
+        Assert.True(GameObject.Find("/GG(Clone)/GGPay/popup/description").GetComponent<TextMesh>().text.Contains("Insufficient coin balance"), GameObject.Find("/GG(Clone)/GGPay/popup/description").GetComponent<TextMesh>().text);
+        Assert.Empty(GGBilling.deducted);
+        Assert.Equal(0, GGPay.coin_balance);
+    }
+
+    [Fact]
+    public void SampleScriptsDoWhatTheirCodeSays()
+    {
+        var basics = (GameObject)Object.Instantiate(Resources.Load("Samples/Basics"));
+        var seq = (GameObject)Object.Instantiate(Resources.Load("Samples/Sequences"));
+        int balls = Object.FindObjectsOfType<Transform>().Count(t => t.name == "Ball(Clone)");
+        Engine.Run(0.5f);
+        Vector3 a = basics.transform.Find("CubeA").position, b = basics.transform.Find("CubeB").position;
+        Assert.True(a.x < -3f && a.y > 0f && b.x < 3f && b.y > 0f, a + " " + b);
+        Assert.Equal(10, balls);
+        Engine.Run(16);
+        Assert.Equal(0, Object.FindObjectsOfType<Transform>().Count(t => t.name == "Ball(Clone)"));
+        Object.Destroy(basics);
+        Object.Destroy(seq);
+        // XieShenBodyLightFx draws its lightning from each hand to the ball; the web view cube tells the demo when it hits the target.
+        var xs = (GameObject)Object.Instantiate(Resources.Load("Samples/XieShenBodyLightFx"));
+        var demo = (GameObject)Object.Instantiate(Resources.Load("Samples/UniWebViewCube"));
+        Engine.Run(1);
+        xs.transform.Find("WuQi").position = new Vector3(0, 3, 2);
+        Engine.Step();
+        var line = xs.transform.Find("xieshen_body_shandian_left/line").GetComponent<LineRenderer>();
+        Assert.Equal(new Vector3(-1, 1, 0), line.GetPosition(0));
+        Assert.Equal(new Vector3(0, 3, 2), line.GetPosition(1));
+        demo.transform.Find("Cube").SendMessage("OnCollisionEnter", new Collision(demo.transform.Find("Target").GetComponent<Collider>(), Vector3.down));
+        Assert.StartsWith("First hit after 1.0", demo.GetComponent<UniWebDemo>().lastAlert);
+        Object.Destroy(xs);
+        Object.Destroy(demo);
+        Engine.Step();
+    }
+
+    [Fact]
+    public void PlaygroundOpensThroughShowUIAndPlaysItsWidgets()
+    {
+        UIMgr.instance.ShowUI("PlaygroundUI");
+        Engine.Run(0.5f);
+        GameObject.Find("/Desktop/PlaygroundUI/UI/play").SendMessage("OnClick");
+        Engine.Run(3);
+        Assert.Equal("1254", GameObject.Find("/Desktop/PlaygroundUI/UI/counter").GetComponent<UILabel>().text);
+        UIMgr.instance.CloseUI("PlaygroundUI");
+        Engine.Step();
     }
 }

@@ -53,6 +53,30 @@ public class EconomyTests
     }
 
     [Fact]
+    public void ArenaAndBloodBattleMallsTakeTheirOwnCurrencies()
+    {
+        using (var run = NewRun(out var a))
+        {
+            a["level"] = 10;
+            a["honor"] = 300;
+            a["b_score"] = 150;
+            string o = Play(run, "click /zhucheng_logic/arena", "wait 4", "click /Desktop/ArenaEntryUI/UI/arena/join", "wait 2", "click /Desktop/ArenaUI/UI/shop", "wait 2",
+                "click " + Inv + "0", "wait 1", "click /Desktop/BuyUI/UI/buy", "wait 2", "screen", "click /Desktop/ShopUI/UI/Close", "wait 1",
+                "click /zhucheng_logic/blood_battle", "wait 4", "click /Desktop/BloodBattleUI/UI/Shop", "wait 2",
+                "click " + Inv + "0", "wait 1", "click /Desktop/BuyUI/UI/buy", "wait 2", "screen");
+            Assert.Contains("/Desktop/ShopUI/UI/Title: Honor Shop", o);
+            Assert.Contains("/Desktop/ShopUI/UI/currency_count/value: 100", o);
+            Assert.Contains("/Desktop/ShopUI/UI/Title: Blood Battle Shop", o);
+            Assert.Contains("/Desktop/ShopUI/UI/currency_count/value: 50", o);
+            Assert.Equal(100, Int(a, "honor"));
+            Assert.Equal(50, Int(a, "b_score"));
+            Assert.Equal(10000, Int(a, "money"));
+            Assert.Equal(1, Items(a, "5003"));
+            Assert.Equal(2, Items(a, "5002"));
+        }
+    }
+
+    [Fact]
     public void VipBuysMoneyAndStaminaWithDiamonds()
     {
         using (var run = NewRun(out var a))

@@ -1,0 +1,137 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using GameServer;
+using Xunit;
+
+// PvP modes (issue 12): the arena (ArenaEntryUI -> ArenaUI -> match -> a fight in state arena -> ArenaRewardUI), WML leagues and TWM,
+// with the server's pvp routes; the opponents are the other players' defense teams, fought on the engine stand-in.
+public class PvpTests
+{
+    static readonly string[] Login = { "wait 5", "click /Desktop/NoticeUI/UI/ok", "wait 2", "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2",
+        "input /Desktop/LoginUI/UI/username player", "input /Desktop/LoginUI/UI/password 123456", "click /Desktop/LoginUI/UI/Login", "wait 5" };
+
+    // A player (level 5 unless given) whose starting hero has the given level.
+    static JsonObject Player(GameRun run, int heroLevel, int level = 5)
+    {
+        var a = run.Server.Player.AddAccount("player", "123456", "sy", true).Actor;
+        a["level"] = level;
+        ((JsonObject)((JsonObject)a["hero"]).First().Value)["level"] = heroLevel;
+        return a;
+    }
+
+    static string[] Cmds(params string[] c) => Login.Concat(c).ToArray();
+
+    static readonly string[] ToArena = { "click /zhucheng_logic/arena", "wait 3", "click /Desktop/ArenaEntryUI/UI/arena/join", "wait 1" };
+    const string Opp = "/Desktop/ArenaUI/UI/opponent_list/";
+
+    // Match, fight the nearest-level opponent with the starting hero, win: the reward screen, the stars, the streak, the rank and its
+    // diamonds on the server, then the report and the ranking.
+    [Fact]
+    public void ArenaChallengeIsWonAndTheServerRecordsStarsRankAndReport()
+    {
+        using (var run = new GameRun())
+        {
+            var a = Player(run, 30);
+            string o = run.Play(Cmds(ToArena.Concat(new[] { "click /Desktop/ArenaUI/UI/match", "wait 1", "screen", "click " + Opp + "0/start_area/start", "wait 1",
+                "click /Desktop/AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb", "click /Desktop/AdjustTeamUI/UI/GoNext", "wait 6", "screen", "wait 24", "screen",
+                "click /Desktop/ArenaRankPromptUI/UI/Close", "click /Desktop/ArenaRewardUI/UI/FuncBtns/Back", "wait 5", "click /Desktop/ArenaUI/UI/report", "wait 1", "screen",
+                "click /Desktop/ArenaReportUI/UI/Close", "click /Desktop/ArenaUI/UI/rank", "wait 1", "screen" }).ToArray()));
+            Assert.Contains(Opp + "0/name: Roderick", o);
+            Assert.Contains(Opp + "0/start_area/points:  X 1", o);
+            Assert.Contains("/Desktop/CombatUI/UI/arena_info/b_player/actor_name: Roderick", o);
+            Assert.Contains("/Desktop/ArenaRewardUI/UI/Result/Success: Victory!", o);
+            Assert.Contains("/Desktop/ArenaRewardUI/UI/Content/Nobility/AddMedal/Value: + 1", o);
+            Assert.Contains("/Desktop/ArenaRankPromptUI/UI/Diamonds: 172", o);
+            Assert.Contains("/Desktop/ArenaReportUI/UI/report_list/0/name: Roderick", o);
+            Assert.Contains("/Desktop/ArenaRankUI/UI/rank_list/0/name: player", o);
+            Assert.Contains("/Desktop/ArenaUI/UI/rank_desc: Ahead of 85% of players", o);
+            Assert.Equal(1, GameServer.Player.GetInt(a, "arena.stars"));
+            Assert.Equal(1, GameServer.Player.GetInt(a, "arena.consec_wins"));
+            Assert.Equal(4, GameServer.Player.GetInt(a, "arena.challenge_times"));
+            Assert.Equal(1, GameServer.Player.GetInt(a, "arena.rank"));
+            Assert.Equal(500 + 172, GameServer.Player.GetInt(a, "diamond"));
+        }
+    }
+
+    // No free match left: a match costs arena_match_cost diamonds; no challenge left: the fight offers to buy more, which 55 - 10
+    // diamonds cannot pay (the game's message, nothing bought); the rules screen lists the weekly rank rewards.
+    [Fact]
+    public void PaidMatchAndTooFewDiamondsToBuyChallenges()
+    {
+        using (var run = new GameRun())
+        {
+            var a = Player(run, 30);
+            GameServer.Player.SetPath(a, "arena.match_times", 0);
+            GameServer.Player.SetPath(a, "arena.challenge_times", 0);
+            a["diamond"] = 55;
+            string o = run.Play(Cmds(ToArena.Concat(new[] { "click /Desktop/ArenaUI/UI/match", "wait 1", "screen", "click /Desktop/MessageBox/UI/btnList/0", "wait 1",
+                "click " + Opp + "0/start_area/start", "wait 1", "screen", "click /Desktop/MessageBox/UI/btnList/0", "wait 1", "screen",
+                "click /Desktop/ArenaUI/UI/rule", "wait 1", "screen" }).ToArray()));
+            Assert.Contains("/Desktop/MessageBox/UI/Message: No free matches left. Spend 10 diamonds to match?", o);
+            Assert.Contains(Opp + "2/name: Tamsin", o);
+            Assert.Contains("/Desktop/MessageBox/UI/Message: Spend 50 diamonds for 5 more challenges? (bought 0 times today)", o);
+            Assert.Contains("/Desktop/AutoHiddenMessageUI/UI/Label: Not enough diamonds.", o);
+            Assert.Contains("/Desktop/ArenaRuleUI/UI/reward_list/1/RankNo: No.2-No.10", o);
+            Assert.Equal(45, GameServer.Player.GetInt(a, "diamond"));
+            Assert.Equal(0, GameServer.Player.GetInt(a, "arena.challenge_times"));
+            Assert.Equal(0, GameServer.Player.GetInt(a, "vip.buy_arena_times"));
+        }
+    }
+
+    // WML: the contract (a shard bought for 100 gold; signing without a defense team is refused with the game's message), the main
+    // screen's targets, the fight against a target's defense team in state wml, and the win that takes the target's shards.
+    [Fact]
+    public void WmlContractIsSignedAndAHuntedTargetsShardsAreTaken()
+    {
+        using (var run = new GameRun())
+        {
+            var a = Player(run, 30, 20);
+            const string C = "/Desktop/WmlContractUI/UI/", M = "/Desktop/WmlMainUI/UI/";
+            string o = run.Play(Cmds("click /zhucheng_logic/arena", "wait 3", "click /Desktop/ArenaEntryUI/UI/wangming/join", "wait 1",
+                "click " + C + "XScrollView/fragmentsPanel/fragments/0/vb", "click " + C + "agree", "wait 1", "screen",
+                "click " + C + "XScrollView/defense_team/setTeam", "wait 1", "click /Desktop/AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb", "click /Desktop/AdjustTeamUI/UI/OK", "wait 1",
+                "click " + C + "agree", "wait 1", "screen", "click " + M + "traceTargets/target_1", "wait 1", "screen",
+                "click /Desktop/WmlTargetDetailUI/UI/teamList/0/combat", "wait 1", "click /Desktop/AdjustTeamUI/UI/OK", "wait 30", "screen"));
+            Assert.Contains(C + "XScrollView/fragmentsPanel/fragments_count: 1/3", o);
+            Assert.Contains("/Desktop/AutoHiddenMessageUI/UI/Label: Choose a defense team first.", o);
+            Assert.Contains(M + "info/wml_power: 100/100", o);
+            Assert.Contains(M + "traceTargets/target_1/info/time: Wilhelmina(Kingdom of Dawn)(00:59:5", o);
+            Assert.Contains("/Desktop/WmlTargetDetailUI/UI/teamList/0/level: 18~22", o);
+            Assert.Contains("/Desktop/WmlCombatSuccessUI/UI/WmTwAdd/Label: Hunt score 0 -> 20 (+20)", o);
+            Assert.Contains("/Desktop/WmlCombatSuccessUI/UI/Fragments/0", o);
+            Assert.Equal(10000 - 100, GameServer.Player.GetInt(a, "money"));
+            Assert.Equal(90, GameServer.Player.GetInt(a, "wml_power"));
+            Assert.Equal(1 + 2, GameServer.Player.GetInt(a, "wml.fragments.8001"));
+            Assert.Equal(1, GameServer.Player.GetInt(a, "wml.lottery_times"));
+            Assert.Equal("in_cd", GameServer.Player.GetStr(a, "wml.targets_info.1.state"));
+        }
+    }
+
+    // TWM: the entry's assess button -> AssessTwUI with the score range of the heroes' power -> assess: the score (1000: one level-100
+    // hero), the rank among all players (5th, above two of the six others: 2 x twm_rank_diamond); then TwmUI, a match, and a challenge
+    // won in state twm that takes a tenth of the opponent's score.
+    [Fact]
+    public void TwmScoreIsAssessedAndAChallengeIsWon()
+    {
+        using (var run = new GameRun())
+        {
+            var a = Player(run, 100, 15);
+            GameServer.Player.SetPath(a, "arena.nobility", 2);
+            string o = run.Play(Cmds("click /zhucheng_logic/arena", "wait 3", "click /Desktop/ArenaEntryUI/UI/twm/join", "wait 1", "screen",
+                "click /Desktop/AssessTwUI/UI/assess", "wait 1", "screen", "click /Desktop/TwmRankPromptUI/UI/Close", "click /Desktop/ArenaEntryUI/UI/twm/join", "wait 1",
+                "click /Desktop/TwmUI/UI/match", "wait 1", "screen", "click /Desktop/TwmUI/UI/opponent_list/0/challenge", "wait 1",
+                "click /Desktop/AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb", "click /Desktop/AdjustTeamUI/UI/GoNext", "wait 30", "screen"));
+            Assert.Contains("/Desktop/AssessTwUI/UI/assessed_tw: 900~1.1K", o);
+            Assert.Contains("/Desktop/TwmRankPromptUI/UI/Current: 5", o);
+            Assert.Contains("/Desktop/TwmRankPromptUI/UI/UpValue: 2", o);
+            Assert.Contains("/Desktop/TwmRankPromptUI/UI/Diamonds: 10", o);
+            Assert.Contains("/Desktop/ArenaEntryUI/UI/twm/detail_area/joined/rank/val: 5", o);
+            Assert.Contains("/Desktop/TwmUI/UI/opponent_list/0/name: Tamsin", o);
+            Assert.Contains("/Desktop/CombatUI/UI/arena_info/b_player/actor_name: Tamsin", o);
+            Assert.Contains("/Desktop/TwmRewardUI/UI/tw_area/cur_val: 1.1K", o);
+            Assert.Equal(1000 + 1200 / 10, GameServer.Player.GetInt(a, "twm.tw"));
+            Assert.Equal(4, GameServer.Player.GetInt(a, "twm.challenge_times"));
+            Assert.Equal(500 + 10, GameServer.Player.GetInt(a, "diamond"));
+        }
+    }
+}
