@@ -83,6 +83,7 @@ public class HostShell
                     UICamera.Notify(go, "OnPress", true);
                     UICamera.Notify(go, "OnPress", false);
                     UICamera.Notify(go, "OnClick", null);
+                    go.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
                     result = "ok";
                     break;
                 }
@@ -108,7 +109,11 @@ public class HostShell
                 {
                     var t = FindType(arg);
                     if (t == null || !typeof(Component).IsAssignableFrom(t)) return "no component type " + arg;
-                    new GameObject(arg).AddComponent(t);
+                    // A sample's demo scene (Samples/<TYPE>.prefab) brings the objects its script finds; else a bare object.
+                    if (File.Exists(Path.Combine(Engine.ResourcesRoot, "Samples", arg + ".prefab")))
+                        UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Samples/" + arg)).name = arg;
+                    else
+                        new GameObject(arg).AddComponent(t);
                     result = "ok";
                     break;
                 }

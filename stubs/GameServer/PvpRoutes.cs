@@ -174,6 +174,8 @@ namespace GameServer
                     }
                 }
                 else c.Set("twm.challenge_cd", DateTime.Now.AddSeconds(Misc("twm_challenge_cd")).ToString("yyyy-MM-dd HH:mm:ss"));
+                Reports("twm" + me).Add(new JsonObject { ["a_uid"] = me, ["a_name"] = Player.GetStr(c.Actor, "name"), ["b_name"] = Player.GetStr(o, "name"), ["result"] = win ? "success" : "fail",
+                    ["a_old_tw"] = oldTw, ["a_tw"] = c.Get("twm.tw"), ["a_old_rank"] = oldRank, ["a_rank"] = c.Get("twm.rank"), ["b_player"] = o.DeepClone(), ["time"] = Player.Now() });
                 return new JsonObject { ["result"] = win ? "success" : "fail", ["old_tw"] = oldTw, ["tw"] = c.Get("twm.tw"), ["old_rank"] = oldRank, ["rank"] = c.Get("twm.rank"),
                     ["old_bonus_add_p"] = 0, ["bonus_add_p"] = 0, ["twm_rank_diamonds"] = diamonds, ["best_rank"] = c.Get("twm.best_rank") };
             };
@@ -184,6 +186,18 @@ namespace GameServer
                 return null;
             };
             Routes["vip/buyTwmChallengeTimes"] = c => { PvpBuy(c, "twm", "challenge_times"); return null; };
+            // Another player's name, tower war data, heroes and the asked team (a path such as twm.defense_team).
+            Routes["modelViewMgr/viewTeam"] = c =>
+            {
+                var a = ActorByUid(c.Str("uid")) ?? throw new RouteError("s_error_unknown_actor");
+                var t = PvpActor(a, (c.Req["fields"]?["team"]?.ToString() ?? "twm.defense_team").Replace(".defense_team", ".team"));
+                Player.SetPath(t, "twm.tw", Player.GetInt(a, "twm.tw"));
+                return t;
+            };
+            Routes["twm/getMyReports"] = c => new JsonObject { ["reports"] = new JsonArray(Reports("twm" + Uid(c.Actor)).Select(r => r.DeepClone()).ToArray()) };
+            Routes["twm/getRankList"] = c => new JsonObject { ["rank"] = new JsonArray(Player.Accounts.Where(a => a.Actor != null && Player.GetInt(a.Actor, "twm.tw") > 0).Select(a => a.Actor)
+                .OrderByDescending(a => Player.GetInt(a, "twm.tw")).Take(20).Select(a => (JsonNode)new JsonObject { ["uid"] = Uid(a), ["name"] = Player.GetStr(a, "name"),
+                    ["nobility"] = Player.GetInt(a, "arena.nobility", 1), ["tw"] = Player.GetInt(a, "twm.tw") }).ToArray()) };
         }
 
         void TwmTeam(Ctx c, string path)
@@ -279,12 +293,16 @@ namespace GameServer
                     {
                         got[kv.Key] = (int)kv.Value;
                         c.Add("wml.fragments." + kv.Key, (int)kv.Value);
+                        if (ActorByUid(Player.GetStr(target, "uid")) is JsonObject owner) Player.SetPath(owner, "wml.fragments." + kv.Key, 0);
                     }
                     c.Add("wml.lottery_times", 1);
                     c.Set("wml.targets_info." + id + ".state", "in_cd");
                     c.Set("wml.targets_info." + id + ".next_match_time", DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss"));
                 }
                 c.Add("wml.wm_tw", addTw);
+                Reports("wml" + me).Add(new JsonObject { ["uid"] = c.Player.NewUid(), ["a_uid"] = me, ["a_name"] = Player.GetStr(c.Actor, "name"), ["b_uid"] = uid,
+                    ["b_name"] = Player.GetStr(WmlTeamOf(target, uid), "name"), ["b_nation_id"] = Player.GetStr(target, "nation_id"), ["result"] = "success",
+                    ["fragments"] = got.DeepClone(), ["b_player"] = WmlTeamOf(target, uid).DeepClone(), ["time"] = Player.Now() });
                 // Ranks (0 = first) among all players by hunt score and by shards.
                 var all = Player.Accounts.Where(a => a.Actor != null).Select(a => a.Actor).ToList();
                 int Shards(JsonObject a) => ((Player.GetPath(a, "wml.fragments") as JsonObject) ?? new JsonObject()).Sum(kv => (int)kv.Value);
@@ -293,20 +311,106 @@ namespace GameServer
                 return new JsonObject { ["pass"] = pass, ["add_nation_power"] = 0, ["old_yj_fragment_rank"] = oldFragRank, ["old_wm_tw_rank"] = oldTwRank,
                     ["old_wm_tw"] = oldTw, ["add_lottery_times"] = pass ? 1 : 0, ["add_wm_tw"] = addTw, ["drop_fragments"] = new JsonObject(), ["add_fragments"] = got };
             };
-            Routes["wmlLotteryMgr/getLotteryBoxs"] = c => new JsonObject();
+            // The prize boxes (wml_lottery rows: money, count, weight) with the prizes left this round.
+            // Players by hunt score (wm_tw) or by shards (yijie_fragments), or nations by their players' total hunt score (nation_total_wm_tw).
+            Routes["wml/getRankList"] = c =>
+            {
+                var all = Player.Accounts.Where(a => a.Actor != null).Select(a => a.Actor).ToList();
+                int Shards(JsonObject a) => ((Player.GetPath(a, "wml.fragments") as JsonObject) ?? new JsonObject()).Sum(kv => (int)kv.Value);
+                IEnumerable<JsonNode> rows = c.Str("rank_name") == "nation_total_wm_tw"
+                    ? all.GroupBy(a => Player.GetStr(a, "nation_id")).Select(g => (JsonNode)new JsonObject { ["nation_id"] = g.Key, ["wm_tw"] = g.Sum(a => Player.GetInt(a, "wml.wm_tw")) })
+                        .OrderByDescending(n => (int)n["wm_tw"])
+                    : all.Select(a => (JsonNode)new JsonObject { ["uid"] = Uid(a), ["name"] = Player.GetStr(a, "name"), ["nation_id"] = Player.GetStr(a, "nation_id"),
+                        ["nobility"] = Player.GetInt(a, "arena.nobility", 1), ["wm_tw"] = Player.GetInt(a, "wml.wm_tw"), ["fragments_count"] = Shards(a) })
+                        .OrderByDescending(n => (int)n[c.Str("rank_name") == "yijie_fragments" ? "fragments_count" : "wm_tw"]);
+                return new JsonObject { ["rank"] = new JsonArray(rows.Take(20).ToArray()) };
+            };
+            // Refills hunting power to max_wml_power for buy_resource[n].buy_wml_power diamonds (vip[vip_level].buy_wml_power_times a day).
+            Routes["vip/buyWmlPower"] = c =>
+            {
+                int times = c.Get("vip.buy_wml_power_times");
+                if (times >= Player.GetInt(Player.Row("vip", c.Get("vip_level").ToString()), "buy_wml_power_times")) throw new RouteError("s_buy_times_used_up");
+                c.Spend("diamond", Player.GetInt(EcoBuyCfg(c, "wml_power"), "buy_wml_power"), "s_error_no_enough_diamond");
+                c.Set("wml_power", Math.Max(c.Get("wml_power"), Misc("max_wml_power")));
+                c.Set("vip.buy_wml_power_times", times + 1);
+                return null;
+            };
+            // A target given up is replaced by the next player at the sync.
+            Routes["wml/abandonTarget"] = c =>
+            {
+                WmlTarget(c, c.Str("target_id"));
+                c.Set("wml.targets." + c.Str("target_id"), null);
+                c.Set("wml.targets_info." + c.Str("target_id"), null);
+                WmlTargets(c);
+                return null;
+            };
+            // Ends a target's rest for wml_reset_trace_cd_cost diamonds; its teams stand again.
+            Routes["wml/resetTargetCD"] = c =>
+            {
+                string id = c.Str("target_id");
+                var t = WmlTarget(c, id);
+                c.Spend("diamond", Misc("wml_reset_trace_cd_cost"), "s_error_no_enough_diamond");
+                c.Set("wml.targets_info." + id + ".state", "normal");
+                c.Set("wml.targets_info." + id + ".next_match_time", Player.Now());
+                c.Set("wml.targets." + id + ".defeat", false);
+                return null;
+            };
+            // The request waits in my_leagues_request for the target's answer.
+            Routes["wml/inLeagueWithTarget"] = c =>
+            {
+                var t = WmlTarget(c, c.Str("target_id"));
+                c.Set("wml.my_leagues_request." + Player.GetStr(t, "uid"), new JsonObject { ["uid"] = Player.GetStr(t, "uid"), ["name"] = Player.GetStr(t, "name"),
+                    ["time"] = Player.Now(), ["hero"] = t["hero"]?.DeepClone(), ["wml"] = new JsonObject { ["defense_team"] = t["wml"]?["defense_team"]?.DeepClone() } });
+                return null;
+            };
+            Routes["wml/getMyReports"] = c => new JsonObject { ["reports"] = new JsonArray(Reports("wml" + Uid(c.Actor)).Select(r => r.DeepClone()).ToArray()) };
+            Routes["wmlLotteryMgr/getLotteryBoxs"] = c => new JsonObject(LotteryBoxes().Select(kv => KeyValuePair.Create(kv.Key, (JsonNode)new JsonObject {
+                ["money"] = Player.GetInt(Player.Row("wml_lottery", kv.Key), "money"), ["count"] = kv.Value })));
+            // One draw per lottery time: a box by weight among those with prizes left, or none (wml_lottery_default_money).
+            Routes["wml/doLottery"] = c =>
+            {
+                int times = c.Get("wml.lottery_times");
+                if (times <= 0) throw new RouteError("s_error_wml_lottery_times_empty");
+                var boxes = LotteryBoxes();
+                var rnd = new Random(Player.GetInt(c.Actor, "uid") * 31 + m_lotteryDraws);
+                var result = new JsonObject();
+                for (int i = 0; i < times; i++, m_lotteryDraws++)
+                {
+                    var open = boxes.Where(kv => kv.Value > 0).ToList();
+                    int total = open.Sum(kv => Player.GetInt(Player.Row("wml_lottery", kv.Key), "weight")), r = rnd.Next(100), money = Misc("wml_lottery_default_money");
+                    string no = "0";
+                    foreach (var kv in open)
+                    {
+                        r -= Player.GetInt(Player.Row("wml_lottery", kv.Key), "weight");
+                        if (r < 0) { no = kv.Key; money = Player.GetInt(Player.Row("wml_lottery", kv.Key), "money"); boxes[kv.Key]--; break; }
+                    }
+                    c.Add("money", money);
+                    result[i.ToString()] = new JsonObject { ["no"] = no, ["money"] = money };
+                }
+                c.Set("wml.lottery_times", 0);
+                return new JsonObject { ["lottery"] = result };
+            };
         }
 
-        // Three targets: the other players nearest in level, each with its heroes, its shards and a defense team; open for an hour.
+        Dictionary<string, int> m_lotteryBoxes;
+        int m_lotteryDraws;
+        Dictionary<string, int> LotteryBoxes() => m_lotteryBoxes ??= (Player.Table("wml_lottery") ?? new JsonObject()).ToDictionary(kv => kv.Key, kv => Player.GetInt(kv.Value as JsonObject, "count"));
+
+        JsonObject WmlTarget(Ctx c, string id) => Player.GetPath(c.Actor, "wml.targets." + id) as JsonObject ?? throw new RouteError("s_error_unknown_wml_target");
+
+        // Three targets (ids 1-3): the other players nearest in level not hunted yet, each with its heroes, its shards and a defense team; open for an hour.
         void WmlTargets(Ctx c)
         {
-            if (Player.GetPath(c.Actor, "wml.targets") is JsonObject t && t.Count > 0) return;
-            var targets = new JsonObject();
-            var info = new JsonObject();
-            int n = 0;
+            var have = Player.GetPath(c.Actor, "wml.targets") as JsonObject ?? new JsonObject();
+            var free = Others().Select(x => x.Actor).Where(a => !have.Any(kv => Player.GetStr(kv.Value as JsonObject, "uid") == Uid(a)))
+                .OrderBy(a => Math.Abs(Player.GetInt(a, "level") - c.Get("level"))).ToList();
             var ids = Player.Table("yijie_fragments")?.Select(kv => kv.Key).ToList() ?? new List<string>();
-            foreach (var a in Opponents(c))
+            for (int n = 1; n <= 3 && free.Count > 0; n++)
             {
-                string id = (++n).ToString();
+                string id = n.ToString();
+                if (have.ContainsKey(id)) continue;
+                var a = free[0];
+                free.RemoveAt(0);
                 if (Player.GetPath(a, "wml.fragments") == null && ids.Count > 0) Player.SetPath(a, "wml.fragments", new JsonObject { [ids[0]] = 1 + n % 2 });
                 var tree = PvpActor(a, "wml.team");
                 tree["target_id"] = id;
@@ -319,11 +423,9 @@ namespace GameServer
                 Player.SetPath(tree, "wml.wm_tw", Player.GetInt(a, "wml.wm_tw"));
                 Player.SetPath(tree, "wml.defense_team_cp_l", 0.9);
                 Player.SetPath(tree, "wml.defense_team_cp_r", 1.1);
-                targets[id] = tree;
-                info[id] = new JsonObject { ["state"] = "normal", ["time_out"] = DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss"), ["next_match_time"] = Player.Now() };
+                c.Set("wml.targets." + id, tree);
+                c.Set("wml.targets_info." + id, new JsonObject { ["state"] = "normal", ["time_out"] = DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss"), ["next_match_time"] = Player.Now() });
             }
-            c.Set("wml.targets", targets);
-            c.Set("wml.targets_info", info);
         }
 
         static JsonObject WmlTeamOf(JsonObject target, string uid) =>
@@ -344,11 +446,11 @@ namespace GameServer
         // The three other players nearest the caller's level.
         List<JsonObject> Opponents(Ctx c) => Others().Select(a => a.Actor).OrderBy(a => Math.Abs(Player.GetInt(a, "level") - c.Get("level"))).Take(3).ToList();
 
-        // Another player's tree as the client fights it: its heroes and its defense team (its arena team, or all its heroes).
+        // Another player's tree as the client fights it: its heroes and its defense team (else its team, else all its heroes).
         JsonObject PvpActor(JsonObject a, string teamPath)
         {
             var heroes = (JsonObject)a["hero"].DeepClone();
-            var team = Player.GetPath(a, teamPath) as JsonObject;
+            var team = (Player.GetPath(a, teamPath.Replace(".team", ".defense_team")) ?? Player.GetPath(a, teamPath)) as JsonObject;
             var defense = new JsonObject();
             foreach (var kv in heroes) if (team == null || team.Count == 0 || team.ContainsKey(kv.Key)) defense[kv.Key] = kv.Value.DeepClone();
             var t = new JsonObject { ["uid"] = Uid(a), ["name"] = Player.GetStr(a, "name"), ["level"] = Player.GetInt(a, "level"), ["hero"] = heroes };

@@ -66,7 +66,7 @@ public class DevToolsTests
         using (var run = new GameRun())
         {
             Tester(run);
-            string o = run.Play(ToTestUI.Concat(new[] { "click /Desktop/TestUI/UI/total_test", "wait 1", "screen", "wait 3", "screen" }).ToArray());
+            string o = run.Play(ToTestUI.Concat(new[] { "click /Desktop/TestUI/UI/total_test", "wait 0.3", "screen", "wait 0.7", "screen", "wait 3", "screen" }).ToArray());
             int begin = o.LastIndexOf("/Desktop/AutoHiddenMessageUI/UI/Label: begin test");
             Assert.True(begin > 0, o);
             // The grid test's battle (state combat_test) against the clone of the main actor, then the formation test's.

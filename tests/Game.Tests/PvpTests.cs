@@ -79,7 +79,8 @@ public class PvpTests
     }
 
     // WML: the contract (a shard bought for 100 gold; signing without a defense team is refused with the game's message), the main
-    // screen's targets, the fight against a target's defense team in state wml, and the win that takes the target's shards.
+    // screen's targets, the fight against a target's defense team in state wml, the win that takes the target's shards and a draw,
+    // the draw (the second prize box: 2000 gold), the shards screen, the shard ranking (Wilhelmina's two shards are gone), the record.
     [Fact]
     public void WmlContractIsSignedAndAHuntedTargetsShardsAreTaken()
     {
@@ -91,18 +92,28 @@ public class PvpTests
                 "click " + C + "XScrollView/fragmentsPanel/fragments/0/vb", "click " + C + "agree", "wait 1", "screen",
                 "click " + C + "XScrollView/defense_team/setTeam", "wait 1", "click /Desktop/AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb", "click /Desktop/AdjustTeamUI/UI/OK", "wait 1",
                 "click " + C + "agree", "wait 1", "screen", "click " + M + "traceTargets/target_1", "wait 1", "screen",
-                "click /Desktop/WmlTargetDetailUI/UI/teamList/0/combat", "wait 1", "click /Desktop/AdjustTeamUI/UI/OK", "wait 30", "screen"));
+                "click /Desktop/WmlTargetDetailUI/UI/teamList/0/combat", "wait 1", "click /Desktop/AdjustTeamUI/UI/OK", "wait 30", "screen",
+                "click /Desktop/WmlCombatSuccessUI/UI/Close", "wait 5", "click " + M + "doLottery", "wait 1", "screen", "click /Desktop/WmlLotteryResultUI/UI/Close",
+                "click " + M + "info/fragments", "wait 1", "screen", "click /Desktop/WmlFragmentsUI/UI/Close", "click " + M + "rankBtn", "wait 1",
+                "click /Desktop/WmlRankUI/UI/category/yijie_fragments", "wait 1", "screen", "click /Desktop/WmlRankUI/UI/Close", "click " + M + "reportBtn", "wait 1", "screen"));
             Assert.Contains(C + "XScrollView/fragmentsPanel/fragments_count: 1/3", o);
             Assert.Contains("/Desktop/AutoHiddenMessageUI/UI/Label: Choose a defense team first.", o);
             Assert.Contains(M + "info/wml_power: 100/100", o);
             Assert.Contains(M + "traceTargets/target_1/info/time: Wilhelmina(Kingdom of Dawn)(00:59:5", o);
             Assert.Contains("/Desktop/WmlTargetDetailUI/UI/teamList/0/level: 18~22", o);
             Assert.Contains("/Desktop/WmlCombatSuccessUI/UI/WmTwAdd/Label: Hunt score 0 -> 20 (+20)", o);
-            Assert.Contains("/Desktop/WmlCombatSuccessUI/UI/Fragments/0", o);
-            Assert.Equal(10000 - 100, GameServer.Player.GetInt(a, "money"));
+            Assert.Contains("/Desktop/WmlCombatSuccessUI/UI/Fragments/1", o);
+            Assert.Contains("/Desktop/WmlCombatSuccessUI/UI/lotteryTimes/Label: Draws +1", o);
+            Assert.Contains(M + "lottery/num_2_money: 2K(2)", o);
+            Assert.Contains("/Desktop/WmlLotteryResultUI/UI/Rewards/0/lottery_no: Prize 2", o);
+            Assert.Contains("/Desktop/WmlFragmentsUI/UI/Tip: 3 shards", o);
+            Assert.Contains("/Desktop/WmlRankUI/UI/panel/RankList/0/fragments_count/Label:  X 3", o);
+            Assert.Contains("/Desktop/WmlRankUI/UI/panel/RankList/1/name: Osric", o);
+            Assert.Contains("/Desktop/WmlRecordUI/UI/report_panel/reports/0/desc: You beat Wilhelmina (Kingdom of Dawn) and took 2 shards", o);
+            Assert.Equal(10000 - 100 + 2000, GameServer.Player.GetInt(a, "money"));
             Assert.Equal(90, GameServer.Player.GetInt(a, "wml_power"));
             Assert.Equal(1 + 2, GameServer.Player.GetInt(a, "wml.fragments.8001"));
-            Assert.Equal(1, GameServer.Player.GetInt(a, "wml.lottery_times"));
+            Assert.Equal(0, GameServer.Player.GetInt(a, "wml.lottery_times"));
             Assert.Equal("in_cd", GameServer.Player.GetStr(a, "wml.targets_info.1.state"));
         }
     }
@@ -120,7 +131,12 @@ public class PvpTests
             string o = run.Play(Cmds("click /zhucheng_logic/arena", "wait 3", "click /Desktop/ArenaEntryUI/UI/twm/join", "wait 1", "screen",
                 "click /Desktop/AssessTwUI/UI/assess", "wait 1", "screen", "click /Desktop/TwmRankPromptUI/UI/Close", "click /Desktop/ArenaEntryUI/UI/twm/join", "wait 1",
                 "click /Desktop/TwmUI/UI/match", "wait 1", "screen", "click /Desktop/TwmUI/UI/opponent_list/0/challenge", "wait 1",
-                "click /Desktop/AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb", "click /Desktop/AdjustTeamUI/UI/GoNext", "wait 30", "screen"));
+                "click /Desktop/AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb", "click /Desktop/AdjustTeamUI/UI/GoNext", "wait 30", "screen",
+                "click /Desktop/TwmRewardUI/UI/Back", "wait 5", "click /Desktop/TwmUI/UI/report", "wait 1", "screen", "click /Desktop/TwmReportUI/UI/Close",
+                "click /Desktop/TwmUI/UI/rank", "wait 1", "click /Desktop/TwmRankUI/UI/rank_list/0", "wait 1", "screen"));
+            Assert.Contains("/Desktop/TwmReportUI/UI/report_list/0/desc: You beat Tamsin: score 1000 -> 1.1K, rank 5 -> 5", o);
+            Assert.Contains("/Desktop/TwmRankUI/UI/rank_list/4/name: player", o);
+            Assert.Contains("/Desktop/SimpleHeroListUI/UI/hero_list/0/Text/RbLbl: 24", o);
             Assert.Contains("/Desktop/AssessTwUI/UI/assessed_tw: 900~1.1K", o);
             Assert.Contains("/Desktop/TwmRankPromptUI/UI/Current: 5", o);
             Assert.Contains("/Desktop/TwmRankPromptUI/UI/UpValue: 2", o);
@@ -132,6 +148,52 @@ public class PvpTests
             Assert.Equal(1000 + 1200 / 10, GameServer.Player.GetInt(a, "twm.tw"));
             Assert.Equal(4, GameServer.Player.GetInt(a, "twm.challenge_times"));
             Assert.Equal(500 + 10, GameServer.Player.GetInt(a, "diamond"));
+        }
+    }
+
+    // A lost TWM challenge starts a cooldown: a challenge then is refused with the game's message until the cooldown is bought
+    // off for twm_reset_challenge_cd_cost diamonds.
+    [Fact]
+    public void TwmChallengeInCooldownIsRefusedUntilTheCooldownIsBoughtOff()
+    {
+        using (var run = new GameRun())
+        {
+            var a = Player(run, 100, 15);
+            GameServer.Player.SetPath(a, "arena.nobility", 2);
+            GameServer.Player.SetPath(a, "twm.tw", 1000);
+            GameServer.Player.SetPath(a, "twm.challenge_times", 5);
+            GameServer.Player.SetPath(a, "twm.challenge_cd", System.DateTime.Now.AddMinutes(10).ToString("yyyy-MM-dd HH:mm:ss"));
+            string o = run.Play(Cmds("click /zhucheng_logic/arena", "wait 3", "click /Desktop/ArenaEntryUI/UI/twm/join", "wait 1", "click /Desktop/TwmUI/UI/match", "wait 1",
+                "click /Desktop/TwmUI/UI/opponent_list/0/challenge", "wait 1", "screen", "click /Desktop/TwmUI/UI/in_cd/clear_cd", "wait 1", "screen",
+                "click /Desktop/MessageBox/UI/btnList/0", "wait 1", "screen"));
+            Assert.Contains("/Desktop/AutoHiddenMessageUI/UI/Label: Still cooling down.", o);
+            Assert.Contains("/Desktop/MessageBox/UI/Message: Spend 20 diamonds to end the cooldown?", o);
+            Assert.Contains("/Desktop/AutoHiddenMessageUI/UI/Label: Cooldown cleared.", o);
+            Assert.DoesNotContain("AdjustTeamUI", o);
+            Assert.Equal(500 - 20, GameServer.Player.GetInt(a, "diamond"));
+        }
+    }
+
+    // A hunt with too little hunting power offers to refill it, which 10 diamonds cannot pay: the game's message, no fight.
+    [Fact]
+    public void WmlFightWithoutHuntingPowerOffersARefillTooDearForThePlayer()
+    {
+        using (var run = new GameRun())
+        {
+            var a = Player(run, 30, 20);
+            string hero = ((JsonObject)a["hero"]).First().Key;
+            a["wml"] = new JsonObject { ["is_sign"] = true, ["fragments"] = new JsonObject { ["8001"] = 1 }, ["defense_team"] = new JsonObject { [hero] = new JsonObject() },
+                ["team"] = new JsonObject { [hero] = new JsonObject() }, ["wm_tw_rank"] = -1, ["yj_fragment_rank"] = -1 };
+            a["wml_power"] = 5;
+            a["diamond"] = 10;
+            string o = run.Play(Cmds("click /zhucheng_logic/arena", "wait 3", "click /Desktop/ArenaEntryUI/UI/wangming/join", "wait 1",
+                "click /Desktop/WmlMainUI/UI/traceTargets/target_1", "wait 1", "click /Desktop/WmlTargetDetailUI/UI/teamList/0/combat", "wait 1",
+                "click /Desktop/AdjustTeamUI/UI/OK", "wait 1", "screen", "click /Desktop/MessageBox/UI/btnList/0", "wait 1", "screen"));
+            Assert.Contains("/Desktop/MessageBox/UI/Message: Spend 50 diamonds to refill 95 hunting power? (bought 0 times today)", o);
+            Assert.Contains("/Desktop/AutoHiddenMessageUI/UI/Label: Not enough diamonds.", o);
+            Assert.DoesNotContain("CombatUI", o);
+            Assert.Equal(5, GameServer.Player.GetInt(a, "wml_power"));
+            Assert.Equal("normal", GameServer.Player.GetStr(a, "wml.targets_info.1.state"));
         }
     }
 }
