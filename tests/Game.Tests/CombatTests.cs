@@ -7,9 +7,7 @@ using Xunit;
 // engine stand-in -> the result screen, with the server's mainline routes; and the rules the fight rests on.
 public class CombatTests
 {
-    static readonly string[] Login = { "wait 5", "click /Desktop/NoticeUI/UI/ok", "wait 2", "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2",
-        "input /Desktop/LoginUI/UI/username player", "input /Desktop/LoginUI/UI/password 123456", "click /Desktop/LoginUI/UI/Login", "wait 5",
-        "click /zhucheng_logic/mainline", "wait 2", "click /Desktop/MainlineUI/UI/Scroll/SubPanel/AreaList/0/1", "wait 1" };
+    static readonly string[] Login = GameRun.Login.Concat(new[] { "click /zhucheng_logic/mainline", "wait 2", "click /Desktop/MainlineUI/UI/Scroll/SubPanel/AreaList/0/1", "wait 1" }).ToArray();
     const string Level = "mainline.areas.1.dungeons.1.levels.";
 
     // A player whose first levels are passed, with the starting hero in the mainline team or none.

@@ -7,8 +7,7 @@ using Xunit;
 // Daily play and the player's own screens: sign-in, daily tasks, achievements, guides, handbook, settings.
 public class DailyTests
 {
-    static readonly string[] Login = { "wait 5", "click /Desktop/NoticeUI/UI/ok", "wait 2", "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2",
-        "input /Desktop/LoginUI/UI/username player", "input /Desktop/LoginUI/UI/password 123456", "click /Desktop/LoginUI/UI/Login", "wait 5" };
+    static readonly string[] Login = GameRun.Login;
 
     static JsonObject NewPlayer(GameRun run) => run.Server.Player.AddAccount("player", "123456", "sy", true).Actor;
 

@@ -5,9 +5,7 @@ using Xunit;
 // Shops, VIP purchases, recharge and pay, lottery, activities and gift codes, played from the host's start.
 public class EconomyTests
 {
-    static readonly string[] Login = {
-        "wait 5", "click /Desktop/NoticeUI/UI/ok", "wait 3", "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 3",
-        "input /Desktop/LoginUI/UI/username player", "input /Desktop/LoginUI/UI/password 123456", "click /Desktop/LoginUI/UI/Login", "wait 15" };
+    static readonly string[] Login = GameRun.Login.Concat(new[] { "wait 10" }).ToArray();
     const string Inv = "/Desktop/ShopUI/UI/inventory_panel/inventory/";
     const string Sku = "/Desktop/RechargeShopUI/UI/switch/inventory_area/inventory_panel/inventory/";
 

@@ -15,6 +15,10 @@ public class GameRun : IDisposable
     public readonly GameServer.Server Server;
     public readonly string Dir;
 
+    // From the logo to MainUI as the account "player" (the tests add it to the server).
+    public static readonly string[] Login = { "wait 5", "click /Desktop/NoticeUI/UI/ok", "wait 2", "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2",
+        "input /Desktop/LoginUI/UI/username player", "input /Desktop/LoginUI/UI/password 123456", "click /Desktop/LoginUI/UI/Login", "wait 5" };
+
     public GameRun()
     {
         var l = new TcpListener(IPAddress.Loopback, 0);

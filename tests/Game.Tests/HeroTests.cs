@@ -6,8 +6,7 @@ using Xunit;
 // Heroes and items: hero list, summon from stones, EXP items, memories, skills, the bag and selling.
 public class HeroTests
 {
-    static readonly string[] Login = { "wait 5", "click /Desktop/NoticeUI/UI/ok", "wait 2", "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2",
-        "input /Desktop/LoginUI/UI/username player", "input /Desktop/LoginUI/UI/password 123456", "click /Desktop/LoginUI/UI/Login", "wait 5" };
+    static readonly string[] Login = GameRun.Login;
     const string Skills = "/Desktop/SkillUI/UI/Scroll/skill_list/";
 
     static JsonObject NewPlayer(GameRun run, params (string id, int count)[] items)

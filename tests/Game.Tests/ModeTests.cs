@@ -7,8 +7,7 @@ using Xunit;
 // server's mode routes, and the rules they rest on.
 public class ModeTests
 {
-    static readonly string[] Login = { "wait 5", "click /Desktop/NoticeUI/UI/ok", "wait 2", "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2",
-        "input /Desktop/LoginUI/UI/username player", "input /Desktop/LoginUI/UI/password 123456", "click /Desktop/LoginUI/UI/Login", "wait 5" };
+    static readonly string[] Login = GameRun.Login;
 
     static string Play(GameRun run, params string[] commands) => run.Play(Login.Concat(commands).ToArray());
 

@@ -7,8 +7,7 @@ using Xunit;
 // with the server's pvp routes; the opponents are the other players' defense teams, fought on the engine stand-in.
 public class PvpTests
 {
-    static readonly string[] Login = { "wait 5", "click /Desktop/NoticeUI/UI/ok", "wait 2", "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2",
-        "input /Desktop/LoginUI/UI/username player", "input /Desktop/LoginUI/UI/password 123456", "click /Desktop/LoginUI/UI/Login", "wait 5" };
+    static readonly string[] Login = GameRun.Login;
 
     // A player (level 5 unless given) whose starting hero has the given level.
     static JsonObject Player(GameRun run, int heroLevel, int level = 5)

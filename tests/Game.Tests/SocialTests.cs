@@ -7,8 +7,7 @@ using Xunit;
 // Friends (with the server's generated players), chat, mail and the nation screens.
 public class SocialTests
 {
-    static readonly string[] Login = { "wait 5", "click /Desktop/NoticeUI/UI/ok", "wait 2", "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2",
-        "input /Desktop/LoginUI/UI/username player", "input /Desktop/LoginUI/UI/password 123456", "click /Desktop/LoginUI/UI/Login", "wait 5" };
+    static readonly string[] Login = GameRun.Login;
     const string Msg = "/Desktop/AutoHiddenMessageUI/UI/Label: ";
 
     static JsonObject NewPlayer(GameRun run, int level = 5, int vip = 0)
