@@ -240,6 +240,7 @@ namespace GameServer
                 c.Set("wml.wm_tw_rank", -1);
                 c.Set("wml.yj_fragment_rank", -1);
                 c.Set("wml_power", Misc("max_wml_power"));
+                WmlInit(c);
                 WmlTargets(c);
                 return null;
             };
@@ -301,7 +302,7 @@ namespace GameServer
                 }
                 c.Add("wml.wm_tw", addTw);
                 Reports("wml" + me).Add(new JsonObject { ["uid"] = c.Player.NewUid(), ["a_uid"] = me, ["a_name"] = Player.GetStr(c.Actor, "name"), ["b_uid"] = uid,
-                    ["b_name"] = Player.GetStr(WmlTeamOf(target, uid), "name"), ["b_nation_id"] = Player.GetStr(target, "nation_id"), ["result"] = "success",
+                    ["b_name"] = Player.GetStr(WmlTeamOf(target, uid), "name"), ["b_nation_id"] = Player.GetStr(target, "nation_id"), ["result"] = "success", ["is_revenge"] = id == "revenge_id",
                     ["fragments"] = got.DeepClone(), ["b_player"] = WmlTeamOf(target, uid).DeepClone(), ["time"] = Player.Now() });
                 // Ranks (0 = first) among all players by hunt score and by shards.
                 var all = Player.Accounts.Where(a => a.Actor != null).Select(a => a.Actor).ToList();
@@ -363,6 +364,56 @@ namespace GameServer
                     ["time"] = Player.Now(), ["hero"] = t["hero"]?.DeepClone(), ["wml"] = new JsonObject { ["defense_team"] = t["wml"]?["defense_team"]?.DeepClone() } });
                 return null;
             };
+            // At the sync of a signed player, the generated players act: one hunting its first target asks to join a league, one attacks its defense.
+            var quick = Routes["sync/quickSync"];
+            Routes["sync/quickSync"] = c =>
+            {
+                var reply = quick(c);
+                if (c.Actor != null && Player.IsTrue(Player.GetPath(c.Actor, "wml.is_sign"))) { WmlInit(c); OthersHunt(c); }
+                return reply;
+            };
+            // A league: each is in the other's leagues.
+            Routes["wml/agreeInLeagueWithTarget"] = c =>
+            {
+                string uid = c.Str("league_uid");
+                var o = Player.GetPath(c.Actor, "wml.leagues_request." + uid) != null ? ActorByUid(uid) : null;
+                if (o == null) throw new RouteError("s_error_league_request_not_exist");
+                c.Set("wml.leagues_request." + uid, null);
+                c.Set("wml.leagues." + uid, League(o));
+                Player.SetPath(o, "wml.leagues." + Uid(c.Actor), League(c.Actor));
+                return null;
+            };
+            Routes["wml/refuseInLeagueWithTarget"] = c =>
+            {
+                string uid = c.Str("league_uid");
+                c.Set("wml.leagues_request." + uid, null);
+                if (ActorByUid(uid) is JsonObject o) Player.SetPath(o, "wml.refused." + Uid(c.Actor), true);
+                return null;
+            };
+            // A raid that took at least wml_revenge_fragment_count shards from the caller makes its attacker the target revenge_id (once).
+            Routes["wml/revenge"] = c =>
+            {
+                var rec = WmlRecord(c);
+                if (Player.GetStr(rec, "result") != "success" || Player.GetStr(rec, "b_uid") != Uid(c.Actor) || Player.IsTrue(rec["is_revenge"])
+                    || Player.GetPath(c.Actor, "wml.revenge." + c.Str("rec_uid")) != null
+                    || ((rec["fragments"] as JsonObject) ?? new JsonObject()).Sum(kv => (int)kv.Value) < Player.GetInt(Player.Table("formula"), "wml_revenge_fragment_count"))
+                    throw new RouteError("s_error_wml_cannot_revenge");
+                var a = ActorByUid(Player.GetStr(rec, "a_uid")) ?? throw new RouteError("s_error_user_not_exist");
+                c.Set("wml.revenge." + c.Str("rec_uid"), true);
+                c.Set("wml.targets.revenge_id", WmlTargetTree(a, "revenge_id"));
+                c.Set("wml.targets_info.revenge_id", new JsonObject { ["state"] = "normal", ["time_out"] = DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss"), ["next_match_time"] = Player.Now() });
+                return null;
+            };
+            // The defender of a won raid takes wml_add_wml_power hunting power once per record.
+            Routes["wml/takeWmlPower"] = c =>
+            {
+                var rec = WmlRecord(c);
+                if (Player.GetStr(rec, "result") != "success" || Player.GetStr(rec, "b_uid") != Uid(c.Actor) || Player.GetPath(c.Actor, "wml.take_wml_power." + c.Str("rec_uid")) != null)
+                    throw new RouteError("s_error_wml_power_had_take");
+                c.Add("wml_power", Player.GetInt(Player.Table("formula"), "wml_add_wml_power"));
+                c.Set("wml.take_wml_power." + c.Str("rec_uid"), true);
+                return null;
+            };
             Routes["wml/getMyReports"] = c => new JsonObject { ["reports"] = new JsonArray(Reports("wml" + Uid(c.Actor)).Select(r => r.DeepClone()).ToArray()) };
             Routes["wmlLotteryMgr/getLotteryBoxs"] = c => new JsonObject(LotteryBoxes().Select(kv => KeyValuePair.Create(kv.Key, (JsonNode)new JsonObject {
                 ["money"] = Player.GetInt(Player.Row("wml_lottery", kv.Key), "money"), ["count"] = kv.Value })));
@@ -412,20 +463,82 @@ namespace GameServer
                 var a = free[0];
                 free.RemoveAt(0);
                 if (Player.GetPath(a, "wml.fragments") == null && ids.Count > 0) Player.SetPath(a, "wml.fragments", new JsonObject { [ids[0]] = 1 + n % 2 });
-                var tree = PvpActor(a, "wml.team");
-                tree["target_id"] = id;
-                tree["nation_id"] = Player.GetStr(a, "nation_id");
-                tree["level_l"] = Math.Max(1, Player.GetInt(a, "level") - 2);
-                tree["level_r"] = Player.GetInt(a, "level") + 2;
-                Player.SetPath(tree, "arena.nobility", Player.GetInt(a, "arena.nobility", 1));
-                Player.SetPath(tree, "wml.fragments", Player.GetPath(a, "wml.fragments").DeepClone());
-                Player.SetPath(tree, "wml.leagues", new JsonObject());
-                Player.SetPath(tree, "wml.wm_tw", Player.GetInt(a, "wml.wm_tw"));
-                Player.SetPath(tree, "wml.defense_team_cp_l", 0.9);
-                Player.SetPath(tree, "wml.defense_team_cp_r", 1.1);
+                var tree = WmlTargetTree(a, id);
                 c.Set("wml.targets." + id, tree);
                 c.Set("wml.targets_info." + id, new JsonObject { ["state"] = "normal", ["time_out"] = DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss"), ["next_match_time"] = Player.Now() });
             }
+        }
+
+        // A player's tree as its targets' and leagues' entries show it: heroes, defense team, nobility, hunt score and shards.
+        JsonObject League(JsonObject a)
+        {
+            var t = PvpActor(a, "wml.team");
+            Player.SetPath(t, "arena.nobility", Player.GetInt(a, "arena.nobility", 1));
+            Player.SetPath(t, "wml.fragments", Player.GetPath(a, "wml.fragments")?.DeepClone() ?? new JsonObject());
+            Player.SetPath(t, "wml.wm_tw", Player.GetInt(a, "wml.wm_tw"));
+            return t;
+        }
+
+        JsonObject WmlTargetTree(JsonObject a, string id)
+        {
+            var tree = League(a);
+            tree["target_id"] = id;
+            tree["nation_id"] = Player.GetStr(a, "nation_id");
+            tree["level_l"] = Math.Max(1, Player.GetInt(a, "level") - 2);
+            tree["level_r"] = Player.GetInt(a, "level") + 2;
+            Player.SetPath(tree, "wml.leagues", new JsonObject());
+            Player.SetPath(tree, "wml.defense_team_cp_l", 0.9);
+            Player.SetPath(tree, "wml.defense_team_cp_r", 1.1);
+            return tree;
+        }
+
+        void WmlInit(Ctx c)
+        {
+            foreach (var k in new[] { "leagues", "leagues_request", "my_leagues_request", "revenge", "take_wml_power" })
+                if (Player.GetPath(c.Actor, "wml." + k) == null) c.Set("wml." + k, new JsonObject());
+        }
+
+        JsonObject WmlRecord(Ctx c) => Reports("wml" + Uid(c.Actor)).FirstOrDefault(r => Player.GetStr(r, "uid") == c.Str("rec_uid")) ?? throw new RouteError("s_error_wml_record_not_exist");
+
+        // The other players not hunted by the caller: the one nearest in level to its first target hunts that target too and asks to join
+        // a league (once; not after a refusal); the strongest other attacks its defense team once, winning with more team power and taking all its shards.
+        void OthersHunt(Ctx c)
+        {
+            string me = Uid(c.Actor);
+            WmlTargets(c);
+            var targets = ((Player.GetPath(c.Actor, "wml.targets") as JsonObject) ?? new JsonObject()).Select(kv => Player.GetStr(kv.Value as JsonObject, "uid")).ToHashSet();
+            var first = Player.GetPath(c.Actor, "wml.targets.1") as JsonObject;
+            var rest = Others().Select(a => a.Actor).Where(a => !targets.Contains(Uid(a))).ToList();
+            var hunter = first == null ? null : rest.OrderBy(a => Math.Abs(Player.GetInt(a, "level") - Player.GetInt(first, "level"))).FirstOrDefault();
+            if (hunter != null && Player.GetPath(hunter, "wml.asked." + me) == null && Player.GetPath(c.Actor, "wml.leagues." + Uid(hunter)) == null)
+            {
+                Player.SetPath(hunter, "wml.hunting", Player.GetStr(first, "uid"));
+                Player.SetPath(hunter, "wml.asked." + me, true);
+                var ask = League(hunter);
+                ask["time"] = Player.Now();
+                c.Set("wml.leagues_request." + Uid(hunter), ask);
+            }
+            var raider = rest.Where(a => a != hunter).OrderByDescending(CombatPower).FirstOrDefault();
+            if (raider == null || Player.GetPath(raider, "wml.attacked." + me) != null) return;
+            Player.SetPath(raider, "wml.attacked." + me, true);
+            var defense = (Player.GetPath(c.Actor, "wml.defense_team") as JsonObject) ?? new JsonObject();
+            int power = defense.Sum(kv => Player.GetInt(c.Actor, "hero." + kv.Key + ".level") * Player.GetInt(c.Actor, "hero." + kv.Key + ".quality", 1) * 10);
+            bool won = CombatPower(raider) > power;
+            var got = new JsonObject();
+            if (won)
+                foreach (var kv in ((Player.GetPath(c.Actor, "wml.fragments") as JsonObject) ?? new JsonObject()).Where(kv => (int)kv.Value > 0).ToList())
+                {
+                    got[kv.Key] = (int)kv.Value;
+                    Player.SetPath(raider, "wml.fragments." + kv.Key, Player.GetInt(raider, "wml.fragments." + kv.Key) + (int)kv.Value);
+                    c.Set("wml.fragments." + kv.Key, 0);
+                }
+            var attacker = PvpActor(raider, "wml.team");
+            Player.SetPath(attacker, "wml.team", Player.GetPath(attacker, "wml.defense_team").DeepClone());
+            var rec = new JsonObject { ["uid"] = c.Player.NewUid(), ["a_uid"] = Uid(raider), ["a_name"] = Player.GetStr(raider, "name"), ["a_nation_id"] = Player.GetStr(raider, "nation_id"),
+                ["a_player"] = attacker, ["b_uid"] = me, ["b_name"] = Player.GetStr(c.Actor, "name"), ["b_nation_id"] = Player.GetStr(c.Actor, "nation_id"),
+                ["result"] = won ? "success" : "fail", ["fragments"] = got, ["time"] = Player.Now() };
+            Reports("wml" + me).Add(rec);
+            Reports("wml" + Uid(raider)).Add((JsonObject)rec.DeepClone());
         }
 
         static JsonObject WmlTeamOf(JsonObject target, string uid) =>

@@ -73,6 +73,7 @@ public class DevToolsTests
             Assert.Contains("/Desktop/CombatUI/UI/arena_info/b_player/actor_name: player_clone", o.Substring(begin));
             Assert.DoesNotContain("GridTestController", run.Errors);
             Assert.DoesNotContain("CombatTestBattleState", run.Errors);
+            Assert.DoesNotContain("hero has not activate skill", run.Errors);
         }
     }
 }

@@ -195,4 +195,39 @@ public class PvpTests
             Assert.Equal("normal", GameServer.Player.GetStr(a, "wml.targets_info.1.state"));
         }
     }
+    // WML leagues at the first sync of a signed player: Tamsin (hunting the same target) asks to join a league, which is agreed and shows in
+    // WmlLeaguesUI; Isolde beats the weak defense hero and takes the 3 shards: the record gives hunting power back and a revenge, a target
+    // fought in state wml with the strong hero that takes the shards back.
+    [Fact]
+    public void WmlLeagueIsAgreedAndARaidIsRevenged()
+    {
+        using (var run = new GameRun())
+        {
+            var a = Player(run, 30, 20);
+            var heroes = (JsonObject)a["hero"];
+            string strong = heroes.First().Key, weak = run.Server.Player.NewUid();
+            heroes[weak] = heroes[strong].DeepClone();
+            heroes[weak]["uid"] = weak;
+            heroes[weak]["level"] = 1;
+            a["wml"] = new JsonObject { ["is_sign"] = true, ["fragments"] = new JsonObject { ["8001"] = 3 }, ["defense_team"] = new JsonObject { [weak] = new JsonObject() },
+                ["team"] = new JsonObject { [strong] = new JsonObject() }, ["wm_tw_rank"] = -1, ["yj_fragment_rank"] = -1 };
+            a["wml_power"] = 50;
+            const string M = "/Desktop/WmlMainUI/UI/", R = "/Desktop/WmlRecordUI/UI/";
+            string o = run.Play(Cmds("click /zhucheng_logic/arena", "wait 3", "click /Desktop/ArenaEntryUI/UI/wangming/join", "wait 1", "click " + M + "reportBtn", "wait 1", "screen",
+                "click " + R + "report_panel/reports/0/wmlPower", "wait 1", "click " + R + "report_panel/reports/0/revenge", "wait 1", "screen",
+                "click " + R + "category/in_league", "wait 1", "screen", "click " + R + "in_league_panel/leagues/0/agree", "wait 1", "screen", "click " + R + "Close",
+                "click " + M + "defense_team/league", "wait 1", "screen", "click /Desktop/WmlLeaguesUI/UI/Close", "click " + M + "traceTargets/target_revenge_id", "wait 1",
+                "click /Desktop/WmlTargetDetailUI/UI/teamList/0/combat", "wait 1", "click /Desktop/AdjustTeamUI/UI/OK", "wait 30", "screen"));
+            Assert.Contains(R + "report_panel/reports/0/desc: Isolde (Kingdom of Dawn) beat you and took 3 shards", o);
+            Assert.Contains("/Desktop/AutoHiddenMessageUI/UI/Label: Now hunting your attacker.", o);
+            Assert.Contains(R + "in_league_panel/leagues/0/desc: Tamsin asks you to join a league", o);
+            Assert.Contains("/Desktop/AutoHiddenMessageUI/UI/Label: You are in a league now.", o);
+            Assert.Contains("/Desktop/WmlLeaguesUI/UI/teamList/0/name: Tamsin", o);
+            Assert.Contains("/Desktop/WmlCombatSuccessUI/UI/Fragments/1", o);
+            Assert.Equal(50 + 5 - 10, GameServer.Player.GetInt(a, "wml_power"));
+            Assert.Equal(3, GameServer.Player.GetInt(a, "wml.fragments.8001"));
+            Assert.NotNull(GameServer.Player.GetPath(a, "wml.leagues." + GameServer.Player.GetStr(run.Server.Others()[2].Actor, "uid")));
+            Assert.Empty((JsonObject)GameServer.Player.GetPath(a, "wml.leagues_request"));
+        }
+    }
 }
