@@ -11,7 +11,7 @@ public class FindParam : IResetable
     {
         DIRECTION = 0,
         LINE,
-        SQUARE,
+        SQUARE = DIRECTION,     // callers set DIRECTION; FindXObjects counts its rows under SQUARE
     }
     
     public Vector3 attackerPos;             //ÊîªÂáªËÄÖÁöÑÂùêÊ†á

@@ -596,7 +596,7 @@ public class GlobalManager : XSmartBehaviour
 			if (p.far != 0)
 			{
 				//格子定位
-				if(p.distanceType != FindParam.DISTANCES_TYPE.LINE){ // DIRECTION (the default) counts rows along the attack direction
+				if(p.distanceType == FindParam.DISTANCES_TYPE.SQUARE){
 					int hero_gid_x;
 					int hero_gid_z;
 					gridMgr.GetGridXZ(o, out hero_gid_x, out hero_gid_z);

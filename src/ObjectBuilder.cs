@@ -371,7 +371,7 @@ public class ObjectBuilder : XSmartBehaviour
 		string id = heroProp.GetString("id");
 		
 		JsonTree hero_prototype;
-		// Heroes take their prototype from the "hero" config by id.
+		// Heroes take their prototype from the "object" config by id.
 		if (heroProp.prototype == null)
 		{
 			 hero_prototype = ConfigManager.GetConfig("object", id);
