@@ -43,8 +43,6 @@ public class AttackController : XSmartBehaviour
 		base.OnStart ();
 		CombatFreezeController.instance.SetListener(this, delegate(XEvent e){
 			AttackContext cxt = attackCxt;
-			// A controller never given an attack (the one ObjectBuilder puts on a monster) has nothing to freeze.
-			if (cxt.skillProp == null) return;
 			// The skill id is passed so the caster's own active skill is not frozen by its own
 			// freeze.
 			if (CombatFreezeController.IsShouldBeFreeze(cxt.attacker, attackCxt.skillProp.GetString("id")))
