@@ -109,10 +109,11 @@ namespace GameServer
 
         void Loop()
         {
-            while (m_listener != null && m_listener.IsListening)
+            var listener = m_listener;
+            while (listener.IsListening)
             {
                 HttpListenerContext hc;
-                try { hc = m_listener.GetContext(); } catch { return; }
+                try { hc = listener.GetContext(); } catch { return; }
                 try { Serve(hc); }
                 catch (Exception e) { Log("error " + e); hc.Response.StatusCode = 500; }
                 try { hc.Response.Close(); } catch { }
