@@ -7,13 +7,10 @@ namespace UnityEngine
     public class Animation : Behaviour, IEnumerable
     {
         public AnimationClip clip;
-        public bool playAutomatically = true;
         public WrapMode wrapMode = WrapMode.Default;
         readonly List<AnimationState> m_states = new List<AnimationState>();
 
         public AnimationState this[string name] => m_states.Find(s => s.name == name);
-        public int GetClipCount() => m_states.Count;
-        public AnimationClip GetClip(string name) => this[name]?.clip;
 
         public void AddClip(AnimationClip clip, string newName)
         {

@@ -4,7 +4,6 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length = 1f;
-        public float frameRate = 30f;
         public WrapMode wrapMode = WrapMode.Default;
         public bool legacy = true;
     }

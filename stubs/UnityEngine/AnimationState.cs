@@ -38,7 +38,6 @@ namespace UnityEngine
             }
             set { if (m_playing) Start(value); else m_pausedTime = value; }
         }
-        public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
 
         internal void Start(float at) { m_playing = true; m_startTime = Time.time - (speed != 0f ? at / speed : 0f); }
         internal void Stop() { m_playing = false; m_pausedTime = 0f; }

@@ -35,13 +35,10 @@ namespace UnityEngine
         public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer || platform == RuntimePlatform.WP8Player; } }
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
-        public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
         public static string unityVersion { get { return "4.6.9f1"; } }
         public static string version { get { return "1.0"; } }
-        public static string loadedLevelName { get { return s_loadedLevelName; } }
         public static int loadedLevel { get { return 0; } }
-        public static bool isLoadingLevel { get { return Engine.s_pendingLevel != null; } }
 
         static string Dir(string sub) { var p = Path.Combine(Engine.DataPath, sub); Directory.CreateDirectory(p); return p; }
         public static string dataPath { get { return Dir("data"); } }

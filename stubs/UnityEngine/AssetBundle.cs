@@ -27,7 +27,6 @@ namespace UnityEngine
             }
             catch (JsonException e) { Debug.LogError("AssetBundle: not a bundle (" + e.Message + ")"); return null; }
         }
-        public static AssetBundle CreateFromMemoryImmediate(byte[] binary) { return LoadFromMemory(binary); }
 
         static string Short(string n)
         {
@@ -74,7 +73,6 @@ namespace UnityEngine
             return r;
         }
         public AssetBundleRequest LoadAssetAsync(string name, Type type) { return LoadAsync(name, type); }
-        public string[] GetAllAssetNames() { return m_order.ToArray(); }
         public void Unload(bool unloadAllLoadedObjects)
         {
             if (unloadAllLoadedObjects) foreach (var o in m_loaded.Values) Engine.DestroyNow(o);

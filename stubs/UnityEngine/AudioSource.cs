@@ -7,9 +7,7 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool mute;
         public bool playOnAwake = true;
-        public bool ignoreListenerVolume;
         public int priority = 128;
         // Play state is not copied by Instantiate.
         [System.NonSerialized] bool m_playing, m_paused;
@@ -40,7 +38,6 @@ namespace UnityEngine
 
         public void Play() { m_playing = true; m_paused = false; m_startTime = Time.time; }
         public void Play(ulong delay) { Play(); m_startTime += delay / 44100f; }
-        public void PlayDelayed(float delay) { Play(); m_startTime += delay; }
         public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
@@ -50,6 +47,5 @@ namespace UnityEngine
         }
         public void Stop() { m_playing = false; m_paused = false; m_oneShotEnd = float.NegativeInfinity; }
         public void Pause() { if (!m_paused) { m_paused = true; m_pausedAt = Time.time; } }
-        public void UnPause() { if (m_paused) { m_paused = false; m_startTime += Time.time - m_pausedAt; } }
     }
 }

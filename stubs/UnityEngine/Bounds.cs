@@ -18,16 +18,10 @@ namespace UnityEngine
         public void SetMinMax(Vector3 mn, Vector3 mx) { m_extents = (mx - mn) * 0.5f; m_center = mn + m_extents; }
         public void Encapsulate(Vector3 p) { SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p)); }
         public void Encapsulate(Bounds b) { Encapsulate(b.m_center - b.m_extents); Encapsulate(b.m_center + b.m_extents); }
-        public void Expand(float amount) { m_extents += new Vector3(amount, amount, amount) * 0.5f; }
         public bool Contains(Vector3 p)
         {
             Vector3 mn = min, mx = max;
             return p.x >= mn.x && p.x <= mx.x && p.y >= mn.y && p.y <= mx.y && p.z >= mn.z && p.z <= mx.z;
-        }
-        public bool Intersects(Bounds b)
-        {
-            Vector3 mn = min, mx = max, bmn = b.min, bmx = b.max;
-            return mn.x <= bmx.x && mx.x >= bmn.x && mn.y <= bmx.y && mx.y >= bmn.y && mn.z <= bmx.z && mx.z >= bmn.z;
         }
 
         // Slab test; distance along the ray to the entry point.

@@ -12,11 +12,9 @@ namespace UnityEngine
         public float orthographicSize = 5f;
         public float depth;
         public int cullingMask = -1;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
         public RenderTexture targetTexture;
-        public bool useOcclusionCulling = true;
         float m_aspect = -1f;
         internal int m_renderCount;
 
@@ -34,7 +32,6 @@ namespace UnityEngine
         }
         public static Camera current => null;
         public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.enabled).OrderBy(c => c.depth).ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         public int pixelWidth => (int)(rect.width * (targetTexture != null ? targetTexture.width : Screen.width));
         public int pixelHeight => (int)(rect.height * (targetTexture != null ? targetTexture.height : Screen.height));
@@ -51,7 +48,6 @@ namespace UnityEngine
             get { return m_aspect > 0f ? m_aspect : (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); }
             set { m_aspect = value; }
         }
-        public void ResetAspect() { m_aspect = -1f; }
 
         // Renders nothing: counts the request.
         public void Render() { m_renderCount++; }

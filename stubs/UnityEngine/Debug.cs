@@ -8,7 +8,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static bool developerConsoleVisible { get; set; }
-        public static bool isDebugBuild { get { return true; } }
 
         public static void Log(object message) { Write(LogType.Log, message); }
         public static void Log(object message, Object context) { Write(LogType.Log, message); }
@@ -18,12 +17,8 @@ namespace UnityEngine
         public static void LogError(object message, Object context) { Write(LogType.Error, message); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
         public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception); }
-        public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
-        public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
-        public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
-        public static void Break() { }
 
         static void Write(LogType type, object message)
         {

@@ -64,7 +64,6 @@ namespace UnityEngine
         // ---- scene registry
         internal static void Register(GameObject go) { s_objects.Add(go); }
         internal static IEnumerable<GameObject> SceneObjects() { return s_objects.Where(g => !g.m_destroyed).ToArray(); }
-        internal static int RootIndex(GameObject go) { return s_objects.Where(g => g.transform.m_parent == null).ToList().IndexOf(go); }
         public static GameObject[] RootObjects() { return s_objects.Where(g => !g.m_destroyed && g.transform.m_parent == null).ToArray(); }
 
         internal static void ComponentAdded(Component c)

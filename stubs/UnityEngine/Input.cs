@@ -13,7 +13,6 @@ namespace UnityEngine
         public static Touch[] touches { get { return (Touch[])s_touches.Clone(); } set { s_touches = value ?? new Touch[0]; } }
         public static int touchCount => s_touches.Length;
         public static Touch GetTouch(int index) => s_touches[index];
-        public static bool multiTouchEnabled { get; set; } = true;
         public static Vector3 mousePosition { get; set; }
 
         // Test/host API: press or release a mouse button ("mouse0".."mouse2") or a key name.
@@ -26,21 +25,11 @@ namespace UnityEngine
             s.held = held;
             s_buttons[name] = s;
         }
-        public static void SetMouseButton(int button, bool held) { SetButton("mouse" + button, held); }
-        public static void SetAxis(string axisName, float value) { s_axes[axisName] = value; }
 
         static (bool held, int down, int up) State(string name) { (bool, int, int) s; s_buttons.TryGetValue(name, out s); return s; }
         static bool DownNow(string name) { var s = State(name); return s.held && s.down == Time.frameCount; }
-        static bool UpNow(string name) { var s = State(name); return !s.held && s.up == Time.frameCount && s.up != 0; }
 
-        public static bool GetMouseButton(int button) => State("mouse" + button).held;
         public static bool GetMouseButtonDown(int button) => DownNow("mouse" + button);
-        public static bool GetMouseButtonUp(int button) => UpNow("mouse" + button);
-        public static bool GetKey(string name) => State(name).held;
-        public static bool GetKeyDown(string name) => DownNow(name);
-        public static bool GetKeyUp(string name) => UpNow(name);
-        public static bool anyKey { get { foreach (var s in s_buttons.Values) if (s.held) return true; return false; } }
         public static float GetAxis(string axisName) { float v; return s_axes.TryGetValue(axisName, out v) ? v : 0f; }
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
     }
 }

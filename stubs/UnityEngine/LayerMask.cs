@@ -24,16 +24,5 @@ namespace UnityEngine
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_mask = intVal };
 
         public static int NameToLayer(string layerName) => layerName == null ? -1 : Array.IndexOf(s_names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_names[layer] ?? "" : "";
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string name in layerNames)
-            {
-                int l = NameToLayer(name);
-                if (l != -1) mask |= 1 << l;
-            }
-            return mask;
-        }
     }
 }

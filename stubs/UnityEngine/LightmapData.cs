@@ -3,7 +3,5 @@ namespace UnityEngine
 {
     public class LightmapData
     {
-        public Texture2D lightmapFar;
-        public Texture2D lightmapNear;
     }
 }

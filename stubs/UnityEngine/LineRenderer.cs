@@ -14,9 +14,7 @@ namespace UnityEngine
         public void SetVertexCount(int count) { positionCount = count; }
         public void SetPosition(int index, Vector3 position) { m_positions[index] = position; }
         public Vector3 GetPosition(int index) => m_positions[index];
-        public void SetPositions(Vector3[] positions) { m_positions = (Vector3[])positions.Clone(); }
         public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
-        public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
 
         public override Bounds bounds
         {

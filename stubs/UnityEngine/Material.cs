@@ -28,12 +28,9 @@ namespace UnityEngine
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
         T Get<T>(string name, T def) { object v; return m_props.TryGetValue(name, out v) && v is T t ? t : def; }
 
-        public bool HasProperty(string name) => m_props.ContainsKey(name);
         public void SetColor(string name, Color value) { m_props[name] = value; }
         public Color GetColor(string name) => Get(name, Color.white);
         public void SetFloat(string name, float value) { m_props[name] = value; }
@@ -41,7 +38,6 @@ namespace UnityEngine
         public void SetInt(string name, int value) { m_props[name] = (float)value; }
         public int GetInt(string name) => (int)GetFloat(name);
         public void SetVector(string name, Vector4 value) { m_props[name] = value; }
-        public Vector4 GetVector(string name) => Get(name, Vector4.zero);
         public void SetTexture(string name, Texture value) { m_props[name] = value; }
         public Texture GetTexture(string name) => Get<Texture>(name, null);
         public void SetTextureOffset(string name, Vector2 value) { m_props[name + "_ST.offset"] = value; }

@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
 
         public static void print(object message) { Debug.Log(message); }
 
@@ -20,7 +19,6 @@ namespace UnityEngine
             var e = m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }) as IEnumerator;
             return Engine.StartCoroutine(this, e, methodName);
         }
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine.m_owner == this) routine.Stop(); }
         public void StopCoroutine(IEnumerator routine) { foreach (var c in Engine.CoroutinesOf(this)) if (c.m_routine == routine) c.Stop(); }
         public void StopCoroutine(string methodName) { foreach (var c in Engine.CoroutinesOf(this)) if (c.m_methodName == methodName) c.Stop(); }

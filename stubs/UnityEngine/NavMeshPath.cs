@@ -5,6 +5,5 @@ namespace UnityEngine
     {
         public Vector3[] corners { get; internal set; } = new Vector3[0];
         public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
-        public void ClearCorners() { corners = new Vector3[0]; }
     }
 }

@@ -15,7 +15,6 @@ namespace UnityEngine
         string m_name = "";
 
         public virtual string name { get { return m_name; } set { m_name = value ?? ""; } }
-        public int GetInstanceID() { return m_id; }
         internal Object ShallowCopy() { var o = (Object)MemberwiseClone(); o.m_id = ++s_nextId; o.m_destroyed = o.m_destroyQueued = false; return o; }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
         public override int GetHashCode() { return m_id; }

@@ -8,13 +8,9 @@ namespace UnityEngine
         public float playbackSpeed = 1f;
         public float startDelay;
         public float startLifetime = 5f;
-        public float startSpeed = 5f;
-        public float startSize = 1f;
         public Color startColor = Color.white;
         public bool enableEmission = true;
-        public float emissionRate = 10f;
         public bool playOnAwake = true;
-        public int maxParticles = 1000;
         // Play state is not copied by Instantiate: a copy starts playing (playOnAwake) when made.
         [System.NonSerialized] bool m_playing, m_paused;
         [System.NonSerialized] float m_startTime, m_pausedTime;
@@ -25,9 +21,6 @@ namespace UnityEngine
         bool Emitting => m_playing && (loop || Elapsed < startDelay + duration);
 
         public bool isPlaying => !m_paused && Emitting;
-        public bool isPaused => m_paused;
-        public bool isStopped => !m_paused && !IsAlive();
-        public int particleCount => 0;
         public float time { get { float t = Elapsed - startDelay; return t < 0f ? 0f : loop && duration > 0f ? t % duration : Mathf.Min(t, duration); } set { m_startTime = Time.time - (startDelay + value) / (playbackSpeed != 0f ? playbackSpeed : 1f); } }
 
         ParticleSystem[] Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };

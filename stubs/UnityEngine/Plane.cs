@@ -13,7 +13,6 @@ namespace UnityEngine
         public float distance { get { return m_distance; } set { m_distance = value; } }
 
         public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(m_normal, p) + m_distance;
-        public bool GetSide(Vector3 p) => GetDistanceToPoint(p) > 0f;
 
         public bool Raycast(Ray ray, out float enter)
         {

@@ -14,11 +14,9 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public bool useMipMap { get; set; }
 
         public bool Create() { m_created = true; return true; }
         public bool IsCreated() => m_created;
         public void Release() { m_created = false; }
-        public void DiscardContents() { }
     }
 }

@@ -4,10 +4,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled = true;
-        public int sortingOrder;
-        public string sortingLayerName = "Default";
-        public bool castShadows = true;
-        public bool receiveShadows = true;
         Material[] m_sharedMaterials = new Material[0];
         [System.NonSerialized] bool m_instanced;
 

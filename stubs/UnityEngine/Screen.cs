@@ -6,7 +6,6 @@ namespace UnityEngine
         public static int width { get; private set; } = 1280;
         public static int height { get; private set; } = 720;
         public static bool fullScreen { get; set; } = true;
-        public static float dpi { get; set; } = 160f;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static bool autorotateToLandscapeLeft { get; set; } = true;
         public static bool autorotateToLandscapeRight { get; set; } = true;

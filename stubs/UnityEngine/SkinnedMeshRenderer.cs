@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public class SkinnedMeshRenderer : Renderer
     {
-        public Mesh sharedMesh;
         public Transform[] bones = new Transform[0];
-        public Bounds localBounds;
     }
 }

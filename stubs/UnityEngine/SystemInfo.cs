@@ -17,16 +17,7 @@ namespace UnityEngine
             }
         }
         public static string deviceName => "Stand-in Device";
-        public static string deviceModel => "Stand-in Model";
         public static int systemMemorySize => 4096;
         public static int graphicsMemorySize => 1024;
-        public static string operatingSystem => System.Runtime.InteropServices.RuntimeInformation.OSDescription;
-        public static int processorCount => Environment.ProcessorCount;
-        public static string processorType => System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString();
-        public static string graphicsDeviceName => "Stand-in GPU";
-        public static string graphicsDeviceVendor => "Stand-in";
-        public static string graphicsDeviceVersion => "OpenGL ES 3.0";
-        public static int graphicsShaderLevel => 30;
-        public static bool supportsRenderTextures => true;
     }
 }

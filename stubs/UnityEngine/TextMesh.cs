@@ -6,8 +6,5 @@ namespace UnityEngine
         public string text = "";
         public Color color = Color.white;
         public int fontSize;
-        public float characterSize = 1f;
-        public float lineSpacing = 1f;
-        public bool richText = true;
     }
 }

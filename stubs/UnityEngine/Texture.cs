@@ -6,7 +6,5 @@ namespace UnityEngine
         protected int m_width, m_height;
         public virtual int width { get { return m_width; } set { m_width = value; } }
         public virtual int height { get { return m_height; } set { m_height = value; } }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
     }
 }

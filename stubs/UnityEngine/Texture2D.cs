@@ -22,9 +22,6 @@ namespace UnityEngine
         public int mipmapCount { get; private set; }
         public byte[] rawImageData { get; private set; }
 
-        public Color32[] GetPixels32() => (Color32[])m_pixels.Clone();
-        public void SetPixels32(Color32[] colors) { Array.Copy(colors, m_pixels, Math.Min(colors.Length, m_pixels.Length)); }
-        public Color GetPixel(int x, int y) => m_pixels[Mathf.Clamp(y, 0, m_height - 1) * m_width + Mathf.Clamp(x, 0, m_width - 1)];
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < m_width && y < m_height) m_pixels[y * m_width + x] = c; }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }

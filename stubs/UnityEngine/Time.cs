@@ -11,16 +11,11 @@ namespace UnityEngine
 
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = Engine.FrameTime;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static int frameCount { get { return s_frameCount; } }
         public static float time { get { return (float)s_time; } }
-        public static float fixedTime { get { return (float)s_time; } }
         public static float deltaTime { get { return s_inFixed ? fixedDeltaTime : s_deltaTime; } }
-        public static float smoothDeltaTime { get { return s_deltaTime; } }
-        public static float unscaledTime { get { return (float)s_unscaledTime; } }
         public static float unscaledDeltaTime { get { return s_unscaledDeltaTime; } }
         public static float realtimeSinceStartup { get { return (float)s_unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return (float)(s_time - s_levelLoadTime); } }
 
         internal static void Advance(double dt)
         {

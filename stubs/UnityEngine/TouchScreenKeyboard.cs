@@ -12,7 +12,6 @@ namespace UnityEngine
         public string text { get; set; }
         public bool active { get; set; }
         public bool done { get; set; }
-        public bool wasCanceled { get; set; }
         public TouchScreenKeyboardType type { get; private set; }
 
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default, bool autocorrection = true,

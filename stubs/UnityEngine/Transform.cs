@@ -18,7 +18,6 @@ namespace UnityEngine
         public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; hasChanged = true; } }
         public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value; hasChanged = true; } }
         public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; hasChanged = true; } }
-        public Vector3 localEulerAngles { get { return m_localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
         public Vector3 position
         {
@@ -52,7 +51,6 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
         static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         public void LookAt(Transform target) { if (target != null) LookAt(target.position, Vector3.up); }
         public void LookAt(Transform target, Vector3 worldUp) { if (target != null) LookAt(target.position, worldUp); }
@@ -65,12 +63,6 @@ namespace UnityEngine
         public void Rotate(Vector3 eulerAngles) { localRotation = m_localRotation * Quaternion.Euler(eulerAngles); }
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
         public void Rotate(Vector3 axis, float angle) { localRotation = m_localRotation * Quaternion.AngleAxis(angle, axis); }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
         public void Translate(Vector3 translation) { position = position + TransformDirection(translation); }
         public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 
@@ -95,8 +87,6 @@ namespace UnityEngine
         public Transform root { get { var t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
         public int childCount { get { return m_children.Count; } }
         public Transform GetChild(int index) { return m_children[index]; }
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_parent) if (ReferenceEquals(t, p)) return true; return false; }
-        public void DetachChildren() { foreach (var c in m_children.ToArray()) c.SetParent(null, true); }
         public Transform Find(string path)
         {
             var t = this;
@@ -109,17 +99,13 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string path) { return Find(path); }
 
         List<Transform> Siblings { get { return m_parent != null ? m_parent.m_children : null; } }
-        public int GetSiblingIndex() { return Siblings == null ? Engine.RootIndex(m_gameObject) : Siblings.IndexOf(this); }
         public void SetSiblingIndex(int index)
         {
             var s = Siblings; if (s == null) return;
             s.Remove(this); s.Insert(System.Math.Max(0, System.Math.Min(index, s.Count)), this);
         }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
         public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
     }

@@ -84,7 +84,6 @@ namespace UnityEngine
 
         public bool isDone { get { return m_done; } }
         public float progress { get { return m_done ? 1f : 0f; } }
-        public float uploadProgress { get { return m_done ? 1f : 0f; } }
         public string error { get { return m_done ? m_error : null; } }
         public byte[] bytes { get { return m_done ? m_bytes : new byte[0]; } }
         public int size { get { return bytes.Length; } }
@@ -97,7 +96,6 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(b, skip, b.Length - skip);
             }
         }
-        public Dictionary<string, string> responseHeaders { get { return m_responseHeaders; } }
         public Texture2D texture
         {
             get
@@ -144,10 +142,6 @@ namespace UnityEngine
 
         public void AddField(string fieldName, string value) { m_fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
         public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
-        {
-            m_files.Add(Tuple.Create(fieldName, contents, fileName ?? fieldName + ".dat", mimeType ?? "application/octet-stream"));
-        }
         public Dictionary<string, string> headers
         {
             get { return new Dictionary<string, string> { { "Content-Type", m_files.Count == 0 ? "application/x-www-form-urlencoded" : "multipart/form-data; boundary=" + Boundary } }; }
@@ -181,11 +175,5 @@ namespace UnityEngine
             return Path.Combine(Application.temporaryCachePath, "bundles", hash + "_" + version);
         }
         public static bool IsVersionCached(string url, int version) { return File.Exists(FileFor(url, version)); }
-        public static bool CleanCache()
-        {
-            var dir = Path.Combine(Application.temporaryCachePath, "bundles");
-            if (Directory.Exists(dir)) Directory.Delete(dir, true);
-            return true;
-        }
     }
 }
