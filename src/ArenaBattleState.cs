@@ -161,8 +161,7 @@ public class ArenaBattleState : BattleState, ILoadLevelCallback
 		foreach (ReqContext reqCtx in contexts)
 		{
 			GameObject hero = reqCtx.xo;
-			// With events off, heroes are cached and hidden, and the formation is filled directly
-			// with no events.
+			// With events off, heroes are hidden.
 			if (!GlobalManager.instance.eventService.enabled)
 			{
 				hero.SetActive(false);
@@ -179,10 +178,7 @@ public class ArenaBattleState : BattleState, ILoadLevelCallback
 			yield return null;	
 		}
 
-		if (GlobalManager.instance.eventService.enabled)
-			heros.ForEach(form.AddHero);
-		else
-			heros.ForEach(form.AddHero);
+		heros.ForEach(form.AddHero);
 	}
 
 	public override void OnDie(XEvent e)

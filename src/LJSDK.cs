@@ -1,6 +1,6 @@
 // Stand-in for the LJ channel SDK behind login_platform/pay_platform "lj" (kept in src because it
 // implements the game's ILoginAdapter and IPayAdapter): sign-in answers with the account that it
-// keeps; a purchase answers unpaid unless a test sets paid.
+// keeps; a purchase answers unpaid.
 using UnityEngine;
 using System;
 using System.Collections;
@@ -18,8 +18,6 @@ public class LJSDK : ILoginAdapter, IPayAdapter
     public static string token;
     public static string userName;
     public static string channelID = "lj";
-    // Only a test sets this; then a purchase completes and the order is polled.
-    public static bool paid = false;
     private LOGIN_ADAPTER_STATE m_loginState = LOGIN_ADAPTER_STATE.NOT_INITED;
     private PAY_ADAPTER_STATE m_payState = PAY_ADAPTER_STATE.NOT_INITED;
 
@@ -68,6 +66,6 @@ public class LJSDK : ILoginAdapter, IPayAdapter
             yield break;
         }
         yield return null;
-        yield return JsonTree.Create("error", paid ? "ok" : "purchase_unpaid");
+        yield return JsonTree.Create("error", "purchase_unpaid");
     }
 }

@@ -472,7 +472,10 @@ public class GGPay : MonoBehaviour {
 	}
 
 	// The hosts' base address is a setting (PlayerPrefs "ggpay_base_url"); unset, the URLs stay as written.
-	public static string Host (string url) { string b = PlayerPrefs.GetString("ggpay_base_url", ""); return b == "" ? url : b + url.Substring(url.IndexOf('/', 7)); }
+	public static string Host (string url) {
+		string b = PlayerPrefs.GetString("ggpay_base_url", "");
+		return b == "" ? url : b + url.Substring(url.IndexOf('/', 7));
+	}
 
 	//Static API Addresses
 	static class API {

@@ -11,8 +11,6 @@ public static class IxleroDevice
     public static string uid;
     public static string token;  // a new one for each login
     public static string channelId = "ixlero";
-    // Only a test sets this; then a payment answers onPaySuccess, otherwise onPayFail (unpaid).
-    public static bool paid = false;
     // Frames the SDK takes to answer.
     public static int answerFrames = 5;
 
@@ -49,8 +47,7 @@ public static class IxleroDevice
                 Answer("onLoginSuccess", "{\"user_name\":" + Str(userName) + ",\"uid\":" + Str(uid) + ",\"chanell_id\":" + Str(channelId) + ",\"token\":" + Str(token) + "}");
                 break;
             case "pay":
-                if (paid) Answer("onPaySuccess", "{\"order\":" + arg + "}");
-                else Answer("onPayFail", "{\"error\":\"unpaid\",\"order\":" + arg + "}");
+                Answer("onPayFail", "{\"error\":\"unpaid\",\"order\":" + arg + "}");
                 break;
             case "logout":
                 Answer("onLogout", "{}");

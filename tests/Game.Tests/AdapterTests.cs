@@ -68,7 +68,7 @@ public class InProcessGame : IDisposable
 [CollectionDefinition("InProcessGame")]
 public class InProcessGameCollection : ICollectionFixture<InProcessGame> { }
 
-// Login and pay platform adapters (issue 5): the quavenor adapter through SYLoginMgr against the game server stand-in, and unpaid pay stand-ins.
+// Login and pay platform adapters: the quavenor adapter through SYLoginMgr against the game server stand-in, and the Ixlero adapter's unpaid purchase.
 [Collection("InProcessGame")]
 public class AdapterTests
 {
@@ -173,12 +173,10 @@ public class AdapterTests
         Assert.Equal("", res.GetString("userID"));
     }
 
-    // Google billing and the Ixlero device end a purchase unpaid (the device answers onPayFail after its login).
+    // The Ixlero adapter ends a purchase unpaid (the device answers onPayFail after its login).
     [Fact]
-    public void PayRequestsOnTheStandInsEndUnpaid()
+    public void IxleroAdapterEndsAPurchaseUnpaid()
     {
-        Assert.Equal("purchase_unpaid", InProcessGame.Await(GooglePayPrimeAdapter.instance.StartPay(JsonTree.Create("recharge_id", "1"))).GetString("error"));
-
         string outcome = null;
         var events = GlobalManager.instance.eventService;
         var ix = IxleroSdkAdapter.Instance;

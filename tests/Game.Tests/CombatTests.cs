@@ -3,7 +3,7 @@ using System.Text.Json.Nodes;
 using GameServer;
 using Xunit;
 
-// Mainline battles (issues 10 and 18): city building -> MainlineUI -> DungeonUI/LevelInfoUI -> team -> the fight on the
+// Mainline battles: city building -> MainlineUI -> DungeonUI/LevelInfoUI -> team -> the fight on the
 // engine stand-in -> the result screen, with the server's mainline routes; and the rules the fight rests on.
 public class CombatTests
 {

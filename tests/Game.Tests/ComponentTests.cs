@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// The game components' rules that jobs rest on (issue 4): camera state changes and animation events.
+// The game components' rules that jobs rest on: camera state changes and animation events.
 public class ComponentTests
 {
     static JsonTree Pose(string json)

@@ -5,7 +5,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-// Developer tools (issue 17): the test panel, its server commands and test combat, the total test into the combat test state.
+// Developer tools: the test panel, its server commands and test combat, the total test into the combat test state.
 public class DevToolsTests
 {
     static readonly string[] ToTestUI = { "wait 5", "click /Desktop/NoticeUI/UI/ok", "wait 2", "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2",

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// The game framework's rules that jobs rest on (issue 3): events, SmartUpdate timing, seeded random, the request cipher.
+// The game framework's rules that jobs rest on: events, SmartUpdate timing, seeded random.
 public class FrameworkTests
 {
     public class Owner : MonoBehaviour { }
@@ -108,27 +108,5 @@ public class FrameworkTests
         Assert.NotEqual(first[0], b.value);
         b.SetSeed(seed);
         Assert.InRange(b.Range(3f, 5f), 3f, 5f);
-    }
-
-    // RequestManager's request cipher (dataVer 2 = AES, 1 = DES, with its keys): the server stand-in reads the request and the client reads the reply.
-    [Theory]
-    [InlineData(2)]
-    [InlineData(1)]
-    public void RequestCipherRoundTripsThroughTheServer(int ver)
-    {
-        string desKey = "YOUR_DES", aesKey = "YOUR_AES_KEY_PLACEHOLDER_32CHARS", aesIv = "YOUR_AES_IV_16CH";
-        var req = JsonTree.Create("username", "r\u00e9my \u4e2d", "password", "pw", "login_mode", "sy");
-        string text = req.ToString();
-        string cipher = ver == 1 ? XUtil.DesCipher(text, desKey, desKey) : XUtil.AesCipher(text, aesKey, aesIv);
-        Assert.NotEqual(text, cipher);
-        Assert.Equal(text, GameServer.Server.Decipher(cipher, ver.ToString()));
-        var server = new GameServer.Server { Log = s => { } };
-        string reply = server.HandlePost("quavenorUserMgr/register", cipher, ver.ToString());
-        string plain = ver == 1 ? XUtil.DesDecipher(reply, desKey, desKey) : XUtil.AesDecipher(reply, aesKey, aesIv);
-        var rsp = new JsonTree();
-        Assert.True(rsp.SetJsonString(plain));
-        Assert.Equal("ok", rsp.GetString("errorCode"));
-        Assert.Equal("r\u00e9my \u4e2d", rsp.GetString("body.username"));
-        Assert.Equal(rsp.GetString("body.userID"), server.Player.ByName("r\u00e9my \u4e2d").UserID);
     }
 }

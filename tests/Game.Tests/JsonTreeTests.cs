@@ -37,7 +37,8 @@ public class JsonTreeTests
     {
         var t = JsonTree.Create("a", 1);
         t.frozen = true;
-        Assert.ThrowsAny<System.Exception>(() => t.SetJsonString("a", "2"));
+        Assert.Equal("jsontree is frozen!", Assert.Throws<System.Exception>(() => t.SetJsonString("a", "2")).Message);
+        Assert.Equal(1, t.GetInt("a"));
     }
 
     [Fact]

@@ -3,7 +3,7 @@ using System.Text.Json.Nodes;
 using GameServer;
 using Xunit;
 
-// Battle modes (issue 13): blood battle, cave and explore, each from its city building through its screens and the
+// Battle modes: blood battle, cave and explore, each from its city building through its screens and the
 // server's mode routes, and the rules they rest on.
 public class ModeTests
 {

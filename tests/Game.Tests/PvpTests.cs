@@ -3,7 +3,7 @@ using System.Text.Json.Nodes;
 using GameServer;
 using Xunit;
 
-// PvP modes (issue 12): the arena (ArenaEntryUI -> ArenaUI -> match -> a fight in state arena -> ArenaRewardUI), WML leagues and TWM,
+// PvP modes: the arena (ArenaEntryUI -> ArenaUI -> match -> a fight in state arena -> ArenaRewardUI), WML leagues and TWM,
 // with the server's pvp routes; the opponents are the other players' defense teams, fought on the engine stand-in.
 public class PvpTests
 {

@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using Xunit;
 
-// City buildings in the zhucheng marker (issue 18): a click moves the camera to CityBuilding, which flies to the
+// City buildings in the zhucheng marker: a click moves the camera to CityBuilding, which flies to the
 // building's camera_pos and opens its screen on arrival; a locked feature shows its unlock message and stays in the city.
 public class SceneTests
 {
