@@ -1,0 +1,16 @@
+// Replacement for NGUI's UILocalize: puts the current language's text for key (Localization.Get) into the UILabel on its object when it starts and each time it is enabled.
+using UnityEngine;
+
+public class UILocalize : MonoBehaviour
+{
+    public string key;
+
+    void OnEnable() { OnLocalize(); }
+    void Start() { OnLocalize(); }
+
+    void OnLocalize()
+    {
+        UILabel lbl = GetComponent<UILabel>();
+        if (lbl != null && !string.IsNullOrEmpty(key)) lbl.text = Localization.Get(key);
+    }
+}
