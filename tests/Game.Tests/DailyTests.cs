@@ -144,4 +144,21 @@ public class DailyTests
             Assert.Contains("\"Language\":\"Vietnamese\"", prefs);
         }
     }
+
+    [Fact]
+    public void SwitchingToSimplifiedChineseShowsItsTextsOnTheLoginAndSettingsScreens()
+    {
+        using (var run = new GameRun())
+        {
+            NewPlayer(run);
+            string o = Play(run, "click /Desktop/MainUI/UI/portrait_area", "wait 1", "click /Desktop/ActorDetailUI/UI/category/setting", "wait 1",
+                "click /Desktop/ActorDetailUI/UI/setting_area/lang_list/0", "wait 1", "click /Desktop/MessageBox/UI/btnList/0", "wait 3",
+                "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2", "screen", "click /Desktop/LoginUI/UI/Login", "wait 5",
+                "click /Desktop/MainUI/UI/portrait_area", "wait 1", "screen", "click /Desktop/ActorDetailUI/UI/account_area/exit_game", "wait 1", "screen");
+            Assert.Contains("/Desktop/PlatformLoginUI/UI/enter_game/Label: 进入游戏", o);
+            Assert.Contains("/Desktop/LoginUI/UI/Login/Label: 登录", o);
+            Assert.Contains("/Desktop/ActorDetailUI/UI/category/setting/Label: 设置", o);
+            Assert.Contains("/Desktop/MessageBox/UI/Message: 确定要退出游戏吗？", o);
+        }
+    }
 }
