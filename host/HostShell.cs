@@ -117,11 +117,32 @@ public class HostShell
                     result = "ok";
                     break;
                 }
+            case "menu":
+                {
+                    // As the editor's context menu: PATH is an object of the scene, else a prefab of Resources (e.g. UI/PlaygroundUI);
+                    // ITEM (the rest of the line) names the [ContextMenu] methods of its components to run.
+                    GameObject go = null;
+                    string item = null;
+                    for (int s = arg.IndexOf(' '); s > 0 && go == null; s = arg.IndexOf(' ', s + 1))
+                    {
+                        string path = arg.Substring(0, s);
+                        go = GameObject.Find(path) ?? (File.Exists(Path.Combine(Engine.ResourcesRoot, path + ".prefab")) ? Resources.Load<GameObject>(path) : null);
+                        item = arg.Substring(s + 1).Trim();
+                    }
+                    if (go == null) return "no object " + arg;
+                    var run = go.GetComponents<Component>().SelectMany(c => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                        .Where(m => m.GetParameters().Length == 0 && m.GetCustomAttributes<ContextMenu>().Any(a => a.menuItem == item)).Select(m => (c, m))).ToList();
+                    if (run.Count == 0) return "no menu " + item + " on " + arg.Substring(0, arg.Length - item.Length).Trim();
+                    foreach (var (c, m) in run)
+                        try { m.Invoke(c, null); } catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+                    result = "ok";
+                    break;
+                }
             case "quit":
                 Application.Quit();
                 return "bye";
             default:
-                return "unknown command " + cmd + " (click PATH | input PATH TEXT | screen | wait SECONDS | add TYPE | quit)";
+                return "unknown command " + cmd + " (click PATH | input PATH TEXT | screen | wait SECONDS | add TYPE | menu PATH ITEM | quit)";
         }
         Engine.Step();
         return result;
@@ -129,7 +150,7 @@ public class HostShell
 
     static string PathOf(Transform t) { return t.parent == null ? "/" + t.name : PathOf(t.parent) + "/" + t.name; }
 
-    // Each active object under /Desktop with a text (UILabel…) or a UIButton: "path: text".
+    // Each active object under /Desktop with a text (UILabel…), a UIButton or a guide point (the `point` sprite): "path: text".
     public static string Screen()
     {
         var sb = new StringBuilder();
@@ -140,6 +161,7 @@ public class HostShell
             var p = c.GetType().GetProperty("text", typeof(string));
             if (p != null) sb.AppendLine(PathOf(c.transform) + ": " + p.GetValue(c));
             else if (c.GetType().Name == "UIButton") sb.AppendLine(PathOf(c.transform) + ": [button]");
+            else if (c.GetType().Name == "UISprite" && c.name == "point") sb.AppendLine(PathOf(c.transform) + ": [point]");
         }
         return sb.ToString().TrimEnd();
     }

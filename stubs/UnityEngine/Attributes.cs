@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine attributes (Unity engine): AddComponentMenu, ContextMenu, ExecuteInEditMode, RequireComponent (honoured by AddComponent), SerializeField (honoured by Instantiate).
+// Stand-in for UnityEngine attributes (Unity engine): AddComponentMenu, ContextMenu (its item name, for the host's menu command), ExecuteInEditMode, RequireComponent (honoured by AddComponent), SerializeField (honoured by Instantiate).
 using System;
 
 namespace UnityEngine
@@ -11,7 +11,11 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-    public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
+    public sealed class ContextMenu : Attribute
+    {
+        public readonly string menuItem;
+        public ContextMenu(string itemName) { menuItem = itemName; }
+    }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ExecuteInEditMode : Attribute { }

@@ -76,6 +76,23 @@ public class DevToolsTests
             Assert.DoesNotContain("hero has not activate skill", run.Errors);
         }
     }
+
+    // The host's menu runs UIPlayground's context menu item "Show" on the view's prefab: PlaygroundUI opens, play counts up and the checkbox grows the bar and takes it back.
+    [Fact]
+    public void PlaygroundOpensThroughItsContextMenuAndPlaysItsWidgets()
+    {
+        using (var run = new GameRun())
+        {
+            run.Server.Player.AddAccount("player", "123456", "sy", true);
+            string o = run.Play(GameRun.Login.Concat(new[] { "menu UI/PlaygroundUI Show", "wait 0.5", "click /Desktop/PlaygroundUI/UI/play", "wait 3",
+                "click /Desktop/PlaygroundUI/UI/XCheckbox", "wait 2", "screen", "click /Desktop/PlaygroundUI/UI/XCheckbox", "wait 2", "screen" }).ToArray());
+            var screens = o.Split("/Desktop/PlaygroundUI/UI/play: [button]");
+            Assert.Equal(3, screens.Length);
+            Assert.Contains("/Desktop/PlaygroundUI/UI/counter: 1254", screens[1]);
+            Assert.Contains("/Desktop/PlaygroundUI/UI/XGrowProcessBar/Label: 102/150", screens[1]);
+            Assert.Contains("/Desktop/PlaygroundUI/UI/XGrowProcessBar/Label: 10/100", screens[2]);
+        }
+    }
 }
 
 // The GG pay kit samples and the tween samples, tapped in the shared in-process game (their objects are not under /Desktop).
@@ -137,18 +154,6 @@ public class DevToolsSampleTests
         Assert.StartsWith("First hit after 1.0", demo.GetComponent<UniWebDemo>().lastAlert);
         Object.Destroy(xs);
         Object.Destroy(demo);
-        Engine.Step();
-    }
-
-    [Fact]
-    public void PlaygroundOpensThroughShowUIAndPlaysItsWidgets()
-    {
-        UIMgr.instance.ShowUI("PlaygroundUI");
-        Engine.Run(0.5f);
-        GameObject.Find("/Desktop/PlaygroundUI/UI/play").SendMessage("OnClick");
-        Engine.Run(3);
-        Assert.Equal("1254", GameObject.Find("/Desktop/PlaygroundUI/UI/counter").GetComponent<UILabel>().text);
-        UIMgr.instance.CloseUI("PlaygroundUI");
         Engine.Step();
     }
 }

@@ -79,6 +79,38 @@ public class HeroTests
         }
     }
 
+    // Something new for a hero (a memory that can be activated) shows the guide points of MainUI's Heroes and Basic buttons.
+    [Fact]
+    public void MainUIGuidePointShowsWhenAHeroHasSomethingNew()
+    {
+        using (var run = new GameRun())
+        {
+            NewPlayer(run, ("4001", 2));
+            string o = Play(run, "screen");
+            Assert.Contains("/Desktop/MainUI/UI/Hero/point: [point]", o);
+            Assert.Contains("/Desktop/MainUI/UI/Basic/point: [point]", o);
+            Assert.DoesNotContain("/Desktop/MainUI/UI/Item/point", o);
+        }
+    }
+
+    // The hero list's way out (its back and the system bar's) returns to MainUI from the soul equip and skill tabs.
+    [Fact]
+    public void HeroListGoesBackToMainUIFromAnyTab()
+    {
+        using (var run = new GameRun())
+        {
+            NewPlayer(run);
+            string o = Play(run, "click /Desktop/MainUI/UI/Hero", "wait 1", "screen", "click /Desktop/HeroListUI/UI/BackToLastUI", "wait 1", "screen",
+                "click /Desktop/MainUI/UI/Hero", "wait 1", "click /Desktop/HeroListUI/UI/FuncTab/Skill", "wait 1", "click /Desktop/SystemBar/UI/back", "wait 1", "screen");
+            var screens = o.Split("/Desktop/MainUI/UI/portrait_area: [button]");
+            Assert.Contains("/Desktop/SoulEquipCompoundUI/", screens[0]);
+            Assert.DoesNotContain("/Desktop/HeroListUI/UI/Close", screens[0]);
+            Assert.Equal(3, screens.Length);
+            foreach (var ui in new[] { "/Desktop/HeroListUI", "/Desktop/SoulEquip", "/Desktop/SkillUI" })
+                Assert.All(screens.Skip(1), s => Assert.DoesNotContain(ui, s));
+        }
+    }
+
     [Fact]
     public void MemoryWithTooFewItemsCannotBeActivated()
     {
