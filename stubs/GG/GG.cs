@@ -1,4 +1,5 @@
 // Replaces the GG sign-in and billing platform SDK (the GG singleton) with what src/DraviDex and GoodGameExample call: it keeps the app keys, the signed-in account and its profile, and records each call in calls; it takes no payment.
+// Open shows its sign-in page (portal, see GGPortal.cs) where a user signs in with a name and a password; the signed-in account's bar (manage_bar) shows after.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -42,6 +43,8 @@ public class GG : MonoBehaviour
     public float loader_delay;
     public ParticleSystem loader;
     public string popup_text;
+    public GameObject portal;
+    public GameObject manage_bar;
     public readonly List<string> calls = new List<string>();
 
     // The platform object is made on first use when no scene brought one.
@@ -86,12 +89,16 @@ public class GG : MonoBehaviour
     {
         calls.Add("Open");
         is_open = true;
+        if (portal != null)
+            portal.SetActive(true);
     }
 
     public void Exit()
     {
         calls.Add("Exit");
         is_open = false;
+        if (portal != null)
+            portal.SetActive(false);
         if (onExited != null)
             onExited();
     }
@@ -194,10 +201,13 @@ public class GG : MonoBehaviour
         JSONClass data = new JSONClass();
         data["Username"] = userName;
         data["CodeName"] = "CusNo" + uid;
+        data["AvatarURL"] = GGBilling.BaseUrl + "/avatar/" + uid + ".png";
         JSONClass profile = new JSONClass();
         profile["Data"] = data;
         user_profile = profile;
         lock (GGBilling.apps) { GGBilling.tokens[token] = uid; GGBilling.names[uid] = userName; }
+        if (manage_bar != null)
+            manage_bar.SetActive(true);
         if (didSuccessToken != null)
             didSuccessToken(token);
         if (didSuccessUserProfile != null)

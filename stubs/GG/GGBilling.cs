@@ -1,4 +1,5 @@
 // Stand-in for the GG payment, wallet, profile and "platform" web hosts that GGPay calls: one HTTP server on 127.0.0.1 answering their paths from the apps and accounts GG registered; it never makes a payment (wallets start empty, DLP orders are never paid).
+// A profile picture (/avatar/<uid>.png) is a blank placeholder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +21,7 @@ public static class GGBilling
     // The price plan of payment_code GGCOIN: coins for a game money amount.
     public static readonly int[][] plan = { new[] { 10, 100 }, new[] { 50, 550 }, new[] { 100, 1200 } };
     static HttpListener s_listener;
+    static byte[] s_avatar;
     static int s_txn = 1000;
 
     // Starts the server on a free port (once) and returns its base address.
@@ -31,6 +33,7 @@ public static class GGBilling
         int port = ((IPEndPoint)l.LocalEndpoint).Port;
         l.Stop();
         BaseUrl = "http://127.0.0.1:" + port;
+        s_avatar = new Texture2D(8, 8).EncodeToPNG();
         s_listener = new HttpListener();
         s_listener.Prefixes.Add(BaseUrl + "/");
         s_listener.Start();
@@ -42,7 +45,7 @@ public static class GGBilling
                 try { c = s_listener.GetContext(); } catch { return; }
                 string text;
                 try { lock (apps) text = Answer(c.Request); } catch (Exception e) { text = "{\"result\":\"false\",\"remark\":\"" + e.Message + "\"}"; }
-                byte[] b = Encoding.UTF8.GetBytes(text);
+                byte[] b = c.Request.Url.AbsolutePath.StartsWith("/avatar/") ? s_avatar : Encoding.UTF8.GetBytes(text);
                 try { c.Response.OutputStream.Write(b, 0, b.Length); c.Response.Close(); } catch { }
             }
         }) { IsBackground = true }.Start();

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Text.Json.Nodes;
-using DraviDex;
 using GameServer;
 using UnityEngine;
 using Xunit;
@@ -93,6 +92,31 @@ public class DevToolsTests
             Assert.Contains("/Desktop/PlaygroundUI/UI/XGrowProcessBar/Label: 10/100", screens[2]);
         }
     }
+
+    // The GG portal that the first sample opens signs a user in (the signed-in bar loads the profile picture); in the pay kit that the second
+    // opens, the DLP page goes back to the menu, the coin page lists the price plan and a buy is refused by the empty wallet; no page throws.
+    [Fact]
+    public void GGPaySampleSignsInAndABuyIsRefusedByTheEmptyWallet()
+    {
+        const string GG = "/GG(Clone)/", Pages = GG + "GGPay/slider/";
+        using (var run = new GameRun())
+        {
+            run.Play("wait 5", "add GoodGameExample", "wait 1", "input " + GG + "portal/user_name ann", "input " + GG + "portal/password secret",
+                "click " + GG + "portal/sign_in", "wait 2", "add GoodGameExample2", "wait 1", "click " + Pages + "page0/more", "wait 2",
+                "click " + Pages + "page2/back", "wait 1", "click " + Pages + "page0/coin", "wait 2", "click " + Pages + "page1/list/GGPayItem(Clone)", "wait 1",
+                "click " + GG + "GGPay/popup/two/yes", "wait 2", "click " + GG + "GGPay/popup/single/ok", "wait 1", "click " + Pages + "page1/back", "wait 1",
+                "click " + Pages + "page0/close", "wait 1");
+            string log = run.Errors;
+            Assert.Contains("didLoginSuccess", log);
+            Assert.Contains("Load pic : Success", log);
+            Assert.Contains("transaction_id : ", log);
+            Assert.Contains("\"game_money_amount\":550", log);
+            Assert.Contains("re json :{\"result\":\"false\",\"remark\":\"Insufficient coin balance\"}", log);
+            Assert.DoesNotContain("[Exception]", log);
+            Assert.DoesNotContain("no object", run.Last);
+        }
+    }
+
 }
 
 // The GG pay kit samples and the tween samples, tapped in the shared in-process game (their objects are not under /Desktop).
@@ -103,28 +127,6 @@ public class DevToolsSampleTests
     {
         GameObject.Find(path).SendMessage("OnMouseDown");
         Engine.Run(1);
-    }
-
-    [Fact]
-    public void GGPaySampleListsThePricePlanAndEndsUnpaid()
-    {
-        new GameObject("GoodGameExample").AddComponent<GoodGameExample>();
-        Engine.Run(1);
-        new GameObject("GoodGameExample2").AddComponent<GoodGameExample2>();
-        Engine.Run(1);
-        Assert.StartsWith("http://127.0.0.1:", PlayerPrefs.GetString("ggpay_base_url"));
-        Assert.True(GameObject.Find("/GG(Clone)/GGPay/slider/page0").activeSelf);
-        // Signed in at the GG portal that the first sample opened.
-        GG.instance.StartCoroutine(GG.instance.AuthenSSO("tester", "secret"));
-        Tap("/GG(Clone)/GGPay/slider/page0/coin");
-        var items = Object.FindObjectsOfType<GGPayItem>();
-        Assert.Equal(new[] { "10", "50", "100" }, items.Select(i => i.amount_t.text).OrderBy(int.Parse));
-        Tap("/GG(Clone)/GGPay/slider/page1/list/" + items.First(i => i.amount == "10").name);
-        Assert.Contains("10  Coin?", GameObject.Find("/GG(Clone)/GGPay/popup/description").GetComponent<TextMesh>().text);
-        Tap("/GG(Clone)/GGPay/popup/two/yes");
-        Assert.True(GameObject.Find("/GG(Clone)/GGPay/popup/description").GetComponent<TextMesh>().text.Contains("Insufficient coin balance"), GameObject.Find("/GG(Clone)/GGPay/popup/description").GetComponent<TextMesh>().text);
-        Assert.Empty(GGBilling.deducted);
-        Assert.Equal(0, GGPay.coin_balance);
     }
 
     [Fact]
