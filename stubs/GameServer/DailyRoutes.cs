@@ -114,7 +114,7 @@ namespace GameServer
                 int n = Player.GetInt(cfg, prefix + k);
                 if (n == 0) continue;
                 got[k] = n;
-                if (k == "exp") DailyAddExp(c, n); else c.Add(k, n);
+                if (k == "exp") ActorAddExp(c, n); else c.Add(k, n);
             }
             if (cfg[prefix + "item_list"] is JsonArray list)
             {
@@ -124,14 +124,16 @@ namespace GameServer
             return got;
         }
 
-        // Actor exp: levels up by actor_grow[level].need_exp while a next level row exists.
-        void DailyAddExp(Ctx c, int n)
+        // Actor exp (every route that gives it): levels up by actor_grow[level].need_exp while a next level row exists;
+        // each level gained gives the stamina_recover of the level left.
+        void ActorAddExp(Ctx c, int n)
         {
-            int level = c.Get("level"), exp = c.Get("exp") + n;
+            int level = c.Get("level"), exp = c.Get("exp") + n, stamina = 0;
             for (int need; (need = Player.GetInt(Player.Row("actor_grow", level.ToString()), "need_exp")) > 0 && exp >= need
-                && Player.Row("actor_grow", (level + 1).ToString()) != null; level++) exp -= need;
+                && Player.Row("actor_grow", (level + 1).ToString()) != null; level++) { exp -= need; stamina += Player.GetInt(Player.Row("actor_grow", level.ToString()), "stamina_recover"); }
             c.Set("exp", exp);
             if (level == c.Get("level")) return;
+            c.Add("stamina", stamina);
             c.Set("level", level);
             foreach (var kv in c.Actor["tasks"] as JsonObject ?? new JsonObject())
                 if (Player.GetStr(Player.Row("task_type", kv.Key), "value_of") == "level") c.Set("tasks." + kv.Key + ".value", level);

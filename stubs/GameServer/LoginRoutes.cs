@@ -70,13 +70,13 @@ namespace GameServer
             Routes["sync/quickSync"] = c => new JsonObject { ["sync"] = new JsonObject() };
             Routes["sync/slowSync"] = c => new JsonObject { ["server_time"] = Player.Now(), ["server_utc_offset"] = (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalSeconds, ["sync"] = new JsonObject() };
             Routes["sync/syncActorData"] = c => new JsonObject { ["actor_data"] = c.Actor?.DeepClone(), ["server_time"] = Player.Now() };
-            // Restores stamina (and energy when actor_grow has max_energy) one point per <prop>_recover seconds up to max_<prop>.
+            // Restores stamina (and energy when actor_grow has max_energy) one point per <prop>_cd seconds up to max_<prop>.
             Routes["property_cd/sync"] = c =>
             {
                 var grow = Player.Row("actor_grow", c.Get("level").ToString());
                 foreach (var prop in new[] { "stamina", "energy" })
                 {
-                    int max = Player.GetInt(grow, "max_" + prop, prop == "stamina" ? 100 : 0), cd = Player.GetInt(grow, prop + "_recover", 360), cur = c.Get(prop);
+                    int max = Player.GetInt(grow, "max_" + prop, prop == "stamina" ? 100 : 0), cd = Player.GetInt(grow, prop + "_cd", 360), cur = c.Get(prop);
                     if (max <= 0 || cd <= 0) continue;
                     // A full property starts a new timer at the sync that sees it below max.
                     DateTime now = DateTime.Now, since = !Player.IsTrue(Player.GetPath(c.Actor, "property_cd." + prop + ".full_state"))

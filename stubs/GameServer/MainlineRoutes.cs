@@ -47,7 +47,7 @@ namespace GameServer
                 c.Add(path + ".pass_count", 1);
                 int money = Player.GetInt(cfg, "money"), actorExp = Player.GetInt(cfg, "actor_exp"), heroExp = Player.GetInt(cfg, "hero_exp");
                 c.Add("money", money);
-                c.Add("exp", actorExp);
+                ActorAddExp(c, actorExp);
                 var levelUp = new JsonObject();
                 foreach (var kv in (c.Actor["mainline"]?["team"] as JsonObject ?? new JsonObject()).ToList())
                 {

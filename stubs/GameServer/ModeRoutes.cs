@@ -187,7 +187,7 @@ namespace GameServer
                 c.Add("cave.caves." + cave + ".levels." + id + ".pass_count", 1);
                 int money = Player.GetInt(cfg, "money"), actorExp = Player.GetInt(cfg, "actor_exp");
                 c.Add("money", money);
-                c.Add("exp", actorExp);
+                ActorAddExp(c, actorExp);
                 var drops = new JsonObject();
                 foreach (var item in EcoStrs(caveCfg?["drop_item_ids"])) { Player.GiveItem(c, item, 1); drops[item] = 1; }
                 return new JsonObject { ["rewards"] = new JsonObject { ["star_level"] = Math.Max(1, 3 - c.Int("dead_count")), ["money"] = money, ["actor_exp"] = actorExp,
@@ -217,7 +217,7 @@ namespace GameServer
                     c.Add("e_medal", medal);
                     c.Add("explore.medal_weekly", medal);
                     if (c.Get("e_medal") > c.Get("max_e_medal")) c.Set("max_e_medal", c.Get("e_medal"));
-                    c.Add("exp", exp);
+                    ActorAddExp(c, exp);
                     rewards[i.ToString()] = new JsonObject { ["event"] = box ? "2" : "1", ["medal"] = medal, ["actor_exp"] = exp, ["drop_items"] = items };
                 }
                 var actors = ExploreRanked();

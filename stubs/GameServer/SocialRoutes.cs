@@ -207,7 +207,8 @@ namespace GameServer
 
         // ---- generated players ----
 
-        // Made on first need: levels 4, 8 ... 24 in nation 1; every third one is online and answers at the caller's sync.
+        // Made on first need: levels 4, 8 ... up to actor_grow's last in nation 1, assessed in twm with their challenge times;
+        // every third one is online and answers at the caller's sync.
         public List<Account> Others()
         {
             var list = Player.Accounts.Where(a => a.LoginMode == "generated").ToList();
@@ -215,7 +216,7 @@ namespace GameServer
             for (int i = 0; i < s_otherPlayers.Length; i++)
             {
                 var a = Player.AddAccount(s_otherPlayers[i], Guid.NewGuid().ToString("N"), "generated", true);
-                int level = 4 + i * 4;
+                int level = Math.Min(4 + i * 4, Player.Table("actor_grow")?.Max(kv => Player.GetInt(kv.Value as JsonObject, "level")) ?? 24);
                 a.Actor["level"] = level;
                 a.Actor["corps_level"] = 1 + i % 4;
                 Player.SetPath(a.Actor, "arena.nobility", 1 + i % 2);
@@ -224,6 +225,15 @@ namespace GameServer
                 SocialInit(a.Actor);
                 if (i % 3 == 0) m_online.Add(Uid(a.Actor));
                 list.Add(a);
+            }
+            foreach (var a in list.Select(x => x.Actor))
+            {
+                var twm = (JsonObject)a["twm"];
+                int tw = Player.GetInt(twm, "tw"), rank = TwmRank(tw, a);
+                twm["max_tw"] = tw;
+                twm["rank"] = rank;
+                twm["best_rank"] = rank;
+                twm["challenge_times"] = Misc("twm_max_challenge_times");
             }
             return list;
         }

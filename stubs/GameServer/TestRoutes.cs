@@ -34,7 +34,7 @@ namespace GameServer
                     case "activateAllSoulEquips":
                         foreach (var u in heros)
                             foreach (var id in (Player.Row("object", Player.GetStr(c.Actor, "hero." + u + ".id"))?["soul_equip_ids"] as JsonArray ?? new JsonArray()).Select(n => n?.ToString()))
-                                c.Set("hero." + u + ".soul_equips." + id, new JsonObject { ["id"] = id, ["activate"] = true, ["star_level"] = c.Int("star_level"), ["equips"] = new JsonObject() });
+                                c.Set("hero." + u + ".soul_equips." + id, new JsonObject { ["id"] = id, ["activate"] = true, ["star_level"] = Math.Min(c.Int("star_level"), (Player.Row("soul_equip", id)?["star_level_ids"] as JsonArray)?.Count ?? 0), ["equips"] = new JsonObject() });
                         break;
                     case "activateAllSkills":
                         foreach (var u in heros)

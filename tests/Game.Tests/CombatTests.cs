@@ -41,6 +41,28 @@ public class CombatTests
         }
     }
 
+    // Stamina restored at login goes one point per actor_grow stamina_cd seconds (800 s: 90 -> 92); a win that takes the actor's exp
+    // past need_exp (95 + 10 of 100) levels it up, and the level gives stamina_recover (10) that the level-up screen shows.
+    [Fact]
+    public void WinPastTheNeededExpLevelsTheActorUpWithItsStamina()
+    {
+        using (var run = new GameRun())
+        {
+            var a = Player(run, true);
+            a["exp"] = 95;
+            a["stamina"] = 90;
+            a["property_cd"] = new JsonObject { ["stamina"] = new JsonObject { ["property"] = "stamina", ["max_value"] = 100, ["cd"] = 360,
+                ["restore_time"] = System.DateTime.Now.AddSeconds(-800).ToString("yyyy-MM-dd HH:mm:ss"), ["full_state"] = false } };
+            string o = run.Play(Login.Concat(new[] { "click /Desktop/LevelInfoUI/UI/Combat", "wait 45", "screen" }).ToArray());
+            Assert.Contains("/Desktop/LevelUpUI/UI/ActorLevel/curValue: 2", o);
+            Assert.Contains("/Desktop/LevelUpUI/UI/Stamina/lastValue: 86", o);
+            Assert.Contains("/Desktop/LevelUpUI/UI/Stamina/curValue: 96", o);
+            Assert.Equal(2, GameServer.Player.GetInt(a, "level"));
+            Assert.Equal(5, GameServer.Player.GetInt(a, "exp"));
+            Assert.Equal(96, GameServer.Player.GetInt(a, "stamina"));
+        }
+    }
+
     // Hits shown over the units are the physical damage formula (attack x depth x defence rate x 0.9..1.1, x2 on a
     // critical): the hero (attack 60) on a goblin (defence 5, level 1): 60 x (1 - 5/(5+100+1x10)) -> 51..63, 103..126 doubled
     // (critical or the depth-2 active skill); a goblin (attack 20) on the hero (defence 20) -> 15..18, 30..37 on a critical.

@@ -29,13 +29,19 @@ public class DevToolsTests
         {
             Tester(run);
             string o = run.Play(ToTestUI.Concat(new[] { "screen", "click /Desktop/TestUI/UI/get_all_heros", "wait 1", "input /Desktop/TestUI/UI/level 5",
-                "click /Desktop/TestUI/UI/hero_full_level", "wait 1", "input /Desktop/TestUI/UI/item_id 6001", "input /Desktop/TestUI/UI/item_count 3",
+                "click /Desktop/TestUI/UI/hero_full_level", "wait 1", "input /Desktop/TestUI/UI/quality 3", "click /Desktop/TestUI/UI/hero_full_equip", "wait 1",
+                "input /Desktop/TestUI/UI/item_id 6001", "input /Desktop/TestUI/UI/item_count 3",
                 "click /Desktop/TestUI/UI/add_item", "wait 1", "click /Desktop/TestUI/UI/activateMainline", "wait 1",
                 "click /Desktop/TestUI/UI/rebind_actor", "wait 0.2", "screen" }).ToArray());
             Assert.Contains("/Desktop/TestUI/UI/get_all_heros: [button]", o);
             var heros = ((JsonObject)run.Server.State["hero"]).Select(kv => (JsonObject)kv.Value).ToList();
             Assert.Equal(new[] { "10001", "10002" }, heros.Select(h => Player.GetStr(h, "id")).OrderBy(s => s));
             Assert.All(heros, h => Assert.Equal(5, Player.GetInt(h, "level")));
+            // Star level 3 asked: each soul equip gets as many stars as it has (1001 two, 1002 one), and the client's checks find each star.
+            var first = heros.First(h => Player.GetStr(h, "id") == "10001");
+            Assert.Equal(2, Player.GetInt(first, "soul_equips.1001.star_level"));
+            Assert.Equal(1, Player.GetInt(first, "soul_equips.1002.star_level"));
+            Assert.DoesNotContain("SoulEquipController", run.Errors);
             Assert.Equal(3, Player.ItemCount(run.Server.State, "6001"));
             Assert.True(Player.IsTrue(Player.GetPath(run.Server.State, "mainline.areas.1.dungeons.1.levels.1001.pass")));
             // An empty actor name is stopped before any request: the message shows and the player keeps its actor.
@@ -43,6 +49,23 @@ public class DevToolsTests
             Assert.DoesNotContain("actor name is empty", screens[0]);
             Assert.Contains("actor name is empty", screens[1]);
             Assert.Equal("player", Player.GetStr(run.Server.State, "name"));
+        }
+    }
+
+    // Rebound to a generated player (Bertram, level 16, a Knight), the account plays its actor: TWM shows the score, rank and
+    // challenge times that its twm row carries as an assessed player's does (third by score, 5 of 5 challenges).
+    [Fact]
+    public void RebindToAGeneratedPlayerPlaysItsTwmRow()
+    {
+        using (var run = new GameRun())
+        {
+            Tester(run);
+            string o = run.Play(ToTestUI.Concat(new[] { "input /Desktop/TestUI/UI/actor_name Bertram", "click /Desktop/TestUI/UI/rebind_actor", "wait 3" })
+                .Concat(GameRun.Login.Skip(3)).Concat(new[] { "click /zhucheng_logic/arena", "wait 3", "click /Desktop/ArenaEntryUI/UI/twm/join", "wait 1", "screen" }).ToArray());
+            Assert.Equal("Bertram", Player.GetStr(run.Server.State, "name"));
+            Assert.Contains("/Desktop/TwmUI/UI/info_area/tw/val: 1.6K", o);
+            Assert.Contains("/Desktop/TwmUI/UI/info_area/rank/val: 3", o);
+            Assert.Contains("/Desktop/TwmUI/UI/challenge_times_area/times: 5/5", o);
         }
     }
 

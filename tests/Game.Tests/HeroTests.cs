@@ -188,18 +188,22 @@ public class HeroTests
         }
     }
 
-    [Fact]
-    public void FullStarSoulEquipIsEnchantedWithItsItems()
+    // A second item click goes past what may be picked: at hero level 5 past the one item owned; at hero level 1 past the level's
+    // enchant limit (the enchant rows are walked in level order, so level 1's first enchant level can be filled).
+    [Theory]
+    [InlineData(5, "Not enough enchant items.")]
+    [InlineData(1, "Hero level 5 opens Enchant +2")]
+    public void FullStarSoulEquipIsEnchantedWithItsItems(int level, string message)
     {
         using (var run = new GameRun())
         {
             var h = Hero(NewPlayer(run, ("7201", 1)), "10001");
-            h["level"] = 5;
+            h["level"] = level;
             h["soul_equips"] = new JsonObject { ["1001"] = new JsonObject { ["id"] = "1001", ["activate"] = true, ["star_level"] = 2, ["equips"] = new JsonObject() } };
             const string Items = "/Desktop/SoulEquipEnchantUI/UI/SEquipEnchantPanel/EnchantItems/0/vb";
             string o = Play(run, "click /Desktop/MainUI/UI/Hero", "wait 1", "click " + Compound + "SEquipFuncBtns/GoEnchant", "wait 1",
                 "click " + Items, "click " + Items, "wait 1", "screen", "click /Desktop/SoulEquipEnchantUI/UI/Enchant", "wait 2", "screen");
-            Assert.Contains("/Desktop/AutoHiddenMessageUI/UI/Label: Not enough enchant items.", o);
+            Assert.Contains("/Desktop/AutoHiddenMessageUI/UI/Label: " + message, o);
             Assert.Contains("/Desktop/EnchantLevelUpUI/", o);
             h = Hero(run.Server.State, "10001");
             Assert.Equal(1, Player.GetInt(h, "soul_equips.1001.enchant_level"));

@@ -107,7 +107,7 @@ public class PvpTests
             Assert.Contains("/Desktop/WmlLotteryResultUI/UI/Rewards/0/lottery_no: Prize 2", o);
             Assert.Contains("/Desktop/WmlFragmentsUI/UI/Tip: 3 shards", o);
             Assert.Contains("/Desktop/WmlRankUI/UI/panel/RankList/0/fragments_count/Label:  X 3", o);
-            Assert.Contains("/Desktop/WmlRankUI/UI/panel/RankList/1/name: Osric", o);
+            Assert.Contains("/Desktop/WmlRankUI/UI/panel/RankList/1/name: Bertram", o);
             Assert.Contains("/Desktop/WmlRecordUI/UI/report_panel/reports/0/desc: You beat Wilhelmina (Kingdom of Dawn) and took 2 shards", o);
             Assert.Equal(10000 - 100 + 2000, GameServer.Player.GetInt(a, "money"));
             Assert.Equal(90, GameServer.Player.GetInt(a, "wml_power"));
@@ -135,7 +135,7 @@ public class PvpTests
                 "click /Desktop/TwmUI/UI/rank", "wait 1", "click /Desktop/TwmRankUI/UI/rank_list/0", "wait 1", "screen"));
             Assert.Contains("/Desktop/TwmReportUI/UI/report_list/0/desc: You beat Tamsin: score 1000 -> 1.1K, rank 5 -> 5", o);
             Assert.Contains("/Desktop/TwmRankUI/UI/rank_list/4/name: player", o);
-            Assert.Contains("/Desktop/SimpleHeroListUI/UI/hero_list/0/Text/RbLbl: 24", o);
+            Assert.Contains("/Desktop/SimpleHeroListUI/UI/hero_list/0/Text/RbLbl: 20", o);
             Assert.Contains("/Desktop/AssessTwUI/UI/assessed_tw: 900~1.1K", o);
             Assert.Contains("/Desktop/TwmRankPromptUI/UI/Current: 5", o);
             Assert.Contains("/Desktop/TwmRankPromptUI/UI/UpValue: 2", o);

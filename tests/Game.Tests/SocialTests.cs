@@ -71,7 +71,7 @@ public class SocialTests
             Assert.Contains(Msg + "Please enter a player name.", o);
             Assert.Contains(Msg + "No player named Nobody was found.", o);
             Assert.Contains("/Desktop/AddFriendUI/UI/Content/RequsetFriendList/list/0/ActorName: Isolde(Lv.8)", o);
-            Assert.Contains("/Desktop/AddFriendUI/UI/Content/SuggestFriendList/2/ActorName: Osric(Lv.24)", o);
+            Assert.Contains("/Desktop/AddFriendUI/UI/Content/SuggestFriendList/2/ActorName: Osric(Lv.20)", o);
             Assert.Contains("/Desktop/AddFriendUI/UI/Content/RequestFriendTips: No requests sent.", o.Substring(o.LastIndexOf("Isolde(Lv.8)")));
             var isolde = Other(run, "Isolde");
             Assert.Empty((JsonObject)Player.GetPath(run.Server.State, "friend.my_requests"));
