@@ -46,6 +46,10 @@ public class UIExplore : XUI
 			StartExplore();
 		});
 
+		NGUIEx.SetListener(xButton("MultiExplore"), delegate() {
+			DoMultiExplore();
+		});
+
 		NGUIEx.SetListener(xButton("Items"), delegate() {
 			UIMgr.instance.ShowUI("ExploreTodayGetItems", JsonTree.Create("type", "item"));
 		});

@@ -165,6 +165,24 @@ public class ModeTests
         }
     }
 
+    // Explore x5 runs misc.multi_explore_times explores for their energy at once; ExploreRewardUI adds up their medals and
+    // items, and ExploreUI catches up when it closes.
+    [Fact]
+    public void MultiExploreShowsTheRunsRewardsAddedUp()
+    {
+        using (var run = new GameRun())
+        {
+            var a = Player(run, 8);
+            string o = Play(run, "click /zhucheng_logic/explore", "wait 4", "click /Desktop/ExploreUI/UI/MultiExplore", "wait 1", "screen",
+                "click /Desktop/ExploreRewardUI/UI/Close", "wait 1", "screen");
+            Assert.Contains("/Desktop/ExploreRewardUI/UI/AddMedal/Value: + 60", o);
+            Assert.Contains("/Desktop/ExploreRewardUI/UI/ItemList/1/vb/Text/RbLbl: 2", o);
+            Assert.Contains("/Desktop/ExploreUI/UI/Medal/Value: 60", o.Substring(o.LastIndexOf("/Desktop/ExploreRewardUI/")));
+            Assert.Equal(25, GameServer.Player.GetInt(a, "energy"));
+            Assert.Equal(5, GameServer.Player.GetInt(a, "explore.grade.1.times"));
+        }
+    }
+
     // A grade above the actor's level is refused, and so is a run without its energy, until energy is bought for diamonds.
     [Fact]
     public void ExploreNeedsAnOpenGradeAndEnergyWhichCanBeBought()
