@@ -415,6 +415,7 @@ public class UIExplore : XUI
 						HudMgr.instance.LootWidget(position, m_actorExpLootTargetPos, "flow_tip", out root, delegate() {
 							if (this.IsActive()) {
 								UpdateActorExpInfo(true);
+								UpdateMedalInfo();
 							}
 						});
 						// The label is set after LootWidget returns, through the out root, so

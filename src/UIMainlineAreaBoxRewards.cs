@@ -81,7 +81,7 @@ public class UIMainlineAreaBoxRewards : XUI
 		}
 
 		// 显示钻石
-		GameObject diamond = gameObject.FindSubObjectRecursive("Money");
+		GameObject diamond = gameObject.FindSubObjectRecursive("Diamond");
 		int diamond_num = areaCfg.GetInt("star_rewards_diamonds_" + box_Idx);
 		if (diamond_num > 0)
 		{

@@ -171,7 +171,15 @@ namespace GameServer
                 if (ModeItemCount(c, Player.GetStr(Player.Row("caves", cave), "cave_scroll_id")) < Player.GetInt(cfg, "need_cave_scrolls")) throw new RouteError("s_cave_scrolls_not_enough");
                 c.Set("cave.team." + cave, team);
                 m_inCave[c.Account] = cave + "." + id;
-                return new JsonObject { ["drop_info"] = new JsonObject { ["common_drop_items"] = new JsonObject(), ["boss_drop_items"] = new JsonObject() } };
+                var drops = new JsonObject();
+                foreach (var item in EcoStrs(Player.Row("caves", cave)?["drop_item_ids"])) drops[item] = 1;
+                return new JsonObject { ["drop_info"] = new JsonObject { ["common_drop_items"] = drops, ["boss_drop_items"] = new JsonObject() } };
+            };
+            Routes["cave/updateTeam"] = c =>
+            {
+                if (Player.Row("caves", c.Str("cave_id")) == null) throw new RouteError("s_error_param");
+                c.Set("cave.team." + c.Str("cave_id"), BloodTeamCheck(c, false));
+                return null;
             };
             // A win costs the level's stamina and scrolls and gives its money, actor and hero exp and one of each cave drop item.
             Routes["cave/leave"] = c =>
@@ -225,8 +233,10 @@ namespace GameServer
                 double highest = ModeF(c.Actor, "explore.highest_rank_percent"), current = (double)(size - rank) / size;
                 c.Set("explore.rank", rank);
                 c.Set("explore.rank_size", size);
-                if (current > highest) c.Set("explore.highest_rank_percent", current);
-                return new JsonObject { ["rewards"] = rewards, ["highest_rank_percent"] = highest, ["current_rank_percent"] = current, ["explore_rank_weekly_diamonds"] = 0 };
+                // A better share than ever tells the diamonds of the week's reward mail at the new rank.
+                int diamonds = 0;
+                if (current > highest) { c.Set("explore.highest_rank_percent", current); diamonds = Player.GetInt(Player.Row("mail_template", ExploreWeeklyMail(rank, size)), "diamond"); }
+                return new JsonObject { ["rewards"] = rewards, ["highest_rank_percent"] = highest, ["current_rank_percent"] = current, ["explore_rank_weekly_diamonds"] = diamonds };
             };
             // This week's explorers by medals won.
             Routes["explore/getRankList"] = c => new JsonObject { ["rank"] = new JsonArray(ExploreRanked().Select(a => (JsonNode)new JsonObject {
@@ -266,6 +276,19 @@ namespace GameServer
             foreach (var kv in Player.Table("explore") ?? new JsonObject())
                 if (Player.GetInt(a, "level") >= Player.GetInt(kv.Value as JsonObject, "activate_level")) Player.SetPath(a, "explore.grade." + kv.Key + ".activate", true);
             if (Player.GetPath(a, "explore.rank") == null) Player.SetPath(a, "explore.rank", -1);
+        }
+
+        // The weekly_reward explore mail for a rank, as the client picks it: pairs (rank bound, mail), a bound of 1 or more is that rank less one,
+        // a fraction (and the last pair) that share of the ranked players.
+        string ExploreWeeklyMail(int rank, int size)
+        {
+            var list = EcoStrs(Player.Row("weekly_reward", "explore")?["reward"]);
+            for (int i = 0; i + 1 < list.Count; i += 2)
+            {
+                double p = double.Parse(list[i], CultureInfo.InvariantCulture);
+                if (rank >= 0 && rank <= (p >= 1 && i != list.Count - 2 ? (int)(p - 1) : (int)Math.Round(p * size))) return list[i + 1];
+            }
+            return null;
         }
 
         List<JsonObject> ExploreRanked() => Player.Accounts.Where(a => a.Actor != null && Player.GetInt(a.Actor, "explore.medal_weekly") > 0).Select(a => a.Actor)

@@ -123,7 +123,12 @@ namespace GameServer
                 c.Add("diamond", diamonds);
                 return new JsonObject { ["best_rank"] = rank, ["rank"] = rank, ["old_rank"] = oldRank, ["twm_rank_diamonds"] = diamonds };
             };
-            Routes["twm/syncData"] = c => null;
+            // Others' scores move the rank of an assessed player.
+            Routes["twm/syncData"] = c =>
+            {
+                if (c.Get("twm.tw") > 0) c.Set("twm.rank", TwmRank(c.Get("twm.tw"), c.Actor));
+                return null;
+            };
             Routes["twm/updateAttackTeam"] = c => { TwmTeam(c, "twm.team"); return null; };
             Routes["twm/updateDefenseTeam"] = c => { TwmTeam(c, "twm.defense_team"); return null; };
             // The three players with the next higher scores (or the highest ones).

@@ -4,7 +4,7 @@ using GameServer;
 using Xunit;
 
 // Mainline battles (issues 10 and 18): city building -> MainlineUI -> DungeonUI/LevelInfoUI -> team -> the fight on the
-// engine stand-in -> the result screen, with the server's mainline routes; and the rules the fight rests on.
+// engine stand-in -> the result screen, with the server's mainline routes; sweeps, boss attempts and area star chests; and the rules the fight rests on.
 public class CombatTests
 {
     static readonly string[] Login = GameRun.Login.Concat(new[] { "click /zhucheng_logic/mainline", "wait 2", "click /Desktop/MainlineUI/UI/Scroll/SubPanel/AreaList/0/1", "wait 1" }).ToArray();
@@ -20,7 +20,7 @@ public class CombatTests
     }
 
     [Fact]
-    public void MainlineLevelIsFoughtToAWinAndTheServerRecordsItsRewards()
+    public void MainlineLevelIsFoughtToAWinAndTheServerRecordsItsRewardsAndDrops()
     {
         using (var run = new GameRun())
         {
@@ -33,6 +33,8 @@ public class CombatTests
             Assert.Contains("/Desktop/LevelCombatSuccessUI/UI/Result/SuccessWithStarLevel: Victory!", o);
             Assert.Contains("/Desktop/LevelCombatSuccessUI/UI/Content/ExpAndMoney/MoneyValue: + 100", o);
             Assert.Contains("/Desktop/LevelCombatSuccessUI/UI/Content/HeroList/0/exp/Label: 20/100", o);
+            Assert.Contains("/Desktop/LevelCombatSuccessUI/UI/Content/ItemListScrollView/ItemList/0/vb: [button]", o);
+            Assert.Equal(1, GameServer.Player.ItemCount(a, "7101"));
             Assert.True(GameServer.Player.IsTrue(GameServer.Player.GetPath(a, Level + "1001.pass")));
             Assert.Equal(3, GameServer.Player.GetInt(a, Level + "1001.star_level"));
             Assert.Equal(10100, GameServer.Player.GetInt(a, "money"));
@@ -93,6 +95,72 @@ public class CombatTests
             Assert.Contains("/Desktop/AutoHiddenMessageUI/UI/Label: This level is locked. Clear the level before it first.", o);
             Assert.DoesNotContain("LevelInfoUI", o);
             Assert.Null(GameServer.Player.GetPath(a, Level + "1002"));
+        }
+    }
+
+    // A 3-star level swept once for a ticket, then ten times for diamonds (no ticket left): each sweep costs the level's stamina and gives
+    // its money and drops (level 1002: the mage's stone), listed sweep by sweep.
+    [Fact]
+    public void LevelIsSweptOnceForATicketThenTenTimesForDiamonds()
+    {
+        using (var run = new GameRun())
+        {
+            var a = Player(run, true, "1001", "1002");
+            GameServer.Player.SetPath(a, Level + "1002.star_level", 3);
+            GameServer.Player.SetPath(a, "items.9001", JsonNode.Parse("{\"uid\":\"9001\",\"id\":\"5001\",\"count\":1}"));
+            string o = run.Play(Login.Concat(new[] { "click /Desktop/DungeonUI/UI/Scroll/LevelList/1/level", "wait 1", "click /Desktop/LevelInfoUI/UI/SweepsInfo/Sweeps", "wait 5", "screen",
+                "click /Desktop/SweepsLevelRewardUI/UI/Close", "click /Desktop/LevelInfoUI/UI/SweepsInfo/MultiSweeps", "wait 1", "click /Desktop/MessageBox/UI/btnList/0", "wait 15", "screen" }).ToArray());
+            string once = o.Substring(0, o.IndexOf("/Desktop/SweepsLevelRewardUI/UI/Close:"));
+            Assert.Contains("/Desktop/SweepsLevelRewardUI/UI/Scroll/RewardList/0/ItemList/0/vb: [button]", once);
+            Assert.DoesNotContain("RewardList/1/", once);
+            Assert.Contains("/Desktop/SweepsLevelRewardUI/UI/Scroll/RewardList/9/ItemList/0/vb: [button]", o);
+            Assert.Equal(0, GameServer.Player.ItemCount(a, "5001"));
+            Assert.Equal(11, GameServer.Player.ItemCount(a, "6002"));
+            Assert.Equal(490, GameServer.Player.GetInt(a, "diamond"));
+            Assert.Equal(100 - 11 * 6, GameServer.Player.GetInt(a, "stamina"));
+            Assert.Equal(10000 + 11 * 150, GameServer.Player.GetInt(a, "money"));
+        }
+    }
+
+    // Level 1003 is a boss level of 3 attempts a day; with them used, VIP 1 buys them back once for buy_resource's 20 diamonds.
+    [Fact]
+    public void BossLevelAttemptsAreBoughtBack()
+    {
+        using (var run = new GameRun())
+        {
+            var a = Player(run, true, "1001", "1002");
+            a["vip_level"] = 1;
+            GameServer.Player.SetPath(a, Level + "1003", new JsonObject { ["cur_times"] = 3, ["cur_times_reset_time"] = GameServer.Player.Now() });
+            string o = run.Play(Login.Concat(new[] { "screen", "click /Desktop/LevelInfoUI/UI/ChallengeTimes/BuyTimes", "wait 1", "screen", "click /Desktop/MessageBox/UI/btnList/0", "wait 1", "screen" }).ToArray());
+            Assert.Contains("/Desktop/LevelInfoUI/UI/ChallengeTimes/Value: 0/3", o);
+            Assert.Contains("/Desktop/LevelInfoUI/UI/ChallengeTimes/Value: 3/3", o.Substring(o.IndexOf("/Desktop/MessageBox")));
+            Assert.Equal(480, GameServer.Player.GetInt(a, "diamond"));
+            Assert.Equal(0, GameServer.Player.GetInt(a, Level + "1003.cur_times"));
+            Assert.Equal(1, GameServer.Player.GetInt(a, Level + "1003.reset_times"));
+        }
+    }
+
+    // Area 1 holds 9 stars; with 5, the first chest (3 stars) opens for its rewards, the second (6) shows what it holds instead,
+    // and the opened one shows its rewards again without opening twice.
+    [Fact]
+    public void AreaStarChestOpensOnceWhenTheAreaHasItsStars()
+    {
+        using (var run = new GameRun())
+        {
+            var a = Player(run, false, "1001", "1002");
+            GameServer.Player.SetPath(a, Level + "1001.star_level", 3);
+            GameServer.Player.SetPath(a, Level + "1002.star_level", 2);
+            string o = run.Play(GameRun.Login.Concat(new[] { "click /zhucheng_logic/mainline", "wait 2", "click /Desktop/MainlineUI/UI/BoxList/Box0", "wait 1", "screen",
+                "click /Desktop/AreaStarBoxRewardUI/ScreenModalShade", "wait 1", "click /Desktop/MainlineUI/UI/BoxList/Box1", "wait 1", "screen",
+                "click /Desktop/MainlineAreaBoxRewardsUI/ScreenModalShade", "wait 1", "click /Desktop/MainlineUI/UI/BoxList/Box0", "wait 1", "screen" }).ToArray());
+            Assert.Contains("/Desktop/AreaStarBoxRewardUI/UI/Layout/XLayout/XLayout/money_count/count: X 500", o);
+            Assert.Contains("/Desktop/AreaStarBoxRewardUI/UI/ItemList/1/vb: [button]", o);
+            Assert.Contains("/Desktop/MainlineAreaBoxRewardsUI/UI/Money/Label: X 1000", o);
+            Assert.Contains("/Desktop/MainlineAreaBoxRewardsUI/UI/Money/Label: X 500", o);
+            Assert.Equal(10500, GameServer.Player.GetInt(a, "money"));
+            Assert.Equal(2, GameServer.Player.ItemCount(a, "5001"));
+            Assert.True(GameServer.Player.IsTrue(GameServer.Player.GetPath(a, "mainline.areas.1.open_star_box_1")));
+            Assert.Null(GameServer.Player.GetPath(a, "mainline.areas.1.open_star_box_2"));
         }
     }
 }

@@ -136,7 +136,7 @@ public class ModeTests
     }
 
     // Explore (city building -> state Explore, scene tansuo -> ExploreUI): a run finds an item in chests that open by
-    // themselves, the next is a treasure chest opened by a click; the medals won place the actor in the week's ranking,
+    // themselves (the medals count up with the exp), the next is a treasure chest opened by a click; the medals won place the actor in the week's ranking,
     // the day's findings and the medal record show on their screens.
     [Fact]
     public void ExploreFindsItemsThenATreasureChestAndRanks()
@@ -150,6 +150,7 @@ public class ModeTests
                 "click /Desktop/ExploreUI/UI/Items", "wait 1", "screen", "click /Desktop/ExploreTodayGetItems/UI/Close", "click /Desktop/ExploreUI/UI/Rule", "wait 1", "screen");
             Assert.Contains("/Desktop/ExploreUI/UI/Items/Label: 1", o);
             Assert.Contains("/Desktop/ExploreUI/UI/ActorExp/Label: 5/800(Lv.8)", o);
+            Assert.Contains("/Desktop/ExploreUI/UI/Medal/Value: 10", o);
             Assert.Contains("/Desktop/BoxRewardUI/UI/Title: Treasure Chest", o);
             Assert.Contains("/Desktop/BoxRewardUI/UI/ResourceReward/AddMedal/Value: + 20", o);
             Assert.Contains("/Desktop/ExploreRankUI/UI/Scroll/RankList/0/name: player", o);
