@@ -119,6 +119,7 @@ public class CombatTests
             Assert.Equal(490, GameServer.Player.GetInt(a, "diamond"));
             Assert.Equal(100 - 11 * 6, GameServer.Player.GetInt(a, "stamina"));
             Assert.Equal(10000 + 11 * 150, GameServer.Player.GetInt(a, "money"));
+            Assert.DoesNotContain("Exception", run.Errors);
         }
     }
 
@@ -154,13 +155,14 @@ public class CombatTests
                 "click /Desktop/AreaStarBoxRewardUI/ScreenModalShade", "wait 1", "click /Desktop/MainlineUI/UI/BoxList/Box1", "wait 1", "screen",
                 "click /Desktop/MainlineAreaBoxRewardsUI/ScreenModalShade", "wait 1", "click /Desktop/MainlineUI/UI/BoxList/Box0", "wait 1", "screen" }).ToArray());
             Assert.Contains("/Desktop/AreaStarBoxRewardUI/UI/Layout/XLayout/XLayout/money_count/count: X 500", o);
-            Assert.Contains("/Desktop/AreaStarBoxRewardUI/UI/ItemList/1/vb: [button]", o);
+            Assert.Contains("/Desktop/AreaStarBoxRewardUI/UI/ItemList/1: [button]", o);
             Assert.Contains("/Desktop/MainlineAreaBoxRewardsUI/UI/Money/Label: X 1000", o);
             Assert.Contains("/Desktop/MainlineAreaBoxRewardsUI/UI/Money/Label: X 500", o);
             Assert.Equal(10500, GameServer.Player.GetInt(a, "money"));
             Assert.Equal(2, GameServer.Player.ItemCount(a, "5001"));
             Assert.True(GameServer.Player.IsTrue(GameServer.Player.GetPath(a, "mainline.areas.1.open_star_box_1")));
             Assert.Null(GameServer.Player.GetPath(a, "mainline.areas.1.open_star_box_2"));
+            Assert.DoesNotContain("Exception", run.Errors);
         }
     }
 }
