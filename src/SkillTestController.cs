@@ -213,7 +213,7 @@ public class SkillTestController : TestControllerBase
         heroBehaviorCtrl.skill_dist_ready = true;
         XSmartBehaviour.Assert(heroActiveSkillCtrl.IsCanUseActiveSkill() == true);
 
-        heroBehaviorCtrl.GotoState("HitBack", JsonTree.Create("keep_time", 3, "distance", 5));
+        heroBehaviorCtrl.GotoState("HitBack", JsonTree.Create("keep_time", 3, "distance", 5, "sender", enemy));
         XSmartBehaviour.Assert(heroActiveSkillCtrl.IsCanUseActiveSkill() == false);
 
         heroBehaviorCtrl.currentState.AddSeconds(3.1f);

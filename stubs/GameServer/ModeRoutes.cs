@@ -55,7 +55,7 @@ namespace GameServer
                 m_inBlood[c.Account] = cur;
                 return null;
             };
-            // Heroes missing from hero_state died; living army members (army_state by uid) and boss keep their hp for the next try. A win passes the stage:
+            // Heroes missing from hero_state died and leave the team; living army members (army_state by uid) and boss keep their hp for the next try. A win passes the stage:
             // money = blood_money_factor_1 x (1 + level / f2) x (1 + stage / f3), b_score from the stage row; a new best time
             // (while top_score_count < blood_battle_max_top_score_count) doubles both.
             Routes["blood_battle/leave"] = c =>
@@ -65,7 +65,10 @@ namespace GameServer
                 string lp = "blood_battle.levels." + cur;
                 var alive = c.Req["hero_state"] as JsonObject ?? new JsonObject();
                 foreach (var kv in (Player.GetPath(c.Actor, "blood_battle.team") as JsonObject ?? new JsonObject()).ToList())
+                {
                     c.Set("blood_battle.hero_state." + kv.Key, alive[kv.Key]?.DeepClone() ?? new JsonObject { ["death"] = true });
+                    if (alive[kv.Key] == null) c.Set("blood_battle.team." + kv.Key, null);
+                }
                 var armyState = c.Req["army_state"] as JsonObject ?? new JsonObject();
                 foreach (var army in (Player.GetPath(c.Actor, lp + ".match") as JsonObject ?? new JsonObject()).ToList())
                     foreach (var k in new[] { "1", "2" })

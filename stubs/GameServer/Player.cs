@@ -42,6 +42,21 @@ namespace GameServer
             return a;
         }
 
+        // A tester (is_tester opens the test panel) at the top of actor_grow with the nobility that TWM needs, its first hero in its arena team,
+        // and hero 125, which the skill test controller takes from the main actor.
+        public Account AddTester(string userName, string password)
+        {
+            var a = AddAccount(userName, password, "sy", true);
+            var top = (Table("actor_grow") ?? new JsonObject()).Select(kv => kv.Value as JsonObject).OrderBy(r => GetInt(r, "level")).LastOrDefault();
+            a.Actor["is_tester"] = true;
+            a.Actor["level"] = GetInt(top, "level", 1);
+            a.Actor["stamina"] = GetInt(top, "max_stamina", 100);
+            a.Actor["arena"]["nobility"] = GetInt(Table("misc"), "twm_need_nobility", 1);
+            foreach (var h in ((JsonObject)a.Actor["hero"]).Take(1)) a.Actor["arena"]["team"][h.Key] = new JsonObject();
+            if (Row("object", "125") != null) { var h = NewHero(NewUid(), "125"); a.Actor["hero"][GetStr(h, "uid")] = h; }
+            return a;
+        }
+
         // Config table <ConfigDir>/<name>.json ({rowId: row}), the same files the client reads; null when absent.
         public JsonObject Table(string name)
         {

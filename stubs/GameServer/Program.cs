@@ -13,7 +13,7 @@ namespace GameServer
             // A returning player for manual runs (new accounts come from quavenorUserMgr/register).
             server.Player.AddAccount("player", "123456", "sy", true);
             // A tester for the test panel (ActorDetailUI -> test), whose commands open the rest of the game.
-            server.Player.AddAccount("tester", "123456", "sy", true).Actor["is_tester"] = true;
+            server.Player.AddTester("tester", "123456");
             server.Start(port);
             Console.WriteLine("game server on http://127.0.0.1:" + port + "/ (accounts player and tester, password 123456)");
             var quit = new ManualResetEvent(false);

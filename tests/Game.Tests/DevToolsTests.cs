@@ -5,7 +5,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-// Developer tools (issue 17): the test panel, its server commands and test combat, the total test into the combat test state.
+// Developer tools (issue 17): the test panel, its server commands and test combat, the total test to its finish message.
 public class DevToolsTests
 {
     static readonly string[] ToTestUI = { "wait 5", "click /Desktop/NoticeUI/UI/ok", "wait 2", "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2",
@@ -13,14 +13,8 @@ public class DevToolsTests
         "click /Desktop/MainUI/UI/portrait_area", "wait 1", "click /Desktop/ActorDetailUI/UI/category/setting", "wait 1",
         "click /Desktop/ActorDetailUI/UI/setting_area/test", "wait 1" };
 
-    // A tester whose arena team is its first hero.
-    static JsonObject Tester(GameRun run)
-    {
-        var a = run.Server.Player.AddAccount("player", "123456", "sy", true).Actor;
-        a["is_tester"] = true;
-        a["arena"]["team"] = new JsonObject { [((JsonObject)a["hero"]).First().Key] = new JsonObject() };
-        return a;
-    }
+    // The game server's tester account, logged in as "player".
+    static JsonObject Tester(GameRun run) => run.Server.Player.AddTester("player", "123456").Actor;
 
     [Fact]
     public void TestPanelCommandsChangeThePlayersStateOnTheServer()
@@ -34,7 +28,7 @@ public class DevToolsTests
                 "click /Desktop/TestUI/UI/rebind_actor", "wait 0.2", "screen" }).ToArray());
             Assert.Contains("/Desktop/TestUI/UI/get_all_heros: [button]", o);
             var heros = ((JsonObject)run.Server.State["hero"]).Select(kv => (JsonObject)kv.Value).ToList();
-            Assert.Equal(new[] { "10001", "10002" }, heros.Select(h => Player.GetStr(h, "id")).OrderBy(s => s));
+            Assert.Equal(new[] { "10001", "10002", "125" }, heros.Select(h => Player.GetStr(h, "id")).OrderBy(s => s));
             Assert.All(heros, h => Assert.Equal(5, Player.GetInt(h, "level")));
             Assert.Equal(3, Player.ItemCount(run.Server.State, "6001"));
             Assert.True(Player.IsTrue(Player.GetPath(run.Server.State, "mainline.areas.1.dungeons.1.levels.1001.pass")));
@@ -60,20 +54,25 @@ public class DevToolsTests
         }
     }
 
+    // The total test as the tester: the controllers' tests, the blood battle stages, the tasks' screens, the formation battle; the city
+    // then reopens the hero list that a task opened, going back shows MainUI, and the combat test controllers run to the finish message.
     [Fact]
-    public void TotalTestRunsTheControllersTestsIntoTheCombatTestState()
+    public void TotalTestRunsEveryControllersTestToItsFinishMessage()
     {
         using (var run = new GameRun())
         {
             Tester(run);
-            string o = run.Play(ToTestUI.Concat(new[] { "click /Desktop/TestUI/UI/total_test", "wait 0.3", "screen", "wait 0.7", "screen", "wait 3", "screen" }).ToArray());
-            int begin = o.LastIndexOf("/Desktop/AutoHiddenMessageUI/UI/Label: begin test");
-            Assert.True(begin > 0, o);
-            // The grid test's battle (state combat_test) against the clone of the main actor, then the formation test's.
-            Assert.Contains("/Desktop/CombatUI/UI/arena_info/b_player/actor_name: player_clone", o.Substring(begin));
-            Assert.DoesNotContain("GridTestController", run.Errors);
-            Assert.DoesNotContain("CombatTestBattleState", run.Errors);
-            Assert.DoesNotContain("hero has not activate skill", run.Errors);
+            string o = run.Play(ToTestUI.Concat(new[] { "click /Desktop/TestUI/UI/total_test", "wait 150", "screen", "click /Desktop/SystemBar/UI/back",
+                "wait 60", "screen" }).ToArray());
+            var screens = o.Split("/Desktop/HeroListUI/UI/hero_count");
+            Assert.Equal(2, screens.Length);
+            Assert.Contains("/Desktop/MessageBox/UI/Message: total test finish, result: ok", screens[1]);
+            Assert.Contains("combat blood battle result:success", run.Errors);
+            // After the blood battle no exception but those of the monsters' AttackController freeze listener, as written.
+            string after = run.Errors.Substring(run.Errors.IndexOf("blood battle end"));
+            Assert.All(after.Split("[Exception]").Skip(1), e => Assert.Contains("at AttackController.<OnStart>", e));
+            Assert.Contains("test findxobject finish", after);
+            Assert.Contains("test wrap ref pos finish.", after);
         }
     }
 }

@@ -60,6 +60,7 @@ public class ModeTests
                 "click /Desktop/AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb", "click /Desktop/AdjustTeamUI/UI/GoNext", "wait 30", "screen");
             Assert.Contains("/Desktop/LevelCombatFailUI/UI/Result/Label: Defeat", o);
             Assert.True(GameServer.Player.IsTrue(GameServer.Player.GetPath(a, "blood_battle.hero_state." + Hero(a) + ".death")));
+            Assert.Empty((JsonObject)GameServer.Player.GetPath(a, "blood_battle.team"));
             Assert.Equal(20000, GameServer.Player.GetInt(a, "blood_battle.levels.2.boss_state.hp"));
             var goblin = (JsonObject)GameServer.Player.GetPath(a, "blood_battle.levels.2.match.army_1.player1_state");
             Assert.True(GameServer.Player.IsTrue(goblin["death"]) || GameServer.Player.GetInt(goblin, "hp") is > 0 and < 200, goblin.ToJsonString());
@@ -115,6 +116,25 @@ public class ModeTests
             Assert.Equal(2, GameServer.Player.GetInt(a, "items.9001.count"));
             Assert.Equal(1, GameServer.Player.GetInt(a, "cave.caves.1.levels.101.pass_count"));
             Assert.Equal(20, GameServer.Player.GetInt(a, "hero." + Hero(a) + ".exp"));
+        }
+    }
+
+    // The tester account (level 20) takes cave scrolls from the test panel and wins a cave level.
+    [Fact]
+    public void TesterWinsACaveLevelWithScrollsFromTheTestPanel()
+    {
+        using (var run = new GameRun())
+        {
+            var a = run.Server.Player.AddTester("player", "123456").Actor;
+            string o = Play(run, "click /Desktop/MainUI/UI/portrait_area", "wait 1", "click /Desktop/ActorDetailUI/UI/category/setting", "wait 1",
+                "click /Desktop/ActorDetailUI/UI/setting_area/test", "wait 1", "input /Desktop/TestUI/UI/item_id 7301", "input /Desktop/TestUI/UI/item_count 3",
+                "click /Desktop/TestUI/UI/add_item", "wait 1", "click /Desktop/TestUI/UI/ok", "click /zhucheng_logic/cave", "wait 2", "screen",
+                "click /Desktop/CaveUI/UI/Scroll/SubPanel/CaveList/0/Battle", "wait 1", "click /Desktop/CaveLevelInfoUI/UI/StageLevelList/0", "wait 1",
+                "click /Desktop/AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb", "click /Desktop/AdjustTeamUI/UI/GoNext", "wait 45", "screen");
+            Assert.Contains("/Desktop/CaveUI/UI/Scroll/SubPanel/CaveList/0/BattleInfo/ScrollNeedNum: 3/10", o);
+            Assert.Contains("/Desktop/LevelCombatSuccessUI/UI/Result/SuccessWithStarLevel: Victory!", o);
+            Assert.Equal(2, GameServer.Player.ItemCount(a, "7301"));
+            Assert.Equal(1, GameServer.Player.GetInt(a, "cave.caves.1.levels.101.pass_count"));
         }
     }
 
