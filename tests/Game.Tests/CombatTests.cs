@@ -121,7 +121,7 @@ public class CombatTests
     }
 
     // A 3-star level swept once for a ticket, then ten times for diamonds (no ticket left): each sweep costs the level's stamina and gives
-    // its money and drops (level 1002: the mage's stone), listed sweep by sweep.
+    // its money, exp (165: a level up, with its stamina) and drops (level 1002: the mage's stone), listed sweep by sweep.
     [Fact]
     public void LevelIsSweptOnceForATicketThenTenTimesForDiamonds()
     {
@@ -139,7 +139,8 @@ public class CombatTests
             Assert.Equal(0, GameServer.Player.ItemCount(a, "5001"));
             Assert.Equal(11, GameServer.Player.ItemCount(a, "6002"));
             Assert.Equal(490, GameServer.Player.GetInt(a, "diamond"));
-            Assert.Equal(100 - 11 * 6, GameServer.Player.GetInt(a, "stamina"));
+            Assert.Equal(2, GameServer.Player.GetInt(a, "level"));
+            Assert.Equal(100 - 11 * 6 + 10, GameServer.Player.GetInt(a, "stamina"));
             Assert.Equal(10000 + 11 * 150, GameServer.Player.GetInt(a, "money"));
             Assert.DoesNotContain("Exception", run.Errors);
         }
