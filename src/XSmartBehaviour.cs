@@ -6,8 +6,9 @@ using System.Collections;
 // GetTime is this behaviour's own clock: seconds since TimeInit, without the time spent paused.
 public class XSmartBehaviour : MonoBehaviour
 {
-	// Seconds between two SmartUpdate calls; 0 means every frame.
-	protected float m_waitInterval = 0f;
+	// Seconds between two SmartUpdate calls; by default about a frame. UIAutoHiddenMessage and
+	// UIBossAppearPrompt count their time down by it, so it is never 0.
+	protected float m_waitInterval = 0.03f;
 
 	private bool m_isStarted = false;
 	private bool m_smartUpdate = false;

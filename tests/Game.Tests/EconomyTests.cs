@@ -106,13 +106,17 @@ public class EconomyTests
         }
     }
 
+    // The message that the order is unpaid hides itself after its few seconds.
     [Fact]
     public void RechargeOrderEndsUnpaid()
     {
         using (var run = NewRun(out var a))
         {
-            string o = Play(run, "click /Desktop/MainUI/UI/ResourceBar/DiamondBar", "wait 1", "click " + Sku + "0", "wait 6", "screen");
-            Assert.Contains("Label: The payment was not completed. The order is unpaid.", o);
+            string o = Play(run, "click /Desktop/MainUI/UI/ResourceBar/DiamondBar", "wait 1", "click " + Sku + "0", "wait 2", "screen", "wait 2", "screen", "wait 2", "screen",
+                "wait 4", "screen");
+            const string Unpaid = "Label: The payment was not completed. The order is unpaid.";
+            Assert.Contains(Unpaid, o);
+            Assert.DoesNotContain(Unpaid, o.Substring(o.LastIndexOf("ok\n/Desktop")));
             Assert.Single(run.Server.Orders);
             Assert.False(run.Server.Orders[0].Paid);
             Assert.Equal(500, Int(a, "diamond"));
