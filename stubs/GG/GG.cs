@@ -1,5 +1,5 @@
 // Replaces the GG sign-in and billing platform SDK (the GG singleton) with what src/DraviDex and GoodGameExample call: it keeps the app keys, the signed-in account and its profile, and records each call in calls; it takes no payment.
-// Open shows its sign-in page (portal, see GGPortal.cs) where a user signs in with a name and a password; the signed-in account's bar (manage_bar) shows after.
+// Open shows its sign-in page (portal, its button GGSignIn) where a user signs in with a name and a password; the signed-in account's bar (manage_bar) shows after.
 using System;
 using System.Collections;
 using System.Collections.Generic;

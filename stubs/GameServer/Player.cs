@@ -47,15 +47,17 @@ namespace GameServer
         public Account AddTester(string userName, string password)
         {
             var a = AddAccount(userName, password, "sy", true);
-            var top = (Table("actor_grow") ?? new JsonObject()).Select(kv => kv.Value as JsonObject).OrderBy(r => GetInt(r, "level")).LastOrDefault();
             a.Actor["is_tester"] = true;
-            a.Actor["level"] = GetInt(top, "level", 1);
-            a.Actor["stamina"] = GetInt(top, "max_stamina", 100);
+            a.Actor["level"] = TopLevel();
+            a.Actor["stamina"] = GetInt(Row("actor_grow", TopLevel().ToString()), "max_stamina", 100);
             a.Actor["arena"]["nobility"] = GetInt(Table("misc"), "twm_need_nobility", 1);
             foreach (var h in ((JsonObject)a.Actor["hero"]).Take(1)) a.Actor["arena"]["team"][h.Key] = new JsonObject();
             if (Row("object", "125") != null) { var h = NewHero(NewUid(), "125"); a.Actor["hero"][GetStr(h, "uid")] = h; }
             return a;
         }
+
+        // The last level of actor_grow.
+        public int TopLevel() => (Table("actor_grow") ?? new JsonObject()).Select(kv => GetInt(kv.Value as JsonObject, "level")).DefaultIfEmpty(1).Max();
 
         // Config table <ConfigDir>/<name>.json ({rowId: row}), the same files the client reads; null when absent.
         public JsonObject Table(string name)

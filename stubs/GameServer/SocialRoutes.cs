@@ -216,7 +216,7 @@ namespace GameServer
             for (int i = 0; i < s_otherPlayers.Length; i++)
             {
                 var a = Player.AddAccount(s_otherPlayers[i], Guid.NewGuid().ToString("N"), "generated", true);
-                int level = Math.Min(4 + i * 4, Player.Table("actor_grow")?.Max(kv => Player.GetInt(kv.Value as JsonObject, "level")) ?? 24);
+                int level = Math.Min(4 + i * 4, Player.TopLevel());
                 a.Actor["level"] = level;
                 a.Actor["corps_level"] = 1 + i % 4;
                 Player.SetPath(a.Actor, "arena.nobility", 1 + i % 2);

@@ -138,7 +138,6 @@ public class DevToolsTests
             Assert.DoesNotContain("no object", run.Last);
         }
     }
-
 }
 
 // The GG pay kit samples and the tween samples, tapped in the shared in-process game (their objects are not under /Desktop).
