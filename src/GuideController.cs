@@ -77,7 +77,7 @@ public class GuideController : XActorBehaviour
 
     /// <summary>
     /// The event name matches the one SetHandleState fires, so a listener here hears changes to
-    /// exactly this node.
+    /// this node and, through its count, to the nodes below it.
     /// </summary>
     public void SetEventListener(string fullNodeName, MonoBehaviour behaviour, CsCallbackFunc csfunc)
     {
@@ -103,6 +103,7 @@ public class GuideController : XActorBehaviour
         m_nodeStates[fullNodeName] = value;
         int step = state == false ? -1 : 1;
 
+        List<string> changedNodes = new List<string>();
         string[] splitParts = fullNodeName.Split('.');
         string parentNodeName = string.Empty;
         // The last segment is the leaf itself, so the loop covers ancestors only.
@@ -115,15 +116,23 @@ public class GuideController : XActorBehaviour
                 // Counts are floored at 0 so an extra clear cannot push a parent negative.
                 int newValue = Mathf.Max(0, currValue + step);
                 m_nodeStates[parentNodeName] = newValue;
+                if (newValue != currValue) changedNodes.Add(parentNodeName);
             }
             else {
                 // A missing ancestor is created only when flagging; clearing never adds entries.
-                if (state) m_nodeStates.Add(parentNodeName, 1);
+                if (state) {
+                    m_nodeStates.Add(parentNodeName, 1);
+                    changedNodes.Add(parentNodeName);
+                }
             }
         }
 
-        // Only the leaf's event fires; listeners on ancestor names are not notified by this call.
+        // The leaf and then each ancestor whose count changed are told once all counts are set, so
+        // a listener on an ancestor reads the new counts of the nodes below it.
         gameObject.GetEventController().FireEvent("ui_guide_point." + fullNodeName, JsonTree.Empty);
+        foreach (string nodeName in changedNodes) {
+            gameObject.GetEventController().FireEvent("ui_guide_point." + nodeName, JsonTree.Empty);
+        }
     }
 
     /// <summary>

@@ -50,6 +50,7 @@ public class EconomyTests
         }
     }
 
+    // Each page's way out returns to the page before: the shop to the arena, the arena to its entry, the entry and the lottery to MainUI.
     [Fact]
     public void ArenaAndBloodBattleMallsTakeTheirOwnCurrencies()
     {
@@ -59,11 +60,17 @@ public class EconomyTests
             a["honor"] = 300;
             a["b_score"] = 150;
             string o = Play(run, "click /zhucheng_logic/arena", "wait 4", "click /Desktop/ArenaEntryUI/UI/arena/join", "wait 2", "click /Desktop/ArenaUI/UI/shop", "wait 2",
-                "click " + Inv + "0", "wait 1", "click /Desktop/BuyUI/UI/buy", "wait 2", "screen", "click /Desktop/ShopUI/UI/Close", "wait 1",
+                "click " + Inv + "0", "wait 1", "click /Desktop/BuyUI/UI/buy", "wait 2", "screen", "click /Desktop/ShopUI/UI/BackToLastUI", "wait 1", "screen",
+                "click /Desktop/ArenaUI/UI/BackToLastUI", "wait 1", "screen", "click /Desktop/ArenaEntryUI/UI/BackToLastUI", "wait 1",
+                "click /Desktop/MainUI/UI/Lottery", "wait 1", "screen", "click /Desktop/LotteryUI/UI/BackToLastUI", "wait 1", "screen",
                 "click /zhucheng_logic/blood_battle", "wait 4", "click /Desktop/BloodBattleUI/UI/Shop", "wait 2",
                 "click " + Inv + "0", "wait 1", "click /Desktop/BuyUI/UI/buy", "wait 2", "screen");
             Assert.Contains("/Desktop/ShopUI/UI/Title: Honor Shop", o);
             Assert.Contains("/Desktop/ShopUI/UI/currency_count/value: 100", o);
+            Assert.Contains("/Desktop/ArenaUI/UI/shop: [button]", o);
+            Assert.Contains("/Desktop/ArenaEntryUI/UI/arena/join: [button]", o);
+            Assert.Contains("/Desktop/LotteryUI/UI/BackToLastUI: [button]", o);
+            Assert.Contains("/Desktop/MainUI/UI/Hero: [button]", o);
             Assert.Contains("/Desktop/ShopUI/UI/Title: Blood Battle Shop", o);
             Assert.Contains("/Desktop/ShopUI/UI/currency_count/value: 50", o);
             Assert.Equal(100, Int(a, "honor"));
@@ -142,12 +149,14 @@ public class EconomyTests
         }
     }
 
+    // MainUI, left open, shows the Lottery point of the free draws.
     [Fact]
     public void LotteryFreeDrawShowsTheDrop()
     {
         using (var run = NewRun(out var a))
         {
-            string o = Play(run, "click /Desktop/MainUI/UI/Lottery", "wait 1", "click /Desktop/LotteryUI/UI/lottery_money/buy", "wait 3", "screen");
+            string o = Play(run, "screen", "click /Desktop/MainUI/UI/Lottery", "wait 1", "click /Desktop/LotteryUI/UI/lottery_money/buy", "wait 3", "screen");
+            Assert.Contains("/Desktop/MainUI/UI/Lottery/point: [point]", o);
             Assert.Contains("/Desktop/BoxRewardUI/UI/Title: Gold Draw", o);
             Assert.Contains("/Desktop/BoxRewardUI/UI/ItemScrollPanel/scroll/ItemList/0/Info:", o);
             Assert.Equal(10000, Int(a, "money"));

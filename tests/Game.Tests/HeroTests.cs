@@ -31,6 +31,7 @@ public class HeroTests
                 "click " + Skills + "1/NotActivate/CanAdd/AddPoint", "wait 1", "click " + Skills + "1/NotActivate/CanAdd/AddPoint", "wait 1",
                 "click " + Skills + "1/NotActivate/CanAdd/AddPoint", "wait 1", "screen");
             Assert.Contains("/Desktop/HeroListUI/UI/hero_count: 1/2", o);
+            Assert.Contains("/Desktop/HeroListUI/UI/FuncTab/Skill/point: [point]", o);
             Assert.Contains("/Desktop/HeroDetailUI/UI/hero_intro: A steady front-line fighter.", o);
             Assert.Contains(Skills + "0/HadActivate/level: Lv.2", o);
             Assert.Contains("/Desktop/NewSkillActivateUI/UI/Name: Fireball", o);

@@ -206,6 +206,22 @@ public class ModeTests
         }
     }
 
+    // Explore runs again after a mainline fight has loaded its own level (tansuo's markers come back with the cached level).
+    [Fact]
+    public void ExploreRunsAgainAfterAMainlineFight()
+    {
+        using (var run = new GameRun())
+        {
+            var a = Player(run, 8);
+            GameServer.Player.SetPath(a, "mainline.team." + Hero(a), new JsonObject());
+            string o = Play(run, "click /zhucheng_logic/explore", "wait 4", "click /Desktop/SystemBar/UI/back", "wait 4", "click /zhucheng_logic/mainline", "wait 2",
+                "click /Desktop/MainlineUI/UI/Scroll/SubPanel/AreaList/0/1", "wait 1", "click /Desktop/LevelInfoUI/UI/Combat", "wait 45",
+                "click /Desktop/LevelCombatSuccessUI/UI/Content/FuncBtns/Back", "wait 6", "click /zhucheng_logic/explore", "wait 4", "click /Desktop/ExploreUI/UI/Explore", "wait 4", "screen");
+            Assert.Contains("/Desktop/ExploreUI/UI/Items/Label: 1", o);
+            Assert.Equal(1, GameServer.Player.GetInt(a, "explore.grade.1.times"));
+        }
+    }
+
     // A grade above the actor's level is refused, and so is a run without its energy, until energy is bought for diamonds.
     [Fact]
     public void ExploreNeedsAnOpenGradeAndEnergyWhichCanBeBought()

@@ -150,7 +150,8 @@ public class PvpTests
         }
     }
 
-    // The tester account (level 20, Knight, no TW score) is assessed for TWM and signs a WML contract into WmlMainUI.
+    // The tester account (level 20, Knight, no TW score) is assessed for TWM and signs a WML contract into WmlMainUI; WmlMainUI and
+    // TwmUI go back to ArenaEntryUI.
     [Fact]
     public void TesterIsAssessedForTwmAndEntersWml()
     {
@@ -161,9 +162,13 @@ public class PvpTests
             string o = run.Play(Cmds("click /zhucheng_logic/arena", "wait 3", "click /Desktop/ArenaEntryUI/UI/twm/join", "wait 1", "screen",
                 "click /Desktop/AssessTwUI/UI/assess", "wait 1", "click /Desktop/TwmRankPromptUI/UI/Close", "click /Desktop/ArenaEntryUI/UI/wangming/join", "wait 1",
                 "click " + C + "XScrollView/fragmentsPanel/fragments/0/vb", "click " + C + "XScrollView/defense_team/setTeam", "wait 1",
-                "click /Desktop/AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb", "click /Desktop/AdjustTeamUI/UI/OK", "wait 1", "click " + C + "agree", "wait 1", "screen"));
+                "click /Desktop/AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb", "click /Desktop/AdjustTeamUI/UI/OK", "wait 1", "click " + C + "agree", "wait 1", "screen",
+                "click /Desktop/WmlMainUI/UI/BackToLastUI", "wait 1", "click /Desktop/ArenaEntryUI/UI/twm/join", "wait 1", "click /Desktop/TwmUI/UI/BackToLastUI", "wait 1", "screen"));
             Assert.Contains("/Desktop/AssessTwUI/UI/header/lbl_nobility/val: Knight", o);
             Assert.Contains("/Desktop/WmlMainUI/UI/traceTargets/target_1: [button]", o);
+            string back = o.Substring(o.LastIndexOf("/Desktop/WmlMainUI/"));
+            Assert.Contains("/Desktop/ArenaEntryUI/UI/twm/join: [button]", back);
+            Assert.DoesNotContain("/Desktop/TwmUI/", back);
             Assert.True(GameServer.Player.GetInt(a, "twm.tw") > 0);
             Assert.Equal(1, GameServer.Player.GetInt(a, "wml.fragments.8001"));
         }
