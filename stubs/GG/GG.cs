@@ -37,6 +37,8 @@ public class GG : MonoBehaviour
     public string ip_address;
     public string uid;
     public string token;
+    // The country of the accounts that sign in here (their profile's UserInfo.Nationality).
+    public string nationality = "Thailand";
     public JSONNode user_profile = new JSONClass();
     public bool is_open;
     public bool isLoading;
@@ -202,6 +204,9 @@ public class GG : MonoBehaviour
         data["Username"] = userName;
         data["CodeName"] = "CusNo" + uid;
         data["AvatarURL"] = GGBilling.BaseUrl + "/avatar/" + uid + ".png";
+        JSONClass info = new JSONClass();
+        info["Nationality"] = nationality;
+        data["UserInfo"] = info;
         JSONClass profile = new JSONClass();
         profile["Data"] = data;
         user_profile = profile;

@@ -1,5 +1,5 @@
 // Stand-in for the GG payment, wallet, profile and "platform" web hosts that GGPay calls: one HTTP server on 127.0.0.1 answering their paths from the apps and accounts GG registered; it never makes a payment (wallets start empty, DLP orders are never paid).
-// A profile picture (/avatar/<uid>.png) is a blank placeholder.
+// A profile picture (/avatar/<uid>.png) of an account signed in here is a blank placeholder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,7 +45,7 @@ public static class GGBilling
                 try { c = s_listener.GetContext(); } catch { return; }
                 string text;
                 try { lock (apps) text = Answer(c.Request); } catch (Exception e) { text = "{\"result\":\"false\",\"remark\":\"" + e.Message + "\"}"; }
-                byte[] b = c.Request.Url.AbsolutePath.StartsWith("/avatar/") ? s_avatar : Encoding.UTF8.GetBytes(text);
+                byte[] b = text == null ? s_avatar : Encoding.UTF8.GetBytes(text);
                 try { c.Response.OutputStream.Write(b, 0, b.Length); c.Response.Close(); } catch { }
             }
         }) { IsBackground = true }.Start();
@@ -61,6 +61,7 @@ public static class GGBilling
     {
         var q = r.QueryString;
         string path = r.Url.AbsolutePath, app = q["app_id"], ts = q["unixtimestamp"], secret;
+        if (path.StartsWith("/avatar/")) return names.ContainsKey(Path.GetFileNameWithoutExtension(path)) ? null : Fail("Unknown uid"); // null: the picture
         if (path.EndsWith("/getip.php")) return r.RemoteEndPoint.Address.ToString();
         if (path.EndsWith("/hash.php")) { using (var s = new StreamReader(r.InputStream)) return GG.GetMD5(WWW.UnEscapeURL(s.ReadToEnd().Replace("param=", ""))); }
         if (path.EndsWith("/get_PublicProfile_by_UID"))

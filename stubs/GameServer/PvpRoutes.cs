@@ -239,6 +239,7 @@ namespace GameServer
                 c.Set("wml.mode", c.Str("mode"));
                 c.Set("wml.fragments", frags);
                 c.Set("wml.defense_team", team);
+                c.Set("wml.defense_team_cp", TeamPower(c.Actor, team));
                 c.Set("wml.team", team);
                 c.Set("wml.wm_tw", 0);
                 c.Set("wml.lottery_times", 0);
@@ -255,6 +256,7 @@ namespace GameServer
                 var team = c.Req["team"] as JsonObject ?? new JsonObject();
                 foreach (var kv in team) Hero(c, kv.Key);
                 c.Set("wml.defense_team", team);
+                c.Set("wml.defense_team_cp", TeamPower(c.Actor, team));
                 return null;
             };
             // A fight costs wml_power_cost hunting power.
@@ -527,8 +529,7 @@ namespace GameServer
             if (raider == null || Player.GetPath(raider, "wml.attacked." + me) != null) return;
             Player.SetPath(raider, "wml.attacked." + me, true);
             var defense = (Player.GetPath(c.Actor, "wml.defense_team") as JsonObject) ?? new JsonObject();
-            int power = defense.Sum(kv => Player.GetInt(c.Actor, "hero." + kv.Key + ".level") * Player.GetInt(c.Actor, "hero." + kv.Key + ".quality", 1) * 10);
-            bool won = CombatPower(raider) > power;
+            bool won = CombatPower(raider) > TeamPower(c.Actor, defense);
             var got = new JsonObject();
             if (won)
                 foreach (var kv in ((Player.GetPath(c.Actor, "wml.fragments") as JsonObject) ?? new JsonObject()).Where(kv => (int)kv.Value > 0).ToList())

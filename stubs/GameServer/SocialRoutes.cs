@@ -404,7 +404,10 @@ namespace GameServer
             s.Add(path);
         }
 
-        int CombatPower(JsonObject a) => ((JsonObject)a["hero"]).Sum(kv => Player.GetInt(kv.Value as JsonObject, "level") * Player.GetInt(kv.Value as JsonObject, "quality", 1) * 10);
+        int CombatPower(JsonObject a) => TeamPower(a, (JsonObject)a["hero"]);
+
+        // The power of the player's heroes named by a team's keys: level x quality x 10 each.
+        int TeamPower(JsonObject a, JsonObject team) => team.Sum(kv => Player.GetInt(a, "hero." + kv.Key + ".level") * Player.GetInt(a, "hero." + kv.Key + ".quality", 1) * 10);
 
         JsonObject Info(JsonObject a) => new JsonObject { ["uid"] = Uid(a), ["name"] = Player.GetStr(a, "name"), ["level"] = Player.GetInt(a, "level"),
             ["nobility"] = Player.GetInt(a, "arena.nobility", 1), ["combat_power"] = CombatPower(a), ["nation_id"] = Player.GetStr(a, "nation_id") };

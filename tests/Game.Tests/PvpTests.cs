@@ -79,13 +79,17 @@ public class PvpTests
 
     // WML: the contract (a shard bought for 100 gold; signing without a defense team is refused with the game's message), the main
     // screen's targets, the fight against a target's defense team in state wml, the win that takes the target's shards and a draw,
-    // the draw (the second prize box: 2000 gold), the shards screen, the shard ranking (Wilhelmina's two shards are gone), the record.
+    // the draw (the second prize box: 2000 gold), the shards screen, the shard ranking (Wilhelmina's two shards are gone), the record;
+    // the defense team's power on the main screen (level 30 hero: 300), then with a level 10 hero added by a team change (400).
     [Fact]
     public void WmlContractIsSignedAndAHuntedTargetsShardsAreTaken()
     {
         using (var run = new GameRun())
         {
             var a = Player(run, 30, 20);
+            var h2 = run.Server.Player.NewHero("h2", "125");
+            h2["level"] = 10;
+            ((JsonObject)a["hero"])["h2"] = h2;
             const string C = "/Desktop/WmlContractUI/UI/", M = "/Desktop/WmlMainUI/UI/";
             string o = run.Play(Cmds("click /zhucheng_logic/arena", "wait 3", "click /Desktop/ArenaEntryUI/UI/wangming/join", "wait 1",
                 "click " + C + "XScrollView/fragmentsPanel/fragments/0/vb", "click " + C + "agree", "wait 1", "screen",
@@ -94,10 +98,13 @@ public class PvpTests
                 "click /Desktop/WmlTargetDetailUI/UI/teamList/0/combat", "wait 1", "click /Desktop/AdjustTeamUI/UI/OK", "wait 30", "screen",
                 "click /Desktop/WmlCombatSuccessUI/UI/Close", "wait 5", "click " + M + "doLottery", "wait 1", "screen", "click /Desktop/WmlLotteryResultUI/UI/Close",
                 "click " + M + "info/fragments", "wait 1", "screen", "click /Desktop/WmlFragmentsUI/UI/Close", "click " + M + "rankBtn", "wait 1",
-                "click /Desktop/WmlRankUI/UI/category/yijie_fragments", "wait 1", "screen", "click /Desktop/WmlRankUI/UI/Close", "click " + M + "reportBtn", "wait 1", "screen"));
+                "click /Desktop/WmlRankUI/UI/category/yijie_fragments", "wait 1", "screen", "click /Desktop/WmlRankUI/UI/Close", "click " + M + "reportBtn", "wait 1", "screen",
+                "click /Desktop/WmlRecordUI/UI/Close", "click " + M + "defense_team/changeTeam", "wait 1", "click /Desktop/AdjustTeamUI/UI/heros_panel/MyHeroList/1/vb", "click /Desktop/AdjustTeamUI/UI/OK", "wait 1", "screen"));
             Assert.Contains(C + "XScrollView/fragmentsPanel/fragments_count: 1/3", o);
             Assert.Contains("/Desktop/AutoHiddenMessageUI/UI/Label: Choose a defense team first.", o);
             Assert.Contains(M + "info/wml_power: 100/100", o);
+            Assert.Contains(M + "defense_team/combatPower: 300", o);
+            Assert.Contains(M + "defense_team/combatPower: 400", o);
             Assert.Contains(M + "traceTargets/target_1/info/time: Wilhelmina(Kingdom of Dawn)(00:59:5", o);
             Assert.Contains("/Desktop/WmlTargetDetailUI/UI/teamList/0/level: 18~22", o);
             Assert.Contains("/Desktop/WmlCombatSuccessUI/UI/WmTwAdd/Label: Hunt score 0 -> 20 (+20)", o);
