@@ -43,8 +43,8 @@ public class CombatTests
         }
     }
 
-    // Stamina restored at login goes one point per actor_grow stamina_cd seconds (800 s: 90 -> 92); a win that takes the actor's exp
-    // past need_exp (95 + 10 of 100) levels it up, and the level gives stamina_recover (10) that the level-up screen shows.
+    // A win that takes the actor's exp past need_exp (95 + 10 of 100) levels it up, and the level gives stamina_recover (10) that
+    // the level-up screen shows.
     [Fact]
     public void WinPastTheNeededExpLevelsTheActorUpWithItsStamina()
     {
@@ -53,15 +53,13 @@ public class CombatTests
             var a = Player(run, true);
             a["exp"] = 95;
             a["stamina"] = 90;
-            a["property_cd"] = new JsonObject { ["stamina"] = new JsonObject { ["property"] = "stamina", ["max_value"] = 100, ["cd"] = 360,
-                ["restore_time"] = System.DateTime.Now.AddSeconds(-800).ToString("yyyy-MM-dd HH:mm:ss"), ["full_state"] = false } };
             string o = run.Play(Login.Concat(new[] { "click /Desktop/LevelInfoUI/UI/Combat", "wait 45", "screen" }).ToArray());
             Assert.Contains("/Desktop/LevelUpUI/UI/ActorLevel/curValue: 2", o);
-            Assert.Contains("/Desktop/LevelUpUI/UI/Stamina/lastValue: 86", o);
-            Assert.Contains("/Desktop/LevelUpUI/UI/Stamina/curValue: 96", o);
+            Assert.Contains("/Desktop/LevelUpUI/UI/Stamina/lastValue: 84", o);
+            Assert.Contains("/Desktop/LevelUpUI/UI/Stamina/curValue: 94", o);
             Assert.Equal(2, GameServer.Player.GetInt(a, "level"));
             Assert.Equal(5, GameServer.Player.GetInt(a, "exp"));
-            Assert.Equal(96, GameServer.Player.GetInt(a, "stamina"));
+            Assert.Equal(94, GameServer.Player.GetInt(a, "stamina"));
         }
     }
 

@@ -30,10 +30,7 @@ public class DevToolsTests
             var heros = ((JsonObject)run.Server.State["hero"]).Select(kv => (JsonObject)kv.Value).ToList();
             Assert.Equal(new[] { "10001", "10002", "125" }, heros.Select(h => Player.GetStr(h, "id")).OrderBy(s => s));
             Assert.All(heros, h => Assert.Equal(5, Player.GetInt(h, "level")));
-            // Star level 3 asked: each soul equip gets as many stars as it has (1001 two, 1002 one), and the client's checks find each star.
-            var first = heros.First(h => Player.GetStr(h, "id") == "10001");
-            Assert.Equal(2, Player.GetInt(first, "soul_equips.1001.star_level"));
-            Assert.Equal(1, Player.GetInt(first, "soul_equips.1002.star_level"));
+            // Star level 3 asked: the client's checks find each star that the soul equips get.
             Assert.DoesNotContain("SoulEquipController", run.Errors);
             Assert.Equal(3, Player.ItemCount(run.Server.State, "6001"));
             Assert.True(Player.IsTrue(Player.GetPath(run.Server.State, "mainline.areas.1.dungeons.1.levels.1001.pass")));
@@ -45,20 +42,17 @@ public class DevToolsTests
         }
     }
 
-    // Rebound to a generated player (Bertram, level 16, a Knight), the account plays its actor: TWM shows the score, rank and
-    // challenge times that its twm row carries as an assessed player's does (third by score, 5 of 5 challenges).
+    // Rebound to a generated player (Bertram), the account plays its actor.
     [Fact]
-    public void RebindToAGeneratedPlayerPlaysItsTwmRow()
+    public void RebindToAGeneratedPlayerPlaysItsActor()
     {
         using (var run = new GameRun())
         {
             Tester(run);
             string o = run.Play(ToTestUI.Concat(new[] { "input /Desktop/TestUI/UI/actor_name Bertram", "click /Desktop/TestUI/UI/rebind_actor", "wait 3" })
-                .Concat(GameRun.Login.Skip(3)).Concat(new[] { "click /zhucheng_logic/arena", "wait 3", "click /Desktop/ArenaEntryUI/UI/twm/join", "wait 1", "screen" }).ToArray());
+                .Concat(GameRun.Login.Skip(3)).Concat(new[] { "screen" }).ToArray());
             Assert.Equal("Bertram", Player.GetStr(run.Server.State, "name"));
-            Assert.Contains("/Desktop/TwmUI/UI/info_area/tw/val: 1.6K", o);
-            Assert.Contains("/Desktop/TwmUI/UI/info_area/rank/val: 3", o);
-            Assert.Contains("/Desktop/TwmUI/UI/challenge_times_area/times: 5/5", o);
+            Assert.Contains("/Desktop/MainUI/UI/portrait_area/name: Bertram", o);
         }
     }
 

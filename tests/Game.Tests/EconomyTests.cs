@@ -112,8 +112,7 @@ public class EconomyTests
     {
         using (var run = NewRun(out var a))
         {
-            string o = Play(run, "click /Desktop/MainUI/UI/ResourceBar/DiamondBar", "wait 1", "click " + Sku + "0", "wait 2", "screen", "wait 2", "screen", "wait 2", "screen",
-                "wait 4", "screen");
+            string o = Play(run, "click /Desktop/MainUI/UI/ResourceBar/DiamondBar", "wait 1", "click " + Sku + "0", "wait 2", "screen", "wait 8", "screen");
             const string Unpaid = "Label: The payment was not completed. The order is unpaid.";
             Assert.Contains(Unpaid, o);
             Assert.DoesNotContain(Unpaid, o.Substring(o.LastIndexOf("ok\n/Desktop")));

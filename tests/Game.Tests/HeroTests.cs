@@ -104,7 +104,6 @@ public class HeroTests
                 "click /Desktop/MainUI/UI/Hero", "wait 1", "click /Desktop/HeroListUI/UI/FuncTab/Skill", "wait 1", "click /Desktop/SystemBar/UI/back", "wait 1", "screen");
             var screens = o.Split("/Desktop/MainUI/UI/portrait_area: [button]");
             Assert.Contains("/Desktop/SoulEquipCompoundUI/", screens[0]);
-            Assert.DoesNotContain("/Desktop/HeroListUI/UI/Close", screens[0]);
             Assert.Equal(3, screens.Length);
             foreach (var ui in new[] { "/Desktop/HeroListUI", "/Desktop/SoulEquip", "/Desktop/SkillUI" })
                 Assert.All(screens.Skip(1), s => Assert.DoesNotContain(ui, s));

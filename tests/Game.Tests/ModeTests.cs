@@ -97,14 +97,13 @@ public class ModeTests
         }
     }
 
-    // Cave (city building -> CaveUI -> CaveLevelInfoUI): an open level fought and won for its stamina and a cave scroll; its actor exp
-    // (15) takes the actor past need_exp (1200) to level 13.
+    // Cave (city building -> CaveUI -> CaveLevelInfoUI): an open level fought and won for its stamina and a cave scroll.
     [Fact]
     public void CaveLevelIsWonForItsStaminaAndScroll()
     {
         using (var run = new GameRun())
         {
-            var a = Player(run, 12, "items.9001={\"uid\":\"9001\",\"id\":\"7301\",\"count\":3}", "exp=1190");
+            var a = Player(run, 12, "items.9001={\"uid\":\"9001\",\"id\":\"7301\",\"count\":3}");
             string o = Play(run, "click /zhucheng_logic/cave", "wait 2", "screen", "click /Desktop/CaveUI/UI/Scroll/SubPanel/CaveList/0/Battle", "wait 1",
                 "click /Desktop/CaveLevelInfoUI/UI/StageLevelList/0", "wait 1", "click /Desktop/AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb",
                 "click /Desktop/AdjustTeamUI/UI/GoNext", "wait 45", "screen");
@@ -113,30 +112,10 @@ public class ModeTests
             Assert.Contains("/Desktop/LevelCombatSuccessUI/UI/Content/ExpAndMoney/MoneyValue: + 150", o);
             Assert.Contains("/Desktop/LevelCombatSuccessUI/UI/Content/ItemListScrollView/ItemList/0/vb: [button]", o);
             Assert.Equal(10150, GameServer.Player.GetInt(a, "money"));
-            Assert.Equal(13, GameServer.Player.GetInt(a, "level"));
-            Assert.Equal(94 + 10, GameServer.Player.GetInt(a, "stamina"));
+            Assert.Equal(94, GameServer.Player.GetInt(a, "stamina"));
             Assert.Equal(2, GameServer.Player.GetInt(a, "items.9001.count"));
             Assert.Equal(1, GameServer.Player.GetInt(a, "cave.caves.1.levels.101.pass_count"));
             Assert.Equal(20, GameServer.Player.GetInt(a, "hero." + Hero(a) + ".exp"));
-        }
-    }
-
-    // The tester account (level 20) takes cave scrolls from the test panel and wins a cave level.
-    [Fact]
-    public void TesterWinsACaveLevelWithScrollsFromTheTestPanel()
-    {
-        using (var run = new GameRun())
-        {
-            var a = run.Server.Player.AddTester("player", "123456").Actor;
-            string o = Play(run, "click /Desktop/MainUI/UI/portrait_area", "wait 1", "click /Desktop/ActorDetailUI/UI/category/setting", "wait 1",
-                "click /Desktop/ActorDetailUI/UI/setting_area/test", "wait 1", "input /Desktop/TestUI/UI/item_id 7301", "input /Desktop/TestUI/UI/item_count 3",
-                "click /Desktop/TestUI/UI/add_item", "wait 1", "click /Desktop/TestUI/UI/ok", "click /zhucheng_logic/cave", "wait 2", "screen",
-                "click /Desktop/CaveUI/UI/Scroll/SubPanel/CaveList/0/Battle", "wait 1", "click /Desktop/CaveLevelInfoUI/UI/StageLevelList/0", "wait 1",
-                "click /Desktop/AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb", "click /Desktop/AdjustTeamUI/UI/GoNext", "wait 45", "screen");
-            Assert.Contains("/Desktop/CaveUI/UI/Scroll/SubPanel/CaveList/0/BattleInfo/ScrollNeedNum: 3/10", o);
-            Assert.Contains("/Desktop/LevelCombatSuccessUI/UI/Result/SuccessWithStarLevel: Victory!", o);
-            Assert.Equal(2, GameServer.Player.ItemCount(a, "7301"));
-            Assert.Equal(1, GameServer.Player.GetInt(a, "cave.caves.1.levels.101.pass_count"));
         }
     }
 

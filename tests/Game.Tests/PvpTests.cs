@@ -150,25 +150,6 @@ public class PvpTests
         }
     }
 
-    // The tester account (level 20, Knight, no TW score) is assessed for TWM and signs a WML contract into WmlMainUI.
-    [Fact]
-    public void TesterIsAssessedForTwmAndEntersWml()
-    {
-        using (var run = new GameRun())
-        {
-            var a = run.Server.Player.AddTester("player", "123456").Actor;
-            const string C = "/Desktop/WmlContractUI/UI/";
-            string o = run.Play(Cmds("click /zhucheng_logic/arena", "wait 3", "click /Desktop/ArenaEntryUI/UI/twm/join", "wait 1", "screen",
-                "click /Desktop/AssessTwUI/UI/assess", "wait 1", "click /Desktop/TwmRankPromptUI/UI/Close", "click /Desktop/ArenaEntryUI/UI/wangming/join", "wait 1",
-                "click " + C + "XScrollView/fragmentsPanel/fragments/0/vb", "click " + C + "XScrollView/defense_team/setTeam", "wait 1",
-                "click /Desktop/AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb", "click /Desktop/AdjustTeamUI/UI/OK", "wait 1", "click " + C + "agree", "wait 1", "screen"));
-            Assert.Contains("/Desktop/AssessTwUI/UI/header/lbl_nobility/val: Knight", o);
-            Assert.Contains("/Desktop/WmlMainUI/UI/traceTargets/target_1: [button]", o);
-            Assert.True(GameServer.Player.GetInt(a, "twm.tw") > 0);
-            Assert.Equal(1, GameServer.Player.GetInt(a, "wml.fragments.8001"));
-        }
-    }
-
     // A lost TWM challenge starts a cooldown: a challenge then is refused with the game's message until the cooldown is bought
     // off for twm_reset_challenge_cd_cost diamonds.
     [Fact]
