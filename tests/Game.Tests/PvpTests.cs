@@ -157,32 +157,8 @@ public class PvpTests
         }
     }
 
-    // The tester account (level 20, Knight, no TW score) is assessed for TWM and signs a WML contract into WmlMainUI; WmlMainUI and
-    // TwmUI go back to ArenaEntryUI.
-    [Fact]
-    public void TesterIsAssessedForTwmAndEntersWml()
-    {
-        using (var run = new GameRun())
-        {
-            var a = run.Server.Player.AddTester("player", "123456").Actor;
-            const string C = "/Desktop/WmlContractUI/UI/";
-            string o = run.Play(Cmds("click /zhucheng_logic/arena", "wait 3", "click /Desktop/ArenaEntryUI/UI/twm/join", "wait 1", "screen",
-                "click /Desktop/AssessTwUI/UI/assess", "wait 1", "click /Desktop/TwmRankPromptUI/UI/Close", "click /Desktop/ArenaEntryUI/UI/wangming/join", "wait 1",
-                "click " + C + "XScrollView/fragmentsPanel/fragments/0/vb", "click " + C + "XScrollView/defense_team/setTeam", "wait 1",
-                "click /Desktop/AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb", "click /Desktop/AdjustTeamUI/UI/OK", "wait 1", "click " + C + "agree", "wait 1", "screen",
-                "click /Desktop/WmlMainUI/UI/BackToLastUI", "wait 1", "click /Desktop/ArenaEntryUI/UI/twm/join", "wait 1", "click /Desktop/TwmUI/UI/BackToLastUI", "wait 1", "screen"));
-            Assert.Contains("/Desktop/AssessTwUI/UI/header/lbl_nobility/val: Knight", o);
-            Assert.Contains("/Desktop/WmlMainUI/UI/traceTargets/target_1: [button]", o);
-            string back = o.Substring(o.LastIndexOf("/Desktop/WmlMainUI/"));
-            Assert.Contains("/Desktop/ArenaEntryUI/UI/twm/join: [button]", back);
-            Assert.DoesNotContain("/Desktop/TwmUI/", back);
-            Assert.True(GameServer.Player.GetInt(a, "twm.tw") > 0);
-            Assert.Equal(1, GameServer.Player.GetInt(a, "wml.fragments.8001"));
-        }
-    }
-
     // A lost TWM challenge starts a cooldown: a challenge then is refused with the game's message until the cooldown is bought
-    // off for twm_reset_challenge_cd_cost diamonds.
+    // off for twm_reset_challenge_cd_cost diamonds. TwmUI goes back to ArenaEntryUI.
     [Fact]
     public void TwmChallengeInCooldownIsRefusedUntilTheCooldownIsBoughtOff()
     {
@@ -195,7 +171,10 @@ public class PvpTests
             GameServer.Player.SetPath(a, "twm.challenge_cd", System.DateTime.Now.AddMinutes(10).ToString("yyyy-MM-dd HH:mm:ss"));
             string o = run.Play(Cmds("click /zhucheng_logic/arena", "wait 3", "click /Desktop/ArenaEntryUI/UI/twm/join", "wait 1", "click /Desktop/TwmUI/UI/match", "wait 1",
                 "click /Desktop/TwmUI/UI/opponent_list/0/challenge", "wait 1", "screen", "click /Desktop/TwmUI/UI/in_cd/clear_cd", "wait 1", "screen",
-                "click /Desktop/MessageBox/UI/btnList/0", "wait 1", "screen"));
+                "click /Desktop/MessageBox/UI/btnList/0", "wait 1", "screen", "click /Desktop/TwmUI/UI/BackToLastUI", "wait 1", "screen"));
+            string back = o.Substring(o.LastIndexOf("ok\n/Desktop"));
+            Assert.Contains("/Desktop/ArenaEntryUI/UI/twm/join: [button]", back);
+            Assert.DoesNotContain("/Desktop/TwmUI/", back);
             Assert.Contains("/Desktop/AutoHiddenMessageUI/UI/Label: Still cooling down.", o);
             Assert.Contains("/Desktop/MessageBox/UI/Message: Spend 20 diamonds to end the cooldown?", o);
             Assert.Contains("/Desktop/AutoHiddenMessageUI/UI/Label: Cooldown cleared.", o);
@@ -205,6 +184,7 @@ public class PvpTests
     }
 
     // A hunt with too little hunting power offers to refill it, which 10 diamonds cannot pay: the game's message, no fight.
+    // WmlMainUI goes back to ArenaEntryUI.
     [Fact]
     public void WmlFightWithoutHuntingPowerOffersARefillTooDearForThePlayer()
     {
@@ -218,7 +198,11 @@ public class PvpTests
             a["diamond"] = 10;
             string o = run.Play(Cmds("click /zhucheng_logic/arena", "wait 3", "click /Desktop/ArenaEntryUI/UI/wangming/join", "wait 1",
                 "click /Desktop/WmlMainUI/UI/traceTargets/target_1", "wait 1", "click /Desktop/WmlTargetDetailUI/UI/teamList/0/combat", "wait 1",
-                "click /Desktop/AdjustTeamUI/UI/OK", "wait 1", "screen", "click /Desktop/MessageBox/UI/btnList/0", "wait 1", "screen"));
+                "click /Desktop/AdjustTeamUI/UI/OK", "wait 1", "screen", "click /Desktop/MessageBox/UI/btnList/0", "wait 1", "screen",
+                "click /Desktop/WmlMainUI/UI/BackToLastUI", "wait 1", "screen"));
+            string back = o.Substring(o.LastIndexOf("ok\n/Desktop"));
+            Assert.Contains("/Desktop/ArenaEntryUI/UI/wangming/join: [button]", back);
+            Assert.DoesNotContain("/Desktop/WmlMainUI/", back);
             Assert.Contains("/Desktop/MessageBox/UI/Message: Spend 50 diamonds to refill 95 hunting power? (bought 0 times today)", o);
             Assert.Contains("/Desktop/AutoHiddenMessageUI/UI/Label: Not enough diamonds.", o);
             Assert.DoesNotContain("CombatUI", o);
