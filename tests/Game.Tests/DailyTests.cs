@@ -134,34 +134,19 @@ public class DailyTests
             string o = Play(run, "click /Desktop/MainUI/UI/portrait_area", "wait 1", "screen", "click /Desktop/ActorDetailUI/UI/account_area/exit_game", "wait 1", "screen",
                 "click /Desktop/MessageBox/UI/btnList/1", "click /Desktop/MainUI/UI/portrait_area", "wait 1", "click /Desktop/ActorDetailUI/UI/category/setting", "wait 1",
                 "click /Desktop/ActorDetailUI/UI/setting_area/sound_toggle", "click /Desktop/ActorDetailUI/UI/setting_area/lang_list/2", "wait 1", "screen",
-                "click /Desktop/MessageBox/UI/btnList/0", "wait 3", "screen", "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2",
+                "click /Desktop/MessageBox/UI/btnList/0", "wait 3", "screen", "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2", "screen",
                 "click /Desktop/LoginUI/UI/Login", "wait 5", "click /Desktop/MainUI/UI/Hero", "wait 1", "screen");
             Assert.Contains("/Desktop/ActorDetailUI/UI/account_area/name: player", o);
             Assert.Contains("/Desktop/MessageBox/UI/Message: Do you want to quit the game?", o);
             Assert.Contains("/Desktop/MessageBox/UI/Message: Switch the language to Tiếng Việt?", o);
-            Assert.Contains("/Desktop/PlatformLoginUI/UI/enter_game", o.Substring(o.LastIndexOf("Tiếng Việt?")));
+            Assert.Contains("/Desktop/PlatformLoginUI/UI/enter_game/Label: Vào trò chơi", o);
+            Assert.Contains("/Desktop/LoginUI/UI/Login/Label: Đăng nhập", o);
+            Assert.Contains("/Desktop/HeroListUI/UI/HeroName: Chiến binh", o);
             Assert.Contains("/Desktop/HeroListUI/UI/FuncTab/Equip/Label: Hồn trang", o);
             Assert.Contains("/Desktop/SoulEquipCompoundUI/UI/SEquipCompoundPanel/PropInfo/PropLayout/XLayout/XLayout/lbl_lace/label: Đặc tính", o);
             string prefs = System.IO.File.ReadAllText(System.IO.Path.Combine(run.Dir, "data", "PlayerPrefs.json"));
             Assert.Contains("\"sound_off\":1", prefs);
             Assert.Contains("\"Language\":\"Vietnamese\"", prefs);
-        }
-    }
-
-    [Fact]
-    public void SwitchingToSimplifiedChineseShowsItsTextsOnTheLoginAndSettingsScreens()
-    {
-        using (var run = new GameRun())
-        {
-            NewPlayer(run);
-            string o = Play(run, "click /Desktop/MainUI/UI/portrait_area", "wait 1", "click /Desktop/ActorDetailUI/UI/category/setting", "wait 1",
-                "click /Desktop/ActorDetailUI/UI/setting_area/lang_list/0", "wait 1", "click /Desktop/MessageBox/UI/btnList/0", "wait 3",
-                "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2", "screen", "click /Desktop/LoginUI/UI/Login", "wait 5",
-                "click /Desktop/MainUI/UI/portrait_area", "wait 1", "screen", "click /Desktop/ActorDetailUI/UI/account_area/exit_game", "wait 1", "screen");
-            Assert.Contains("/Desktop/PlatformLoginUI/UI/enter_game/Label: 进入游戏", o);
-            Assert.Contains("/Desktop/LoginUI/UI/Login/Label: 登录", o);
-            Assert.Contains("/Desktop/ActorDetailUI/UI/category/setting/Label: 设置", o);
-            Assert.Contains("/Desktop/MessageBox/UI/Message: 确定要退出游戏吗？", o);
         }
     }
 }
