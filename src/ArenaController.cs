@@ -136,7 +136,7 @@ public class ArenaController : XActorBehaviour {
 			return;
 		}
 
-		if(team.Count < 1) {
+		if(team == null || team.Count < 1) {
 			UIMgr.instance.ShowMessage("s_no_enough_team_hero");
 			return;
 		}
@@ -191,10 +191,10 @@ public class ArenaController : XActorBehaviour {
 
 		// A hero that is already in the team or would pass max_team_hero_count is dropped without
 		// a message, and cb is not called.
-		if (team.Count >= ConfigManager.GetConfig("misc").GetInt("max_team_hero_count"))
+		if (team != null && team.Count >= ConfigManager.GetConfig("misc").GetInt("max_team_hero_count"))
 			return;
 
-		List<string> hero_uids = team.Keys.ToList ();
+		List<string> hero_uids = team != null ? team.Keys.ToList () : new List<string> ();
 
 		hero_uids.Add (hero.GetString ("uid"));
 		UpdateTeamConfig (hero_uids, cb);
@@ -344,6 +344,8 @@ public class ArenaController : XActorBehaviour {
 	public bool IsInTeam(JsonTree hero)
 	{
 		JsonTree team = m_psCtrl.GetSubJsonTree("arena.team");
+		if(team == null)
+			return false;
 		foreach(KeyValuePair<string, object> o in team)
 		{
 			if(o.Key == hero.GetString("uid"))

@@ -281,6 +281,8 @@ public class TwmController : XActorBehaviour {
 	public bool IsInTeam(JsonTree hero) {
 		// Checks "arena.team", not "twm.team".
 		JsonTree team = m_psCtrl.GetSubJsonTree("arena.team");
+		if (team == null)
+			return false;
 		foreach (var it in team) {
 			if (it.Key == hero.GetString("uid")) {
 				return true;
