@@ -158,11 +158,12 @@ public class BloodBattleController : XActorBehaviour
 	{
 		JsonTree bloodBattleLevelProp = GetBloodBattleLevelProp(currentChallengeLevel.ToString());
 		JsonTree subJsonTree = bloodBattleLevelProp.GetSubJsonTree("match");
-		// When the level already has a "match" tree, the callback runs at once and then again when
-		// the request returns, so it can run twice.
+		// When the level already has a "match" tree, the callback runs at once and not again when
+		// the request returns.
 		if (subJsonTree != null && subJsonTree.Count > 0 && cb != null)
 		{
 			cb(JsonTree.Empty);
+			cb = null;
 		}
 		GlobalManager.requestMgr.Request("/blood_battle/checkAndMatchCurrentLevelArmy", new JsonTree(), delegate
 		{

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using GameServer;
@@ -67,6 +68,23 @@ public class DevToolsTests
             Assert.Equal(2, screens.Length);
             Assert.Contains("/Desktop/TestUI/UI/ok: [button]", screens[1]);
             Assert.Contains("/Desktop/MainUI/", screens[1]);
+        }
+    }
+
+    // The blood battle test enters each stage once: a stage whose config has a match calls back once.
+    [Fact]
+    public void TestBloodBattleEntersEachStageOnce()
+    {
+        using (var run = new GameRun())
+        {
+            Tester(run);
+            var routes = new List<string>();
+            run.Server.Log = s => { lock (routes) routes.Add(s); };
+            run.Play(ToTestUI.Concat(new[] { "click /Desktop/TestUI/UI/TestBloodBattle", "wait 40" }).ToArray());
+            Assert.Contains("blood battle end", run.Errors);
+            int enters = routes.Count(s => s.StartsWith("POST /blood_battle/enter ")), leaves = routes.Count(s => s.StartsWith("POST /blood_battle/leave "));
+            Assert.True(leaves > 0);
+            Assert.Equal(leaves, enters);
         }
     }
 
