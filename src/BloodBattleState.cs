@@ -204,9 +204,9 @@ public class BloodBattleState : BattleState
         JsonTree player1 = army.GetSubJsonTree("player1");
 
         JsonTree player1_state = army.GetSubJsonTree("player1_state");
-        // player1_state is read before its null check below, so every army must have a
-        // player1_state; if player1 is dead, the whole army is skipped, player2 included.
-        if (player1_state.GetBool("death"))
+        // A missing player1_state means player1 is alive; if player1 is dead, the whole army is
+        // skipped, player2 included.
+        if (player1_state != null && player1_state.GetBool("death"))
         {
             yield break;
         }
@@ -233,7 +233,7 @@ public class BloodBattleState : BattleState
 
         JsonTree player2_state = army.GetSubJsonTree("player2_state");
         // player2 is created only if it is alive, so an army may hold one monster.
-        if (!player2_state.GetBool("death"))
+        if (player2_state == null || !player2_state.GetBool("death"))
         {
             prop = new JsonTree();
             prop.SetString("id", player2.GetString("id"));
@@ -292,7 +292,7 @@ public class BloodBattleState : BattleState
     {
         JsonTree bossState = m_levelProp.GetSubJsonTree("boss_state");
         // A boss already killed in an earlier attempt is not created again, so m_boss stays null.
-        if (bossState.GetBool("death"))
+        if (bossState != null && bossState.GetBool("death"))
         {
             yield break;
         }
