@@ -36,16 +36,16 @@ public class ChainFlyFxEffect : FxEffect
 	{
 		base.Init(ps);
 		m_targets = (ps.GetObject("targets") as List<GameObject>);
-		// A null or empty list still ends through ChainFlyEnd, so the callback (unset at this
-		// point) is not called.
+		m_hit_call_back = m_prop.GetEventCallback("on_hit");
+		m_userdata = m_prop.GetObject("userdata");
+		// A null or empty list still ends through ChainFlyEnd, so the callback is called with
+		// "finish".
 		if (m_targets == null || m_targets.Count == 0)
 		{
 			ChainFlyEnd();
 			return;
 		}
 		m_targetIdx = 0;
-		m_hit_call_back = m_prop.GetEventCallback("on_hit");
-		m_userdata = m_prop.GetObject("userdata");
 		m_speed = m_prop.GetFloat("speed", 8f);
 		m_boneName = m_prop.GetString("tgt_bone", "Attach_HitPoint");
 		GameObject gameObject = m_prop.GetObject("src_object") as GameObject;
@@ -140,11 +140,10 @@ public class ChainFlyFxEffect : FxEffect
 		GameObject result = null;
 		for (int i = m_targetIdx; i < m_targets.Count; i++)
 		{
-			result = m_targets[i];
-			// If no entry qualifies, result holds the last entry checked, which may be null or
-			// untrackable.
-			if (result != null && result.IsTrackable())
+			// If no entry qualifies, result stays null.
+			if (m_targets[i] != null && m_targets[i].IsTrackable())
 			{
+				result = m_targets[i];
 				m_targetIdx = i;
 				break;
 			}

@@ -29,6 +29,9 @@ public class ChainFxEffect : FxEffect
 	public override void Init(JsonTree ps)
 	{
 		base.Init(ps);
+		// The callback is read first, so an early ChainEnd still reports to it.
+		m_hit_call_back = m_prop.GetEventCallback("on_hit");
+		m_userdata = m_prop.GetObject("userdata");
 		try
 		{
 			GameObject gameObject = ps.GetObject("src_object") as GameObject;
@@ -69,8 +72,6 @@ public class ChainFxEffect : FxEffect
 				ChainEnd();
 				return;
 			}
-			m_hit_call_back = m_prop.GetEventCallback("on_hit");
-			m_userdata = m_prop.GetObject("userdata");
 			// Default lifetime is 2 seconds from init, checked only while IsSelfDestroy holds.
 			m_overTime = GetTime() + m_prop.GetFloat("keep_time", 2f);
 			LaterInit(ps);
