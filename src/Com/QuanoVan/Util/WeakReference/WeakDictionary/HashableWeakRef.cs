@@ -54,8 +54,13 @@ namespace Com.QuanoVan.Util.WeakReference.WeakDictionary
         {
             if (_weakReference != null)
             {
+                HashableWeakRef<T> other = aObj as HashableWeakRef<T>;
+                if (!ReferenceEquals(other, null))
+                {
+                    return Equals(other);
+                }
                 T target = this.Target;
-                return target.Equals(aObj);
+                return target != null && target.Equals(aObj);
             }
 
             return false;
@@ -64,10 +69,14 @@ namespace Com.QuanoVan.Util.WeakReference.WeakDictionary
         #region IEquatable<T> Members
         public bool Equals(HashableWeakRef<T> aObj)
         {
-            if (_weakReference != null)
+            if (_weakReference != null && !ReferenceEquals(aObj, null))
             {
+                if (ReferenceEquals(this, aObj))
+                {
+                    return true;
+                }
                 T target = this.Target;
-                return target.Equals(aObj);
+                return target != null && target.Equals(aObj.Target);
             }
 
             return false;
@@ -91,11 +100,12 @@ namespace Com.QuanoVan.Util.WeakReference.WeakDictionary
         /// </summary>
         public void Dispose()
         {
-            if (_weakReference != null && !_weakReference.Target.Equals(null))
+            object target = _weakReference != null ? _weakReference.Target : null;
+            if (target != null && !target.Equals(null))
             {
-                if (_weakReference.Target is IDisposable)
+                if (target is IDisposable)
                 {
-                    ((IDisposable)_weakReference.Target).Dispose();
+                    ((IDisposable)target).Dispose();
                 }
             }
         }
