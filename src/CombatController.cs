@@ -441,8 +441,8 @@ public class CombatController : XObjectBehaviour
                 continue;
             }
 
-            // This test reads "type", while SelectSkill reads "skill_type".
-            if (!isAutoUseAutoSkill && skillProp.GetEnum<SKILL_TYPE>("type") == SKILL_TYPE.AUTO_SKILL)
+            // This test reads "skill_type", as SelectSkill does.
+            if (!isAutoUseAutoSkill && skillProp.GetEnum<SKILL_TYPE>("skill_type") == SKILL_TYPE.AUTO_SKILL)
             {
                 continue;
             }
