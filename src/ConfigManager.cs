@@ -72,8 +72,10 @@ public class ConfigManager : MonoBehaviour
 
     static public void ReloadConfig(string scriptName)
     {
-        m_scripts.Remove(scriptName);
-        __CheckLoad(scriptName);
+        JsonTree old;
+        if (m_scripts.TryGetValue(scriptName, out old) && old == JsonTree.Empty)
+            m_scripts.Remove(scriptName);
+        LoadJsonScript(scriptName);
     }
 
     static public JsonTree GetConfig(string scriptName, int key)
