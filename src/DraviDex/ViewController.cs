@@ -193,8 +193,7 @@ namespace DraviDex
 
                 case "sign_in":
                     // DO SIGN IN IN GG VIEW CONTROLLER
-                    input_name = WWW.EscapeURL(input_name);
-                    StartCoroutine(GG.instance.AuthenSSO(input_name, input_pwd));
+                    StartCoroutine(GG.instance.AuthenSSO(WWW.EscapeURL(input_name), input_pwd));
                     if (keyboard != null)
                         keyboard.active = false;
                     break;
