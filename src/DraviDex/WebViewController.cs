@@ -17,6 +17,7 @@ namespace DraviDex
                 Transform new_website = ((GameObject)Instantiate(webview_pref)).transform;
                 new_website.parent = transform;
                 webview = new_website.GetComponent<UniWebView>();
+                if (isActiveAndEnabled) OnEnable();
             }
 
             platform = GG.instance;
@@ -29,12 +30,14 @@ namespace DraviDex
 	    }
 
 	    void OnEnable() {
+	        if (webview == null) return;
 	        webview.OnLoadComplete += OnLoadComplete;
 	        webview.OnLoadBegin += HandleOnLoadBegin;
 	        webview.OnWebViewShouldClose += HandleOnWebViewShouldClose;
 	    }
 	    
 	    void OnDisable() {
+	        if (webview == null) return;
 	        webview.OnLoadComplete -= OnLoadComplete;
 	        webview.OnLoadBegin -= HandleOnLoadBegin;
 	        webview.OnWebViewShouldClose -= HandleOnWebViewShouldClose;
