@@ -63,9 +63,8 @@ public class FallFxEffect : FxEffect
         position2.y += height;
         Vector3 vector = Vector3.down;
         Quaternion quaternion = Quaternion.identity;
-        // eulerAngles takes degrees; this value is converted to radians first, so angle 90 yields
-        // a tilt of only about 1.57 degrees.
-        quaternion.eulerAngles = new Vector3(angle * ((float)Math.PI / 180f), 0f, 0f);
+        // eulerAngles takes degrees, so angle is passed through in degrees.
+        quaternion.eulerAngles = new Vector3(angle, 0f, 0f);
         vector = quaternion * Vector3.down;
         RaycastHit hitInfo;
         GameObject gameObject = GlobalManager.RaycastTerrain(new Ray(position2, vector), out hitInfo);
