@@ -53,12 +53,12 @@ public class GridManagerBase : XSmartBehaviour
 		}
 
 		// The field spans fieldWidth columns centered on the reference column and fieldLength rows
-		// forward from it; both max bounds are inclusive, so fieldWidth + 1 columns count as
+		// forward from it; both max bounds are inclusive, so exactly fieldWidth columns count as
 		// navigable.
 		m_minX = m_refPosGX - m_fieldWidth / 2;
 		m_minZ = m_refPosGZ;
-		m_maxX = m_minX + m_fieldWidth;
-		m_maxZ = m_minZ + m_fieldLength;
+		m_maxX = m_minX + m_fieldWidth - 1;
+		m_maxZ = m_minZ + m_fieldLength - 1;
 	}
 
 	public int GetGridID(GameObject go)
@@ -258,8 +258,8 @@ public class GridManagerBase : XSmartBehaviour
 
 		Vector3 cur = origin;
 
-		int width = m_maxX - m_minX;
-		int length = m_maxZ - m_minZ;
+		int width = m_maxX - m_minX + 1;
+		int length = m_maxZ - m_minZ + 1;
 		for (int i = 0; i <= length; i++)
 		{
 			Vector3 end = cur + m_xdir * width * GRID_SIZE_X;
