@@ -172,7 +172,7 @@ public class GuideManager : XSmartBehaviour
 					int goto_id = cfg.GetInt("goto_id");
 					bool isGo = this.CheckAndGoto(cfg, ps);
 					if (isGo)
-						id = goto_id;
+						id = goto_id - 1;
 				}
 				break;
 				
@@ -836,6 +836,7 @@ public class GuideManager : XSmartBehaviour
 			if (frontHero == null)
 			{
 				over = true;
+				break;
 			}
 			
 			int x, z;
