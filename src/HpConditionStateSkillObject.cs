@@ -15,12 +15,12 @@ public class HpConditionStateSkillObject : StateSkillObject
 	}
 
     /// <summary>
-    /// Registers the HP listener on each Start. The effects are applied or removed only when HP
-    /// changes, not at Start itself.
+    /// Registers the HP listener on each Start. The effects are applied only when HP changes;
+    /// Start itself only removes effects still applied from before.
     /// </summary>
     public override bool Start(Vector3 refPos)
     {
-        heroEffects.Clear();
+        RemoveStateEffect();
         m_isEffectStart = false;
         // condition and condition_percent are read once here and captured by the listener, so
         // later config changes have no effect.
