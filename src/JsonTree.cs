@@ -559,9 +559,9 @@ public class JsonTree : IEnumerable, IDictionary<string, object>, IResetable
         {
             if (!n.Value.IsNumber())
                 continue;
-            // The factor is read from pers itself, so each entry is added as value*value; for
-            // example 0.5 adds 0.25.
-            float x = pers.GetFloat(n.Key);
+            // The factor from pers is multiplied by this tree's value for the same key, and the
+            // product is added.
+            float x = GetFloat(n.Key);
             AddFloat(n.Key, Convert.ToSingle(n.Value) * x);
         }
     }

@@ -49,4 +49,13 @@ public class JsonTreeTests
         Assert.Equal("i2", l[1].id);
         Assert.Equal(5, l[1].count);
     }
+
+    // A percent bonus adds that share of the tree's own value (damage, heals and stats rest on it).
+    [Fact]
+    public void AddByPercentAddsThatShareOfTheOwnValue()
+    {
+        var t = JsonTree.Create("atk", 100, "name", "x");
+        t.AddByPercent(JsonTree.Create("atk", 0.5f, "name", "y"));
+        Assert.Equal(150f, t.GetFloat("atk"));
+    }
 }
