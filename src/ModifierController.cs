@@ -47,9 +47,11 @@ public class ModifierController : XObjectBehaviour
                 XModifierScale mod = m_modList[i];
                 if(mod.uid == uid)
                 {
-                    // Removal doesn't reschedule: if the top is removed, the one exposed below
-                    // stays idle.
+                    // If the top is removed, the one exposed below is scheduled to work again.
+                    bool wasTop = i == m_modList.Count - 1;
                     m_modList.RemoveAt(i);
+                    if (wasTop && current != null)
+                        current.ScheduleToWork();
                 }
             }
            
