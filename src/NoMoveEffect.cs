@@ -11,8 +11,6 @@ public class NoMoveEffect : XObjectEffect
     public override bool Start()
     {
         base.Start();
-        // Stop clears the no-move flag without counting, so one NoMove ending frees the unit even
-        // if another is still active.
         this.m_master.GetBehaviorController().SetNoMove(true);
            return true;
     }
@@ -20,6 +18,13 @@ public class NoMoveEffect : XObjectEffect
     public override void Stop()
     {
         base.Stop();
+        // The flag is cleared only when no other NoMove effect on the unit is still running, so
+        // one NoMove ending does not free the unit while another is active.
+        foreach (XEffect effect in this.m_master.GetEffectController())
+        {
+            if (effect != this && effect is NoMoveEffect && effect.state != STATE.STOPPED)
+                return;
+        }
         this.m_master.GetBehaviorController().SetNoMove(false);
     }
 }
