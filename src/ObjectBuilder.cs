@@ -173,6 +173,8 @@ public class ObjectBuilder : XSmartBehaviour
 		}
 		
 		GameObject go = GlobalManager.CreateEmptyObject(GlobalManager.sceneRoot, id);
+		go.SetPosition(pos);
+		go.transform.rotation = orient;
 
 		go.CheckAddComponent<EventController>();
 
