@@ -119,16 +119,16 @@ public class SignInController : XActorBehaviour
                 return false;
             }
 
-            int year = nowTime.Year;
-            int month = nowTime.Month;
+            int year = signInTime.Year;
+            int month = signInTime.Month;
             string cfgName = year + "_" + month;
 
             JsonTree cfg = ConfigManager.GetConfig("signin", cfgName);
             int beginID = cfg.GetInt("begin_id");
 
-            // signInCount already includes today's normal sign-in, so minus one selects today's
-            // entry; e.g. count 5 with begin_id 100 reads entry 104.
-            JsonTree signInCfg = ConfigManager.GetConfig("signin_list", beginID + this.signInCount - 1);
+            // The stored count already includes the latest normal sign-in, so minus one selects
+            // its entry; e.g. count 5 with begin_id 100 reads entry 104.
+            JsonTree signInCfg = ConfigManager.GetConfig("signin_list", beginID + m_signInProp.GetInt("signin_count") - 1);
 
             int vipLevel = signInCfg.GetInt("vip");
             // A vip value of zero or less means the day has no VIP sign-in.
