@@ -254,6 +254,10 @@ public class SkillController : XActorBehaviour
             }
         }
 
+        if (quality_resource_enough == false) {
+            return false;
+        }
+
         // 技能点够不够
 		JsonTree skillList = ConfigManager.GetConfig ("skill_levelup", skill_level);
 		int needMoney = skillList.GetInt ("need_money");
