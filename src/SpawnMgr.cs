@@ -60,6 +60,11 @@ public class SpawnMgr
 
         int wave_index = 0;
         JsonTree spawn_config = ConfigManager.GetConfig("spawn", spawn_id);
+        if (spawn_config == null)
+        {
+            m_spawns.Remove(spawn_id);
+            return;
+        }
         while(true)
         {
             WaveConfig wc = new WaveConfig();
