@@ -116,8 +116,9 @@ public class TakeSoulEffect : XEffect {
     }
 
     public override void Stop() {
-        // Runs before the null check below, so m_master must be non-null here.
-        m_master.GetEventController().RemoveEventListener( "attack_end", null, UseSkill );
+        // Skipped when there is no master, since no listener was set in that case.
+        if ( m_master != null )
+            m_master.GetEventController().RemoveEventListener( "attack_end", null, UseSkill );
         base.Stop();
 
         foreach ( var fxObj in m_fxObjs ) {
