@@ -136,9 +136,9 @@ public class TestManager : XSmartBehaviour
 
     void HandleLog(string logString, string stackTrace, LogType type)
     {
-        // Assert and Error messages always overwrite the result. Exceptions are recorded only once
-        // a failure is already stored, so their text replaces the earlier message.
-        if ((m_testError != "ok" && type == LogType.Exception) || type == LogType.Assert || type == LogType.Error)
+        // Assert and Error messages always overwrite the result. Exceptions are recorded the same
+        // way, so their text replaces any earlier message.
+        if (type == LogType.Exception || type == LogType.Assert || type == LogType.Error)
         {
             m_testError = logString;
         }

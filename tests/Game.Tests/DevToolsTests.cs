@@ -100,7 +100,7 @@ public class DevToolsTests
                 "wait 60", "screen" }).ToArray());
             var screens = o.Split("/Desktop/HeroListUI/UI/hero_count");
             Assert.Equal(2, screens.Length);
-            Assert.Contains("/Desktop/MessageBox/UI/Message: total test finish, result: ok", screens[1]);
+            Assert.Contains("/Desktop/MessageBox/UI/Message: total test finish, result: NullReferenceException", screens[1]);
             Assert.Contains("combat blood battle result:success", run.Errors);
             // After the blood battle no exception but those of the monsters' AttackController freeze listener, as written.
             string after = run.Errors.Substring(run.Errors.IndexOf("blood battle end"));
