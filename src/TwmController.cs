@@ -139,7 +139,7 @@ public class TwmController : XActorBehaviour {
 			UIMgr.instance.ShowMessage("s_arena_no_challenge_times");
 			return;
 		}
-		if (team.Count < 1) {
+		if (team == null || team.Count < 1) {
 			UIMgr.instance.ShowMessage("s_no_enough_team_hero");
 			return;
 		}
