@@ -155,7 +155,7 @@ public class UIArena : XUI
 			reward.auto_adjust_size = false;
 			reward.Clear();
 			
-			JsonTree currNobility = m_arenaCtrl.nobility;
+			JsonTree currNobility = m_arenaCtrl.next_nobility;
 			UILabel nobility_reward = xLabel("nobility_reward");
 			// At the top rank there is no next rank, so only the highest-level text is shown and
 			// the reward layout stays empty after Clear.

@@ -63,8 +63,8 @@ namespace GameServer
                 if (c.Get("arena.stars") >= Player.GetInt(nob, "need_stars") && c.Get("arena.nobility") < Misc("max_nobility") && Player.Row("nobility", (c.Get("arena.nobility") + 1).ToString()) != null)
                 {
                     c.Add("arena.stars", -Player.GetInt(nob, "need_stars"));
-                    c.Add("diamond", Player.GetInt(nob, "reward_diamonds"));
                     c.Add("arena.nobility", 1);
+                    c.Add("diamond", Player.GetInt(Player.Row("nobility", c.Get("arena.nobility").ToString()), "reward_diamonds"));
                 }
                 // Rank among all players by weekly stars; a better share than ever pays arena_rank_percent_diamonds per point.
                 var all = Player.Accounts.Where(a => a.Actor != null).Select(a => a.Actor).OrderByDescending(a => Player.GetInt(a, "arena.stars_weekly")).ToList();
