@@ -62,10 +62,12 @@ public class UIAssessTw : XUI
     /// </summary>
     public static void Show()
     {
-        // The screen opens with whatever the request returns. Automatic result checking is off, so
-        // an error still opens it.
+        // Automatic result checking is off, so an error reaches the callback, which then does not
+        // open the screen.
         GlobalManager.requestMgr.Request("/twm/queryTwRange", JsonTree.Create(), delegate(string url, JsonTree req, string error, JsonTree res)
         {
+            if (error != "ok" || res == null)
+                return;
             UIMgr.instance.ShowUI("AssessTwUI", res);
         }, true, true);
     }
