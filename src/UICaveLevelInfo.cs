@@ -76,8 +76,8 @@ public class UICaveLevelInfo : XUI
         GameObject tipGo = w.gameObject.FindSubObject("Tip");
         GameObject infoGo = w.gameObject.FindSubObject("Info");
 
-        // All three checks are computed once here and captured by the click handler, so later
-        // changes to stamina or items are not seen until the screen is rebuilt.
+        // All three checks are computed here and captured by the click handler, which rechecks
+        // stamina; later changes to items are not seen until the screen is rebuilt.
         bool isCaveLevelActivate = m_caveCtrl.IsCaveLevelActivated(caveLevelProp);
 
         //外层精力需求
@@ -139,6 +139,7 @@ public class UICaveLevelInfo : XUI
             {
                 // Stamina is checked before scrolls, so with both short the stamina purchase box
                 // is shown and the scroll message is not.
+                isStaminaEnough = m_actorCtrl.IsStaminaEnough(staminaNeed);
                 if (!isStaminaEnough)
                 {
                     m_actorCtrl.ShowBuyStaminaMessageBox();

@@ -119,6 +119,21 @@ public class ModeTests
         }
     }
 
+    // A cave level refused for stamina is entered once stamina is bought from the prompt it shows.
+    [Fact]
+    public void CaveLevelIsEnteredAfterBuyingStamina()
+    {
+        using (var run = new GameRun())
+        {
+            var a = Player(run, 12, "stamina=0", "items.9001={\"uid\":\"9001\",\"id\":\"7301\",\"count\":3}");
+            string o = Play(run, "click /zhucheng_logic/cave", "wait 2", "click /Desktop/CaveUI/UI/Scroll/SubPanel/CaveList/0/Battle", "wait 1",
+                "click /Desktop/CaveLevelInfoUI/UI/StageLevelList/0", "wait 1", "click /Desktop/MessageBox/UI/btnList/0", "wait 1",
+                "click /Desktop/MessageBox/UI/btnList/0", "wait 1", "click /Desktop/CaveLevelInfoUI/UI/StageLevelList/0", "wait 1", "screen");
+            Assert.True(GameServer.Player.GetInt(a, "stamina") > 0);
+            Assert.Contains("/Desktop/AdjustTeamUI/", o);
+        }
+    }
+
     // A cave level above the actor's level tells when it opens; an open one without a cave scroll is refused.
     [Fact]
     public void CaveLevelNeedsItsLevelAndAScroll()
