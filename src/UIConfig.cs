@@ -67,8 +67,8 @@ public class ObjectScriptEx : MonoBehaviour{
 
     public bool IsButtonEnabled() {
         UIButton btn = gameObject.GetComponentInChildren<UIButton>();
-        // Reads the component's enabled flag, not the isEnabled value written by SetButtonEnable.
-        return btn.enabled;
+        // Reads the isEnabled value written by SetButtonEnable.
+        return btn.isEnabled;
     }
 
     public void SetUserData(string name, object value) {
