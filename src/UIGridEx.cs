@@ -130,13 +130,12 @@ public class UIGridEx : UIWidgetContainer
         for (int i = 0; i < ws.Count; ++i)
         {
             UIWidget w = ws[i];
-            // The compare uses the unscaled size but stores the scaled one, so with a scale other
-            // than 1 the kept maximum depends on item order.
-            if (w.height > row_heights[row])
+            // The compare and the stored value both use the scaled size.
+            if (w.height * w.transform.localScale.y > row_heights[row])
             {
                 row_heights[row] = w.height * w.transform.localScale.y;
             }
-            if (w.width > col_widths[col])
+            if (w.width * w.transform.localScale.x > col_widths[col])
             {
                 col_widths[col] = w.width * w.transform.localScale.x;
             }
