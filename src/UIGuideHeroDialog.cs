@@ -94,7 +94,7 @@ public class UIGuideHeroDialog : XUI {
         // Closes when no hero can be found at all, for example when the formation is empty.
         if (string.IsNullOrEmpty(heroId))
         {
-            CloseUI();
+            ClickCallBack();
             return;
         }
 
