@@ -59,14 +59,12 @@ class UIHistoricalBackground : XUI
 
         AudioSource audioSource = UIMgr.instance.PlaySound("sound/ui_typewriter");
 
-        // If no sound source comes back, the typewriter is never set up and Next is never
-        // activated, so the screen has no way forward.
-        if (audioSource == null)
+        // If no sound source comes back, the text is still typed out and Next still appears,
+        // just without the typewriter sound.
+        if (audioSource != null)
         {
-            return;
+            audioSource.loop = true;
         }
-
-        audioSource.loop = true;
 
         var te = m_lbl.gameObject.CheckAddComponent<TypewriterEffect>();
         te.ResetToBeginning();
@@ -75,7 +73,10 @@ class UIHistoricalBackground : XUI
         te.onFinished.Clear();
         te.onFinished.Add(new EventDelegate(delegate()
         {
-            audioSource.Stop();
+            if (audioSource != null)
+            {
+                audioSource.Stop();
+            }
             m_closeBtn.SetActive(true);
         }));
     }
