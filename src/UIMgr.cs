@@ -657,12 +657,12 @@ public class UIMgr
 
     /// <summary>
     /// Shifts the whole subtree by FRONT_DEPTH (10000). For example, depth 5 becomes 10005 and back
-    /// again, so unshifted depths are assumed to stay at or below 10000.
+    /// again, so unshifted depths are assumed to stay below 10000.
     /// </summary>
     public void ToggleFront(GameObject ui)
     {
         int depth = GetDepth(ui);
-        if (depth > FRONT_DEPTH)
+        if (depth >= FRONT_DEPTH)
         {
             NGUITools.AdjustDepth(ui, -FRONT_DEPTH);
         }
