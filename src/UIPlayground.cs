@@ -60,7 +60,7 @@ public class UIPlayground : XUI {
 	}
 	void vbScaleAnimation() {
 		var viewbox_config = ConfigManager.GetConfig("item", "2001");
-		var ts = gameObject.CheckAddComponent<TimeSequence>();
+		var ts = xWidget<XViewBox>("vb").gameObject.CheckAddComponent<TimeSequence>();
 		ts.Clear();
 		var viewbox = xWidget<XViewBox>("vb");
 		viewbox.SetItem(viewbox_config);
