@@ -65,7 +65,7 @@ public class UISignInRewards : XUI
                     item.GetWidget<UILabel>("value").text = "X " + itemCount;
                     // Each hero-stone entry opens a separate get-hero popup with heroId and that
                     // stone as the decompose item.
-                    if (hero_stones != null)
+                    if (items == null)
                     {
                         UIGetHero.Show(JsonTree.Create("id", heroId, "type", "hero_stone", "decompose_item", new System.Collections.Generic.List<string> { itemId, itemCount.ToString() }));
                     }
