@@ -221,7 +221,9 @@ public class UIWmlContract : XUI
             XCheckBox checkBox = pveModePanel.GetWidget<XCheckBox>("checkBox");
             // Each show starts in pvp mode with the box cleared.
             checkBox.SetCheck(false);
+            m_mode = "pvp";
             checkBox.SetListener((on) => {
+                if (!on) m_mode = "pvp";
                 if (on)
                 {
                     // Below the required VIP level the box is cleared again with a message.

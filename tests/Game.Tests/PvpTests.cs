@@ -81,6 +81,24 @@ public class PvpTests
     // screen's targets, the fight against a target's defense team in state wml, the win that takes the target's shards and a draw,
     // the draw (the second prize box: 2000 gold), the shards screen, the shard ranking (Wilhelmina's two shards are gone), the record;
     // the defense team's power on the main screen (level 30 hero: 300), then with a level 10 hero added by a team change (400).
+    // With PvE offered (VIP 99), the PvE box confirmed in the dialog and then cleared again signs the contract in pvp.
+    [Fact]
+    public void WmlContractClearedPveBoxSignsInPvp()
+    {
+        using (var run = new GameRun())
+        {
+            var a = Player(run, 30, 20);
+            a["vip_level"] = 99;
+            const string C = "/Desktop/WmlContractUI/UI/";
+            run.Play(Cmds("click /zhucheng_logic/arena", "wait 3", "click /Desktop/ArenaEntryUI/UI/wangming/join", "wait 1",
+                "click " + C + "XScrollView/pveMode/checkBox", "wait 1", "click /Desktop/MessageBox/UI/btnList/0", "wait 1", "click " + C + "XScrollView/pveMode/checkBox",
+                "click " + C + "XScrollView/fragmentsPanel/fragments/0/vb", "click " + C + "XScrollView/defense_team/setTeam", "wait 1",
+                "click /Desktop/AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb", "click /Desktop/AdjustTeamUI/UI/OK", "wait 1", "click " + C + "agree", "wait 1"));
+            Assert.True(GameServer.Player.IsTrue(GameServer.Player.GetPath(a, "wml.is_sign")));
+            Assert.Equal("pvp", GameServer.Player.GetStr(a, "wml.mode"));
+        }
+    }
+
     [Fact]
     public void WmlContractIsSignedAndAHuntedTargetsShardsAreTaken()
     {
