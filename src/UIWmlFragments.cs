@@ -24,8 +24,8 @@ public class UIWmlFragments : XUI
 
     private void UpdateUI()
     {
-        // Cells are sized for every entry, but items with count 0 are skipped, so trailing cells
-        // may stay unset.
+        // Cells are sized for every entry, but items with count 0 are skipped, so the list is
+        // trimmed to the filled cells afterwards.
         int times = m_fragments.Count;
 
         // The tip shows the total of all counts, not the number of item ids.
@@ -47,6 +47,7 @@ public class UIWmlFragments : XUI
                 index++;
             }
         }
+        list.Resize(index);
     }
 
     public static void Show(JsonTree fragmentsIDCountObj)
