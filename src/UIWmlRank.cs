@@ -223,18 +223,19 @@ public class UIWmlRank : XUI
             // The time is stamped when the request is sent, so repeated tab switches inside the
             // window send no duplicate requests.
             m_lastSyncTime = Time.time;
-            GlobalManager.requestMgr.Request("wml/getRankList", JsonTree.Create("rank_name", m_rankName),
+            string rankName = m_rankName;
+            GlobalManager.requestMgr.Request("wml/getRankList", JsonTree.Create("rank_name", rankName),
                 delegate(string url, JsonTree req, string error, JsonTree ret)
             {
-                // m_rankName is read when the reply arrives, so if the tab changed in between, the
-                // list is stored under the newer board's name.
-                if (m_rankList.ContainsKey(m_rankName))
+                // The board name is taken when the request is sent, so the list is stored under the
+                // board that was asked for even if the tab changed in between.
+                if (m_rankList.ContainsKey(rankName))
                 {
-                    m_rankList[m_rankName] = ret.GetSubJsonTreeList("rank");
+                    m_rankList[rankName] = ret.GetSubJsonTreeList("rank");
                 }
                 else
                 {
-                    m_rankList.Add(m_rankName, ret.GetSubJsonTreeList("rank"));
+                    m_rankList.Add(rankName, ret.GetSubJsonTreeList("rank"));
                 }
                 if (IsActive())
                     UpdateUI();
