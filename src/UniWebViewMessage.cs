@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 public struct UniWebViewMessage {
-	public UniWebViewMessage(string rawMessage) {
+	public UniWebViewMessage(string rawMessage) : this() {
 		this.rawMessage = rawMessage;
 		string[] totalParts = rawMessage.Split(new string[]{"://"}, System.StringSplitOptions.None);
 		if (totalParts.Length >= 2) {
