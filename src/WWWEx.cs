@@ -51,7 +51,7 @@ public class WWWEx : CoroutineYieldInstruction
     {
         get
         {
-            return string.IsNullOrEmpty(error) ? string.Empty : m_www.text;
+            return string.IsNullOrEmpty(error) ? m_www.text : string.Empty;
         }        
     }
 
