@@ -51,10 +51,14 @@ public class WaitForLoadAsset<T> : IWaitForLoad, IDisposable where T : UnityEngi
 				yield return null;
 			}
 			
-			m_asyncBundleLoad = m_bundleAsync.LoadAssetAsync<T>(m_resPath);
-			yield return m_asyncBundleLoad;
+			// A bundle whose download failed holds no AssetBundle, so the asset is left null.
+			if(m_bundleAsync.state != STATE.ERROR)
+			{
+				m_asyncBundleLoad = m_bundleAsync.LoadAssetAsync<T>(m_resPath);
+				yield return m_asyncBundleLoad;
 
-			m_obj = m_asyncBundleLoad.asset as T;
+				m_obj = m_asyncBundleLoad.asset as T;
+			}
 		}else
 		{
 			m_obj = ResourceManager.Load<T>(m_resPath);
