@@ -179,8 +179,8 @@ public class XActiveSkillButton : XUIBehaviour
 
     public void SetListener(JsonTree userdata, UIEventCallback cb)
     {
-        // userdata is not passed on; the view box gets null.
-        viewbox.SetListener(null, cb);
+        // userdata is passed on to the view box.
+        viewbox.SetListener(userdata, cb);
     }
 
     public void SetHeroObj(GameObject heroObj)
