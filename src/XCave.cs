@@ -173,7 +173,7 @@ public class XCave : XUIBehaviour
 
     /// <summary>
     /// The completion callback ends the cooldown view before calling cb, so cb sees the battle
-    /// button restored.
+    /// info restored.
     /// </summary>
     public void StartCD(int seconds, XCountdown.MODE mode, EventDelegate.Callback cb)
     {
@@ -200,7 +200,7 @@ public class XCave : XUIBehaviour
         {
             cd.GetComponentInChildren<XCountdown>().StopCountDown();
             cd.SetActive(false);
-            battleBtn.SetActive(true);
+            battleInfo.SetActive(true);
         }
     }
 }
