@@ -13,6 +13,9 @@ public class XHitFlyState : XCompatibleState
     private JsonTree m_skillProp;
     private STATE m_state = STATE.END;
     private Vector3 m_targetPos;
+    // Set once a landing cell is known; an abandoned start leaves it false, so End does not move
+    // the unit.
+    private bool m_hasTarget;
 
     public XHitFlyState(string name, BehaviorController ctrl)
         : base(name, ctrl)
@@ -32,7 +35,11 @@ public class XHitFlyState : XCompatibleState
     public override void End()
     {
         //保证每次在最后一帧执行伤害时，本身固定在最终点，不会受valid格子影响
-        gameObject.SetPosition(m_targetPos);
+        if (m_hasTarget)
+        {
+            gameObject.SetPosition(m_targetPos);
+            m_hasTarget = false;
+        }
         base.End();
     }
     
@@ -50,7 +57,7 @@ public class XHitFlyState : XCompatibleState
         Vector3? targetPos = sender.GetFrontGridPosition (cfg.GetInt("distance") );
         if (!targetPos.HasValue)
         {
-            // No landing cell means the state is abandoned.
+            // No landing cell means the state is abandoned, and End leaves the unit where it is.
             m_behaviorCtrl.ResumeLastState();
             return;
         }
@@ -60,6 +67,7 @@ public class XHitFlyState : XCompatibleState
         float time = cfg.GetFloat("keep_time");
         
         m_targetPos = targetPos.Value;        
+        m_hasTarget = true;
         Vector3 dif_vec = m_targetPos - curPos;
         Vector3 halfVec = dif_vec/2.0f;
         
