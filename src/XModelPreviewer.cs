@@ -78,10 +78,10 @@ public class XModelPreviewer : UITexture
 		}	
 		set{
 			m_isCanRotate = value;
-			// This only ever turns the collider off: if it is already disabled, setting true does
-			// not re-enable it.
+			// The collider follows the flag, so dragging and clicking work only while rotation is
+			// allowed.
 			var boxCollider = gameObject.GetComponent<BoxCollider>();
-			if(boxCollider.enabled){
+			if(boxCollider.enabled != value){
 				boxCollider.enabled = value;
 			}
 		}
