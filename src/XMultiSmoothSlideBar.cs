@@ -150,6 +150,7 @@ public class XMultiSmoothSlideBar  : XUIBehaviour
 	
 	public void SetListenter (CsCallbackFunc cb)
 	{
+		Init ();
 		m_cb = cb;
 	}
 
