@@ -184,9 +184,9 @@ public class DamagePercentDecreaseEffect : XObjectEffect
         {
             return;
         }
-        // Min caps the factor at 1 so a negative percent never raises damage; a percent above 1
-        // gives a negative factor, e.g. 1.5 turns 100 damage into -50.
-        dmgcntx.value *= Mathf.Min(1 - m_decreasePercent, 1);
+        // Clamp caps the factor at 1 so a negative percent never raises damage; a percent above 1
+        // gives a factor of 0, e.g. 1.5 turns 100 damage into 0.
+        dmgcntx.value *= Mathf.Clamp(1 - m_decreasePercent, 0, 1);
 
         // Below 100% shows the absorb text; 100% or more shows the block text.
         if (m_decreasePercent < 1)
