@@ -27,7 +27,7 @@ public class XReliveState : XBehaviorState
         // absent.
         m_overTime = GetTime() + ConfigManager.GetConfig("misc").GetFloat("arena_relive_time", 10);
 
-        m_avatarCtrl.SetVisible(true);
+        m_avatarCtrl.SetVisible(false);
 
         if (cfg != null)
         {
