@@ -96,7 +96,7 @@ public class XSkillPrepareState : XBehaviorState
 
         // 瞬间移动
         int teleportType = m_skillProp.GetInt("teleport_target_type");
-        if (teleportType > 0)
+        if (teleportType > 0 && cfg.GetObject("findTargetResult") != null)
         {
             TELEPORT_TARGET_PORT teleportPort = (TELEPORT_TARGET_PORT)teleportType;
             // Teleporting relies on findTargetResult, and on the targets or spots, having been
@@ -194,9 +194,10 @@ public class XSkillPrepareState : XBehaviorState
                 }
 
                 // 显示区域内的特效
-                else if (targetType == FX_TARGET_TYPE.AREA_FRONT
+                else if ((targetType == FX_TARGET_TYPE.AREA_FRONT
                          || targetType == FX_TARGET_TYPE.AREA_CENTER
                          || targetType == FX_TARGET_TYPE.AREA_FAR)
+                         && cfg.GetObject("findTargetResult") != null)
                 {
                     SkillFindTargetsResult findTargetResult = (SkillFindTargetsResult)cfg.GetObject("findTargetResult");
                     Vector3 pos;
@@ -227,7 +228,7 @@ public class XSkillPrepareState : XBehaviorState
                 else if (targetType == FX_TARGET_TYPE.AREA_SELECTED_POINT)
                 {
                     List<Vector3> spots = cfg.GetObject("spots") as List<Vector3>;
-                    for (int j = 0; j < spots.Count; j++)
+                    for (int j = 0; spots != null && j < spots.Count; j++)
                     {
                         // Each spot is copied to a local inside the loop, so every delayed effect
                         // keeps its own position.
@@ -247,7 +248,7 @@ public class XSkillPrepareState : XBehaviorState
                 else if (targetType == FX_TARGET_TYPE.TARGET)
                 {
                     List<GameObject> targets = cfg.GetObject("targets") as List<GameObject>;
-                    for (int j = 0; j < targets.Count; j++)
+                    for (int j = 0; targets != null && j < targets.Count; j++)
                     {
                         GameObject target = targets[j];
                         m_animCtrl.AddAnimationEvent(beginTime, delegate(XEvent e)
