@@ -121,9 +121,11 @@ public class XTongXinYiTiState : XBehaviorState
     {
         base.End();
 
-        // End also runs the full cleanup. OnHiddenComplete may therefore run more than once, for
-        // example after a timeout and then End.
-        OnHiddenComplete(XEvent.Empty);
+        // End also runs the full cleanup unless it has already run, for example after a timeout.
+        if (m_state != STATE.END)
+        {
+            OnHiddenComplete(XEvent.Empty);
+        }
     }
 
     /// <summary>
@@ -153,9 +155,9 @@ public class XTongXinYiTiState : XBehaviorState
 
         m_avatarCtrl.SetVisible(true);
 
-        if (!string.IsNullOrEmpty(m_hiddenStartFxID))
+        if (!string.IsNullOrEmpty(m_hiddenCompleteFxID))
         {
-            gameObject.GetAvatarController().AddFX( m_sender, m_hiddenStartFxID);
+            gameObject.GetAvatarController().AddFX( m_sender, m_hiddenCompleteFxID);
         }
 
         foreach (string uid in m_effectUIDs)
