@@ -1475,7 +1475,7 @@ public class XViewBox : XUIBehaviour
 			return;
 		}
 
-		int energy = cfg.GetInt("i-321");
+		int energy = cfg.GetInt("energy");
 		if (energy != 0)
 		{
 			this.SetIcon("icon_energy");
