@@ -164,7 +164,7 @@ public class ResourceManager : XSmartBehaviour {
                 
                 if (!string.IsNullOrEmpty(bundle_name)) {
                     WaitForLoadAssetBundle bundle = AssetBundleManager.instance.GetAssetBundle(bundle_name);
-                    if (bundle != null) {
+                    if (bundle != null && bundle.state != IWaitForLoad.STATE.ERROR) {
                         // The bundle must already be fully loaded here; this path is synchronous
                         // and cannot wait for it.
                         GlobalManager.Assert(bundle.isLoadOver);

@@ -109,8 +109,8 @@ public class WaitForLoadAssetBundle : IWaitForLoad
 
             if(string.IsNullOrEmpty(www.error))
             {
-                // The bundle is only kept on success; on error m_bundle stays null and LoadAsset
-                // would fail.
+                // The bundle is only kept on success; on error m_bundle stays null and the
+                // loaders skip it.
                 m_bundle = www.assetBundle;
                 m_state = STATE.LOADED;
             }else
