@@ -139,7 +139,7 @@ public class TwmController : XActorBehaviour {
 			UIMgr.instance.ShowMessage("s_arena_no_challenge_times");
 			return;
 		}
-		if (team.Count < 1) {
+		if (team == null || team.Count < 1) {
 			UIMgr.instance.ShowMessage("s_no_enough_team_hero");
 			return;
 		}
@@ -281,6 +281,8 @@ public class TwmController : XActorBehaviour {
 	public bool IsInTeam(JsonTree hero) {
 		// Checks "arena.team", not "twm.team".
 		JsonTree team = m_psCtrl.GetSubJsonTree("arena.team");
+		if (team == null)
+			return false;
 		foreach (var it in team) {
 			if (it.Key == hero.GetString("uid")) {
 				return true;
