@@ -37,12 +37,12 @@ public class FlyColliderFxEffect : FxEffect
             // The memory is cleared because a pooled instance keeps hits from its last use.
             m_memory.Clear();
             m_lastCheckPos = Vector3.zero;
-            GameObject gameObject = m_prop.GetObject("src_object") as GameObject;
-            string @string = m_prop.GetString("src_bone", "Attach_HitPoint");
-            if (gameObject != null)
+            GameObject srcObject = m_prop.GetObject("src_object") as GameObject;
+            string srcBone = m_prop.GetString("src_bone", "Attach_HitPoint");
+            if (srcObject != null)
             {
-                GameObject gameObject3 = gameObject.GetAnimationController().CheckFindAttach(@string);
-                base.gameObject.SyncTransform(gameObject3);
+                GameObject srcAttach = srcObject.GetAnimationController().CheckFindAttach(srcBone);
+                base.gameObject.SyncTransform(srcAttach);
             }
             else
             {
@@ -51,12 +51,12 @@ public class FlyColliderFxEffect : FxEffect
             }
             m_fx = ResourceObjectPool.instance.Allocate(base.gameObject, m_prop.GetString("res_path"));
             m_lockedPos = (Vector3)m_prop.GetObject("tgt_pos");
-            float @float = m_prop.GetFloat("height");
-            if (@float > 0f)
+            float height = m_prop.GetFloat("height");
+            if (height > 0f)
             {
                 // A positive height replaces the target's y with that absolute value, not an
                 // offset.
-                m_lockedPos.y = @float;
+                m_lockedPos.y = height;
             }
             m_hit_call_back = m_prop.GetEventCallback("on_hit");
             m_userdata = m_prop.GetObject("userdata");
@@ -82,31 +82,30 @@ public class FlyColliderFxEffect : FxEffect
 
     private void UpdateLockedPos()
     {
-        float num = Vector3.SqrMagnitude(base.gameObject.GetPosition() - m_lastCheckPos);
+        float sqrDistanceFromLastCheck = Vector3.SqrMagnitude(base.gameObject.GetPosition() - m_lastCheckPos);
         // Squared distance is compared with the unsquared radius, and m_lastCheckPos is never
         // updated, so this is measured from the world origin.
-        if (num > radius)
+        if (sqrDistanceFromLastCheck > radius)
         {
-            Collider[] array = Physics.OverlapSphere(base.gameObject.GetPosition(), radius, GlobalManager.GetLayerMask("XObject"));
-            Collider[] array2 = array;
-            foreach (Collider collider in array2)
+            Collider[] colliders = Physics.OverlapSphere(base.gameObject.GetPosition(), radius, GlobalManager.GetLayerMask("XObject"));
+            foreach (Collider collider in colliders)
             {
-                GameObject gameObject = collider.gameObject;
-                if (!m_memory.ContainsKey(gameObject))
+                GameObject hitObject = collider.gameObject;
+                if (!m_memory.ContainsKey(hitObject))
                 {
-                    OnHit(gameObject);
+                    OnHit(hitObject);
                     // Recorded even if OnHit skipped a dead object, so that object is never
                     // reported later.
-                    m_memory[gameObject] = true;
+                    m_memory[hitObject] = true;
                 }
             }
         }
-        float num2 = m_speed * Time.deltaTime;
-        base.gameObject.transform.position = Vector3.MoveTowards(base.transform.position, m_lockedPos, num2);
+        float stepDistance = m_speed * Time.deltaTime;
+        base.gameObject.transform.position = Vector3.MoveTowards(base.transform.position, m_lockedPos, stepDistance);
         base.gameObject.transform.LookAt(m_lockedPos);
-        float num3 = Vector3.SqrMagnitude(base.transform.position - m_lockedPos);
+        float sqrDistanceToTarget = Vector3.SqrMagnitude(base.transform.position - m_lockedPos);
         // Squared distance 0.05, about 0.22 units.
-        if (num3 < 0.05f)
+        if (sqrDistanceToTarget < 0.05f)
         {
             FlyColliderEnd();
         }
@@ -127,10 +126,10 @@ public class FlyColliderFxEffect : FxEffect
             // The "finish" callback runs before the hit fx spawns at the final position.
             m_hit_call_back(XEvent.Create("on_hit", "userdata", m_userdata, "finish", true));
         }
-        string @string = m_prop.GetString("hit_fx");
-        if (!string.IsNullOrEmpty(@string))
+        string hitFxId = m_prop.GetString("hit_fx");
+        if (!string.IsNullOrEmpty(hitFxId))
         {
-            JsonTree ps = JsonTree.Create("sender", m_sender, "src_pos", base.transform.position, "fx_id", @string);
+            JsonTree ps = JsonTree.Create("sender", m_sender, "src_pos", base.transform.position, "fx_id", hitFxId);
             ObjectBuilder.CreateFxEffect(ps);
         }
         OnPlayOver();
