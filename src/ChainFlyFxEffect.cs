@@ -48,13 +48,13 @@ public class ChainFlyFxEffect : FxEffect
 		m_targetIdx = 0;
 		m_speed = m_prop.GetFloat("speed", 8f);
 		m_boneName = m_prop.GetString("tgt_bone", "Attach_HitPoint");
-		GameObject gameObject = m_prop.GetObject("src_object") as GameObject;
-		string text = m_prop.GetString("src_bone");
-		if (gameObject != null)
+		GameObject srcObject = m_prop.GetObject("src_object") as GameObject;
+		string srcBone = m_prop.GetString("src_bone");
+		if (srcObject != null)
 		{
-			GameObject gameObject2 = gameObject.GetAnimationController().CheckFindAttach(text);
+			GameObject srcAttach = srcObject.GetAnimationController().CheckFindAttach(srcBone);
 			// Without src_object the effect starts wherever its GameObject already is.
-			base.gameObject.SyncTransform(gameObject2);
+			base.gameObject.SyncTransform(srcAttach);
 		}
 		m_fx = ResourceObjectPool.instance.Allocate(base.gameObject, m_prop.GetString("res_path"));
 		LaterInit(ps);
@@ -84,14 +84,14 @@ public class ChainFlyFxEffect : FxEffect
 			ChainFlyEnd();
 			return;
 		}
-		float num = m_speed * Time.deltaTime;
+		float stepDistance = m_speed * Time.deltaTime;
 		// MoveTowards never overshoots, so at speed 8 and 0.016 s per frame it moves at most 0.128
 		// units.
-		base.gameObject.transform.position = Vector3.MoveTowards(base.transform.position, m_lockedBone.transform.position, num);
+		base.gameObject.transform.position = Vector3.MoveTowards(base.transform.position, m_lockedBone.transform.position, stepDistance);
 		base.gameObject.transform.LookAt(m_lockedBone.transform.position);
-		float num2 = Vector3.SqrMagnitude(base.transform.position - m_lockedBone.transform.position);
+		float sqrDistanceToTarget = Vector3.SqrMagnitude(base.transform.position - m_lockedBone.transform.position);
 		// Squared distance 0.05 is about 0.22 units of real distance.
-		if (num2 < 0.05f)
+		if (sqrDistanceToTarget < 0.05f)
 		{
 			m_state = STATE.HIT;
 		}
@@ -99,10 +99,10 @@ public class ChainFlyFxEffect : FxEffect
 
 	private void OnHit()
 	{
-		string @string = m_prop.GetString("hit_fx");
-		if (@string != string.Empty)
+		string hitFxId = m_prop.GetString("hit_fx");
+		if (hitFxId != string.Empty)
 		{
-			ObjectBuilder.CreateFxEffect(JsonTree.Create("sender", m_sender, "fx_id", @string, "src_object", m_lockedTarget, "src_bone", m_prop.GetString("tgt_bone", "Attach_HitPoint")));
+			ObjectBuilder.CreateFxEffect(JsonTree.Create("sender", m_sender, "fx_id", hitFxId, "src_object", m_lockedTarget, "src_bone", m_prop.GetString("tgt_bone", "Attach_HitPoint")));
 		}
 		if (m_hit_call_back != null)
 		{
