@@ -87,19 +87,19 @@ public class ChainLightningFxEffect : FxEffect
     private void Chain()
     {
         m_overTime = GetTime() + m_chainInterval;
-        GameObject gameObject = null;
-        GameObject gameObject2 = null;
+        GameObject linkSrc = null;
+        GameObject linkTarget = null;
         if (m_targetIdx == 0)
         {
-            gameObject = m_srcObject;
-            gameObject2 = m_targets[m_targetIdx];
+            linkSrc = m_srcObject;
+            linkTarget = m_targets[m_targetIdx];
         }
         else
         {
-            gameObject = m_targets[m_targetIdx - 1];
-            gameObject2 = m_targets[m_targetIdx];
+            linkSrc = m_targets[m_targetIdx - 1];
+            linkTarget = m_targets[m_targetIdx];
         }
-        if (gameObject == null || gameObject2 == null)
+        if (linkSrc == null || linkTarget == null)
         {
             // A null on either end stops the whole sequence, not just this link.
             ChainLightningEnd();
@@ -107,29 +107,29 @@ public class ChainLightningFxEffect : FxEffect
         else
         {
             // Only the first link uses src_bone; later links start from a target's default bone.
-            JsonTree jsonTree = JsonTree.AllocateJsonTree();
-            jsonTree.SetString("fx_id", m_chainFxID);
-            jsonTree.SetObject("sender", m_sender);
+            JsonTree linkProps = JsonTree.AllocateJsonTree();
+            linkProps.SetString("fx_id", m_chainFxID);
+            linkProps.SetObject("sender", m_sender);
             if (m_targetIdx == 0)
             {
-                jsonTree.SetObject("src_object", gameObject);
-                string @string = m_prop.GetString("src_bone");
-                if (!string.IsNullOrEmpty(@string))
+                linkProps.SetObject("src_object", linkSrc);
+                string srcBone = m_prop.GetString("src_bone");
+                if (!string.IsNullOrEmpty(srcBone))
                 {
-                    jsonTree.SetString("src_bone", @string);
+                    linkProps.SetString("src_bone", srcBone);
                 }
             }
             else
             {
-                jsonTree.SetObject("src_object", gameObject);
+                linkProps.SetObject("src_object", linkSrc);
             }
-            jsonTree.SetObject("target_object", gameObject2);
-            jsonTree.SetString("type", "chain");
+            linkProps.SetObject("target_object", linkTarget);
+            linkProps.SetString("type", "chain");
             // Each link gets the same on_hit callback, so the caller receives one hit call per
             // link plus a final "finish".
-            jsonTree.SetEventCallback("on_hit", m_hit_call_back);
-            jsonTree.SetObject("userdata", m_userdata);
-            ObjectBuilder.CreateFxEffect(jsonTree);
+            linkProps.SetEventCallback("on_hit", m_hit_call_back);
+            linkProps.SetObject("userdata", m_userdata);
+            ObjectBuilder.CreateFxEffect(linkProps);
         }
     }
 
