@@ -34,11 +34,11 @@ public class ChainFxEffect : FxEffect
 		m_userdata = m_prop.GetObject("userdata");
 		try
 		{
-			GameObject gameObject = ps.GetObject("src_object") as GameObject;
-			string text = ps.GetString("src_bone");
-			if (gameObject != null)
+			GameObject srcObject = ps.GetObject("src_object") as GameObject;
+			string srcBone = ps.GetString("src_bone");
+			if (srcObject != null)
 			{
-				m_srcTarget = gameObject.GetAnimationController().CheckFindAttach(text);
+				m_srcTarget = srcObject.GetAnimationController().CheckFindAttach(srcBone);
 				base.gameObject.SyncTransform(m_srcTarget);
 			}
 			else
@@ -48,24 +48,23 @@ public class ChainFxEffect : FxEffect
 			}
 			m_fx = ResourceObjectPool.instance.Allocate(base.gameObject, m_prop.GetString("res_path"), base.gameObject.GetPosition(), base.gameObject.GetOrientation());
 			m_lineRenders = base.GetComponentsInChildren<LineRenderer>();
-			LineRenderer[] lineRenders = m_lineRenders;
-			foreach (LineRenderer lineRenderer in lineRenders)
+			foreach (LineRenderer lineRenderer in m_lineRenders)
 			{
 				lineRenderer.useWorldSpace = true;
 				lineRenderer.SetVertexCount(2);
-				string @string = m_prop.GetString("color1");
-				string string2 = m_prop.GetString("color2");
+				string color1Name = m_prop.GetString("color1");
+				string color2Name = m_prop.GetString("color2");
 				// Colours are applied only when both names are given.
-				if (@string != string.Empty && string2 != string.Empty)
+				if (color1Name != string.Empty && color2Name != string.Empty)
 				{
-					lineRenderer.SetColors(XColorTable.NameToColor(@string), XColorTable.NameToColor(string2));
+					lineRenderer.SetColors(XColorTable.NameToColor(color1Name), XColorTable.NameToColor(color2Name));
 				}
 			}
 			m_target = (ps.GetObject("target_object") as GameObject);
-			string string3 = ps.GetString("tgt_bone", "Attach_HitPoint");
+			string tgtBone = ps.GetString("tgt_bone", "Attach_HitPoint");
 			if (m_target != null)
 			{
-				m_lockedTarget = m_target.GetAnimationController().CheckFindAttach(string3);
+				m_lockedTarget = m_target.GetAnimationController().CheckFindAttach(tgtBone);
 			}
 			else
 			{
@@ -99,8 +98,7 @@ public class ChainFxEffect : FxEffect
 			}
 			else
 			{
-				LineRenderer[] lineRenders = m_lineRenders;
-				foreach (LineRenderer lineRenderer in lineRenders)
+				foreach (LineRenderer lineRenderer in m_lineRenders)
 				{
 					lineRenderer.SetPosition(0, m_srcTarget.GetPosition());
 					lineRenderer.SetPosition(1, m_lockedTarget.GetPosition());
@@ -122,8 +120,7 @@ public class ChainFxEffect : FxEffect
 	{
 		if (m_lineRenders != null)
 		{
-			LineRenderer[] lineRenders = m_lineRenders;
-			foreach (LineRenderer lineRenderer in lineRenders)
+			foreach (LineRenderer lineRenderer in m_lineRenders)
 			{
 				// Collapse the lines to the origin so a pooled object does not show the old chain.
 				lineRenderer.SetPosition(0, Vector3.zero);
