@@ -16,7 +16,6 @@ public partial class WmlBattleState : BattleState
 	public override void Start(JsonTree ps)
 	{
 		base.Start(ps);
-		JsonTree config = ConfigManager.misc;
 		string sceneName = ConfigManager.misc.GetString("wml_scene_name");
 		m_heroState = ps.GetSubJsonTree("hero_state");
 		LoadingMgr.instance.LoadScene(sceneName, this, OnSceneLoadOver);
@@ -112,40 +111,40 @@ public partial class WmlBattleState : BattleState
 	/// </summary>
 	private JsonTree GetChallengeResultInfo(GameObject winner)
 	{
-		JsonTree jsonTree = new JsonTree();
-		string val = null;
-		val = ((!(winner == m_aPlayer)) ? "fail" : "success");
-		jsonTree.SetString("result", val);
-		jsonTree.SetInt("use_time", useBattleTime);
-		JsonTree jsonTree2 = new JsonTree();
+		JsonTree resultInfo = new JsonTree();
+		string result = null;
+		result = ((!(winner == m_aPlayer)) ? "fail" : "success");
+		resultInfo.SetString("result", result);
+		resultInfo.SetInt("use_time", useBattleTime);
+		JsonTree heroStates = new JsonTree();
 		List<GameObject> heros = m_aPlayerFormation.GetHeros();
 		using (List<GameObject>.Enumerator enumerator = heros.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				GameObject current = enumerator.Current;
-				if (!(current == null) && !current.IsDead())
+				GameObject hero = enumerator.Current;
+				if (!(hero == null) && !hero.IsDead())
 				{
-					PropController propController = current.GetPropController();
-					jsonTree2.SetSubJsonTree(propController.GetString("uid"), GetXObjectState(current));
+					PropController propController = hero.GetPropController();
+					heroStates.SetSubJsonTree(propController.GetString("uid"), GetXObjectState(hero));
 				}
 			}
 		}
 		heros = m_bPlayerFormation.GetHeros();
-		using (List<GameObject>.Enumerator enumerator2 = heros.GetEnumerator())
+		using (List<GameObject>.Enumerator enumerator = heros.GetEnumerator())
 		{
-			while (enumerator2.MoveNext())
+			while (enumerator.MoveNext())
 			{
-				GameObject current2 = enumerator2.Current;
-				if (!(current2 == null) && !current2.IsDead())
+				GameObject hero = enumerator.Current;
+				if (!(hero == null) && !hero.IsDead())
 				{
-					PropController propController2 = current2.GetPropController();
-					jsonTree2.SetSubJsonTree(propController2.GetString("uid"), GetXObjectState(current2));
+					PropController propController = hero.GetPropController();
+					heroStates.SetSubJsonTree(propController.GetString("uid"), GetXObjectState(hero));
 				}
 			}
 		}
-		jsonTree.SetSubJsonTree("hero_state", jsonTree2);
-		return jsonTree;
+		resultInfo.SetSubJsonTree("hero_state", heroStates);
+		return resultInfo;
 	}
 
 	/// <summary>
@@ -155,20 +154,20 @@ public partial class WmlBattleState : BattleState
 	/// </summary>
 	private JsonTree GetXObjectState(GameObject go)
 	{
-		JsonTree jsonTree = new JsonTree();
+		JsonTree state = new JsonTree();
 		if (go != null && !go.IsDead())
 		{
 			PropController propController = go.GetPropController();
 			int maxHP = go.GetCombatController().GetMaxHP();
-			int @int = propController.GetInt("hp");
+			int hp = propController.GetInt("hp");
 			int maxRage = go.GetCombatController().GetMaxRage();
-			int int2 = propController.GetInt("rage");
-			jsonTree.SetInt("hp", @int);
-			jsonTree.SetInt("rage", int2);
-			jsonTree.SetFloat("hp_percent", (float)@int / (float)maxHP);
-			jsonTree.SetFloat("rage_percent", (float)int2 / (float)maxRage);
+			int rage = propController.GetInt("rage");
+			state.SetInt("hp", hp);
+			state.SetInt("rage", rage);
+			state.SetFloat("hp_percent", (float)hp / (float)maxHP);
+			state.SetFloat("rage_percent", (float)rage / (float)maxRage);
 		}
-		return jsonTree;
+		return state;
 	}
 
 	public override bool SwitchTeamAutoUseActiveSkill()
