@@ -112,15 +112,15 @@ public class UIFlowTip : XUI
 	private void AddFlow(JsonTree msg)
 	{
 		
-		float time = msg.GetFloat("flow_delay");
+		float flowDelay = msg.GetFloat("flow_delay");
 		// A missing or non-positive key falls back to the constant, so each message can override
 		// the timing for itself. These fields are overwritten on every call, so the last message
 		// added sets them.
-		this.m_flowDelay = (time > 0)? time:FLOW_DELAY;
-		float height = msg.GetFloat("flow_height");
-		this.m_flowHeight = (height > 0)?height:FLOW_HEIGHT;
-		float ftime = msg.GetFloat("flow_time");
-		this.m_flowTime = (ftime > 0)?ftime:FLOW_TIME;
+		this.m_flowDelay = (flowDelay > 0)? flowDelay:FLOW_DELAY;
+		float flowHeight = msg.GetFloat("flow_height");
+		this.m_flowHeight = (flowHeight > 0)?flowHeight:FLOW_HEIGHT;
+		float flowTime = msg.GetFloat("flow_time");
+		this.m_flowTime = (flowTime > 0)?flowTime:FLOW_TIME;
 		
 		// When flows are already waiting, the new one is scheduled one delay after the last queued
 		// entry. For example, with the last entry at 10.0 and a 0.8 delay, it starts at 10.8.
@@ -151,14 +151,14 @@ public class UIFlowTip : XUI
 		anim.SetSubJsonTree("value", JsonTree.Create("1", JsonTree.Create("type", "position", "duration", this.m_flowTime,"position",pos),
 		                                             "2", JsonTree.Create("type","alpha","duration", this.m_flowTime)));
 		
-		var temp = new UITweenMonitor();
-		this.m_flowList.Add(temp);
-		temp.Start(ui,anim, () =>
+		var tweenMonitor = new UITweenMonitor();
+		this.m_flowList.Add(tweenMonitor);
+		tweenMonitor.Start(ui,anim, () =>
 		           {
 			// Each finished tip removes itself. The per-message callback runs only when no other
 			// tip is still in flight.
-			this.m_flowList.Remove(temp);
-			UnityEngine.Object.Destroy(temp.gameObject);
+			this.m_flowList.Remove(tweenMonitor);
+			UnityEngine.Object.Destroy(tweenMonitor.gameObject);
 			if (this.m_flowList.Count == 0)
 			{
 				EventDelegate.Callback cb = msg.GetObject("cb") as EventDelegate.Callback;
@@ -212,15 +212,15 @@ public class UIFlowTip : XUI
 				FlowGetResourceTip (kv.Key, pos, Convert.ToInt32(kv.Value));
 			}
 			
-			List<string> list = rewards.GetStringList("item_list");
-			if (list.Count != 0)
+			List<string> itemPairs = rewards.GetStringList("item_list");
+			if (itemPairs.Count != 0)
 			{
 				// This is a flat list of id and count pairs. A trailing id without a count is
 				// ignored, because the loop stops at Count minus 1.
-				for(int i = 0; i < list.Count - 1; i+=2)
+				for(int i = 0; i < itemPairs.Count - 1; i+=2)
 				{
-					string itemId = list[i];
-					string itemCount = list[i+1];
+					string itemId = itemPairs[i];
+					string itemCount = itemPairs[i+1];
 					JsonTree item = JsonTree.Create("id", itemId, "count", itemCount);
 					item.prototype = ConfigManager.GetConfig("item", itemId);
 					FlowItem(pos, item, "flow_item"); //先飘一格，因为不知道掉落了哪些装备
@@ -228,14 +228,14 @@ public class UIFlowTip : XUI
 			}
 			
 			// The map form is read from item_list, or from items when item_list is not a map.
-			JsonTree list2 = rewards.GetSubJsonTree("item_list");
-			if(list2 == null)
+			JsonTree itemMap = rewards.GetSubJsonTree("item_list");
+			if(itemMap == null)
 			{
-				list2 = rewards.GetSubJsonTree("items");
+				itemMap = rewards.GetSubJsonTree("items");
 			}
-			if(list2 != null && list2.Count != 0)
+			if(itemMap != null && itemMap.Count != 0)
 			{
-				foreach (var kv in list2)
+				foreach (var kv in itemMap)
 				{
 					string itemId = kv.Key;
 					int itemCount = Convert.ToInt32(kv.Value);
@@ -338,14 +338,14 @@ public class UIFlowTip : XUI
 		
 		case "flow_item":
 			ui = XStyleMgr.instance.AddWidget(gameObject,template);
-			var actorview = ui.GetComponentInChildren<XViewBox>();
+			var viewBox = ui.GetComponentInChildren<XViewBox>();
 			JsonTree item = msg.GetSubJsonTree("item");
-			actorview.SetItem(item);
-			var arrow = ui.FindSubObject("name").GetComponent<UILabel>();
+			viewBox.SetItem(item);
+			var nameLabel = ui.FindSubObject("name").GetComponent<UILabel>();
 			// A missing count displays as 1.
-			string name = Localization.Get(item.GetString("name")) + " X " + item.GetInt("count",1);
-			arrow.text = name;
-			arrow.color = XColorTable.QualityToColor(item.GetInt("quality"));
+			string nameText = Localization.Get(item.GetString("name")) + " X " + item.GetInt("count",1);
+			nameLabel.text = nameText;
+			nameLabel.color = XColorTable.QualityToColor(item.GetInt("quality"));
 			break;
 		}
 		
