@@ -22,12 +22,12 @@ public class BloodBattleController : XActorBehaviour
 		{
 			// The button needs at least the show VIP level. Below the sweep VIP level it is still
 			// shown once every level is passed.
-			bool flag = m_propCtrl.GetInt("vip_level") >= ConfigManager.misc.GetInt("blood_battle_sweep_show_vip_level");
-			int @int = ConfigManager.misc.GetInt("blood_battle_sweep_vip_level");
-			if (flag)
+			bool hasShowVipLevel = m_propCtrl.GetInt("vip_level") >= ConfigManager.misc.GetInt("blood_battle_sweep_show_vip_level");
+			int sweepVipLevel = ConfigManager.misc.GetInt("blood_battle_sweep_vip_level");
+			if (hasShowVipLevel)
 			{
-				int @int2 = m_propCtrl.GetInt("vip_level");
-				if (@int2 >= @int)
+				int vipLevel = m_propCtrl.GetInt("vip_level");
+				if (vipLevel >= sweepVipLevel)
 				{
 					return true;
 				}
@@ -62,7 +62,7 @@ public class BloodBattleController : XActorBehaviour
 	{
 		get
 		{
-			string text = string.Empty;
+			string lastActivatedLevel = string.Empty;
 			JsonTree config = ConfigManager.GetConfig("blood_battle");
 			foreach (KeyValuePair<string, object> item in config)
 			{
@@ -72,9 +72,9 @@ public class BloodBattleController : XActorBehaviour
 				{
 					break;
 				}
-				text = key;
+				lastActivatedLevel = key;
 			}
-			return int.Parse(text);
+			return int.Parse(lastActivatedLevel);
 		}
 	}
 
@@ -144,9 +144,9 @@ public class BloodBattleController : XActorBehaviour
 			UIMgr.instance.ShowMessage(error);
 			return;
 		}
-		JsonTree jsonTree = new JsonTree();
-		jsonTree.SetSubJsonTree("team", team);
-		GlobalManager.requestMgr.Request("/blood_battle/enter", jsonTree, delegate
+		JsonTree enterParams = new JsonTree();
+		enterParams.SetSubJsonTree("team", team);
+		GlobalManager.requestMgr.Request("/blood_battle/enter", enterParams, delegate
 		{
 			JsonTree bloodBattleLevelProp = GetBloodBattleLevelProp(currentChallengeLevel.ToString());
 			string spawn_group_name = "blood_battle_" + bloodBattleLevelProp.GetString("id");
@@ -157,10 +157,10 @@ public class BloodBattleController : XActorBehaviour
 	public void CheckInitCurrentLevel(UIEventCallback cb)
 	{
 		JsonTree bloodBattleLevelProp = GetBloodBattleLevelProp(currentChallengeLevel.ToString());
-		JsonTree subJsonTree = bloodBattleLevelProp.GetSubJsonTree("match");
+		JsonTree matchTree = bloodBattleLevelProp.GetSubJsonTree("match");
 		// When the level already has a "match" tree, the callback runs at once and not again when
 		// the request returns.
-		if (subJsonTree != null && subJsonTree.Count > 0 && cb != null)
+		if (matchTree != null && matchTree.Count > 0 && cb != null)
 		{
 			cb(JsonTree.Empty);
 			cb = null;
@@ -213,10 +213,10 @@ public class BloodBattleController : XActorBehaviour
 
 	public void Sweeps(UIEventCallback cb)
 	{
-		int @int = ConfigManager.misc.GetInt("blood_battle_sweep_vip_level");
-		if (m_propCtrl.GetInt("vip_level") < @int)
+		int sweepVipLevel = ConfigManager.misc.GetInt("blood_battle_sweep_vip_level");
+		if (m_propCtrl.GetInt("vip_level") < sweepVipLevel)
 		{
-			UIMgr.instance.ShowMessage(string.Format(Localization.Get("s_blood_battle_sweeps_need_vip_level"), @int));
+			UIMgr.instance.ShowMessage(string.Format(Localization.Get("s_blood_battle_sweeps_need_vip_level"), sweepVipLevel));
 		}
 		else if (!IsLevelCanBattle(currentChallengeLevel))
 		{
@@ -254,8 +254,8 @@ public class BloodBattleController : XActorBehaviour
 
 	private void RequestLeaveLevel(XEvent e)
 	{
-		JsonTree subJsonTree = e.ps.GetSubJsonTree("msg");
-		GlobalManager.requestMgr.Request("/blood_battle/leave", subJsonTree, OnLeaveReturn);
+		JsonTree resultMsg = e.ps.GetSubJsonTree("msg");
+		GlobalManager.requestMgr.Request("/blood_battle/leave", resultMsg, OnLeaveReturn);
 	}
 
 	private void OnLeaveReturn(string url, JsonTree req, string error, JsonTree msg)
@@ -268,8 +268,8 @@ public class BloodBattleController : XActorBehaviour
 			return;
 		}
 		// The result is read from the request sent to the server, not from the reply.
-		string @string = req.GetString("result");
-		if (@string == "success")
+		string result = req.GetString("result");
+		if (result == "success")
 		{
 			if (!TestManager.instance.isTesting)
 			{
@@ -281,7 +281,7 @@ public class BloodBattleController : XActorBehaviour
 			UILevelCombatFail.ShowCombatLevelFail("blood_battle");
 		}
 		// Fires on both success and failure. The automated test waits on this event.
-		UIMgr.instance.eventService.FireEvent("bloodbattle_combat_over", JsonTree.Create("result", @string));
+		UIMgr.instance.eventService.FireEvent("bloodbattle_combat_over", JsonTree.Create("result", result));
 	}
 
 	public bool IsCanCombat(JsonTree team, out string error)
@@ -330,14 +330,14 @@ public class BloodBattleController : XActorBehaviour
 			Debug.LogError("unknown blood battle level , id:" + id);
 			return null;
 		}
-		JsonTree subJsonTree = m_bloodBattleProp.GetSubJsonTree("levels");
-		if (subJsonTree != null)
+		JsonTree levelsTree = m_bloodBattleProp.GetSubJsonTree("levels");
+		if (levelsTree != null)
 		{
-			JsonTree subJsonTree2 = subJsonTree.GetSubJsonTree(id);
-			if (subJsonTree2 != null)
+			JsonTree levelTree = levelsTree.GetSubJsonTree(id);
+			if (levelTree != null)
 			{
-				subJsonTree2.prototype = config;
-				return subJsonTree2;
+				levelTree.prototype = config;
+				return levelTree;
 			}
 		}
 		return config;
@@ -346,16 +346,16 @@ public class BloodBattleController : XActorBehaviour
 	public int GetRewardMoney(JsonTree prop)
 	{
 		JsonTree formula = ConfigManager.formula;
-		float @float = formula.GetFloat("blood_money_factor_1");
-		float float2 = formula.GetFloat("blood_money_factor_2");
-		float float3 = formula.GetFloat("blood_money_factor_3");
+		float factor1 = formula.GetFloat("blood_money_factor_1");
+		float factor2 = formula.GetFloat("blood_money_factor_2");
+		float factor3 = formula.GetFloat("blood_money_factor_3");
 		// Example: factor 1 = 100, level 20 over factor 2 = 10, challenge level 5 over factor 3 =
 		// 5 gives 100 * 3 * 2 = 600. A zero factor divides by zero and gives infinity, and Convert
 		// then throws.
-		float num = 1f + (float)m_propCtrl.GetInt("level") / float2;
-		float num2 = 1f + (float)currentChallengeLevel / float3;
-		float num3 = @float * num * num2;
-		return Convert.ToInt32(num3);
+		float levelMultiplier = 1f + (float)m_propCtrl.GetInt("level") / factor2;
+		float challengeLevelMultiplier = 1f + (float)currentChallengeLevel / factor3;
+		float rewardMoney = factor1 * levelMultiplier * challengeLevelMultiplier;
+		return Convert.ToInt32(rewardMoney);
 	}
 
 	public bool IsLevelActivate(JsonTree prop)
@@ -370,7 +370,7 @@ public class BloodBattleController : XActorBehaviour
 
 	public int GetTeamCombatPower()
 	{
-		int num = 0;
+		int combatPower = 0;
 		HeroController heroController = GlobalManager.main_actor.GetHeroController();
 		foreach (KeyValuePair<string, object> item in team)
 		{
@@ -378,15 +378,15 @@ public class BloodBattleController : XActorBehaviour
 			if (heroController.IsOwnHeroByUID(key))
 			{
 				JsonTree hero = heroController.GetHeroByUID(key);
-				num += HeroController.GetCombatPower(hero);
+				combatPower += HeroController.GetCombatPower(hero);
 				continue;
 			}
 			// Any uid the player does not own is treated as a hired friend's hero.
 			JsonTree hiredFriends = GlobalManager.main_actor.GetBloodBattleController().hiredFriends;
 			JsonTree hiredFriendHero = FriendController.GetHiredFriendHero(hiredFriends, key);
-			num += HeroController.GetCombatPower(hiredFriendHero);
+			combatPower += HeroController.GetCombatPower(hiredFriendHero);
 		}
-		return num;
+		return combatPower;
 	}
 
 	public override System.Collections.IEnumerator Test()
@@ -412,13 +412,13 @@ public class BloodBattleController : XActorBehaviour
 			BattleState battleState = GlobalManager.instance.currentBattleState;
 			if (battleState.name == "blood_battle")
 			{
-				foreach (GameObject item in battleState.aPlayerFormation)
+				foreach (GameObject fighter in battleState.aPlayerFormation)
 				{
-					item.GetBehaviorController().SetAutoUseActiveSkill(true);
+					fighter.GetBehaviorController().SetAutoUseActiveSkill(true);
 				}
-				foreach (GameObject item2 in battleState.bPlayerFormation)
+				foreach (GameObject fighter in battleState.bPlayerFormation)
 				{
-					item2.GetBehaviorController().SetAutoUseActiveSkill(true);
+					fighter.GetBehaviorController().SetAutoUseActiveSkill(true);
 				}
 			}
 		});
