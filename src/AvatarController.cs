@@ -177,11 +177,11 @@ public class AvatarController : XObjectBehaviour
 
 	public FxEffect GetFx(string fx_uid)
 	{
-		FxEffect v;
+		FxEffect fx;
 
-		if (m_fxEffects.TryGetValue(fx_uid, out v))
+		if (m_fxEffects.TryGetValue(fx_uid, out fx))
 		{
-			return v;
+			return fx;
 		}
 
 		return null;
@@ -227,10 +227,10 @@ public class AvatarController : XObjectBehaviour
 
 		foreach (Transform child in obj.transform)
 		{
-			GameObject ret = FindChildByName(name, child.gameObject);
-			if (ret)
+			GameObject found = FindChildByName(name, child.gameObject);
+			if (found)
 			{
-				return ret;
+				return found;
 			}
 		}
 
@@ -244,34 +244,34 @@ public class AvatarController : XObjectBehaviour
 
 	public void FlowBuffText(string flow_id, bool positive)
 	{
-		JsonTree tree = ConfigManager.GetConfig("effect_flow_tip", flow_id);
-		if (tree != null)
+		JsonTree flowTipCfg = ConfigManager.GetConfig("effect_flow_tip", flow_id);
+		if (flowTipCfg != null)
 		{
 			string text = null;
 			string color = null;
 
 			if (positive)
 			{
-				text = tree.GetString("buf_text");
-				color = tree.GetString("buf_color");
+				text = flowTipCfg.GetString("buf_text");
+				color = flowTipCfg.GetString("buf_color");
 			}
 			else
 			{
-				text = tree.GetString("debuf_text");
-				color = tree.GetString("debuf_color");
+				text = flowTipCfg.GetString("debuf_text");
+				color = flowTipCfg.GetString("debuf_color");
 			}
 
-			FlowText(Localization.Get(text), tree.GetString("template"), color,
-				tree.GetInt("font_size"));
+			FlowText(Localization.Get(text), flowTipCfg.GetString("template"), color,
+				flowTipCfg.GetInt("font_size"));
 		}
 	}
 
 	public void FlowTextByID(string flow_id, string text = "")
 	{
-		JsonTree tree = ConfigManager.GetConfig("effect_flow_tip", flow_id);
-		if (tree != null)
+		JsonTree flowTipCfg = ConfigManager.GetConfig("effect_flow_tip", flow_id);
+		if (flowTipCfg != null)
 		{
-			string headText = tree.GetString("buf_text");
+			string headText = flowTipCfg.GetString("buf_text");
 			if (!string.IsNullOrEmpty(headText))
 			{
 				m_sb.Remove(0, m_sb.Length);
@@ -280,8 +280,8 @@ public class AvatarController : XObjectBehaviour
 				text = m_sb.ToString();
 			}
 
-			FlowText(text, tree.GetString("template"), tree.GetString("buf_color"),
-				tree.GetInt("font_size"));
+			FlowText(text, flowTipCfg.GetString("template"), flowTipCfg.GetString("buf_color"),
+				flowTipCfg.GetInt("font_size"));
 		}
 	}
 
@@ -321,8 +321,8 @@ public class AvatarController : XObjectBehaviour
 
 	System.Collections.IEnumerator __FadeOut(float time)
 	{
-		SkinnedMeshRenderer[] rs = gameObject.GetComponentsInChildren<SkinnedMeshRenderer>();
-		foreach (SkinnedMeshRenderer renderer in rs)
+		SkinnedMeshRenderer[] skinRenderers = gameObject.GetComponentsInChildren<SkinnedMeshRenderer>();
+		foreach (SkinnedMeshRenderer renderer in skinRenderers)
 		{
 			// Reading renderer.material gives each renderer its own material instance, so the
 			// shader swap only affects this character.
@@ -342,7 +342,7 @@ public class AvatarController : XObjectBehaviour
 				yield break;
 
 			float fade = Mathf.Max(1.0f - (now - startTime) / time, 0f);
-			foreach (SkinnedMeshRenderer renderer in rs)
+			foreach (SkinnedMeshRenderer renderer in skinRenderers)
 			{
 				Material mat = renderer.material;
 				mat.SetFloat("_Fade", fade);
@@ -353,10 +353,10 @@ public class AvatarController : XObjectBehaviour
 
 	public bool SetVisible(bool b)
 	{
-		Renderer[] rs = gameObject.GetComponentsInChildren<Renderer>();
-		foreach (Renderer r in rs)
+		Renderer[] renderers = gameObject.GetComponentsInChildren<Renderer>();
+		foreach (Renderer renderer in renderers)
 		{
-			r.enabled = b;
+			renderer.enabled = b;
 		}
 
 		return true;
@@ -490,11 +490,11 @@ public class AvatarController : XObjectBehaviour
 	{
 		m_meshRenderers.Clear();
 
-		MeshRenderer[] meshRenderers = gameObject.GetComponentsInChildren<MeshRenderer>();
-		foreach (var mesh in meshRenderers)
+		MeshRenderer[] childMeshRenderers = gameObject.GetComponentsInChildren<MeshRenderer>();
+		foreach (var mesh in childMeshRenderers)
 		{
-			string name = mesh.gameObject.name;
-			if (name.IndexOf("_body_") != -1 || name.StartsWith("shadow"))
+			string meshName = mesh.gameObject.name;
+			if (meshName.IndexOf("_body_") != -1 || meshName.StartsWith("shadow"))
 				continue;
 
 			Transform parent = mesh.transform.parent;
@@ -503,7 +503,7 @@ public class AvatarController : XObjectBehaviour
 			{
 				// The shadow test here checks the renderer's own name, not the parent's; only the
 				// parent's name is tested for "_body_".
-				if (parent.name.IndexOf("_body_") != -1 || name.StartsWith("shadow"))
+				if (parent.name.IndexOf("_body_") != -1 || meshName.StartsWith("shadow"))
 				{
 					existBody = true;
 					break;
@@ -552,14 +552,14 @@ public class AvatarController : XObjectBehaviour
 
 	public string Scale(float scale, float speed)
 	{
-		ModifierController ctrl = gameObject.CheckAddComponent<ModifierController>();
-		return ctrl.AddScaleModifier(scale, speed);
+		ModifierController modifierCtrl = gameObject.CheckAddComponent<ModifierController>();
+		return modifierCtrl.AddScaleModifier(scale, speed);
 	}
 
 	public void CancelScale(string uid)
 	{
-		ModifierController ctrl = gameObject.CheckAddComponent<ModifierController>();
-		ctrl.CancelScaleModifier(uid);
+		ModifierController modifierCtrl = gameObject.CheckAddComponent<ModifierController>();
+		modifierCtrl.CancelScaleModifier(uid);
 	}
 
 	public static void GetPreLoadResource(Dictionary<string, bool> preloads)
