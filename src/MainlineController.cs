@@ -40,13 +40,13 @@ public class MainlineController : XActorBehaviour, IEnumerable<JsonTree>
 			return;
 		}
 
-		JsonTree requsetJson = new JsonTree();
-		requsetJson.SetString("area_id", areaID);
-		requsetJson.SetString("dungeon_id", dungeonID);
-		requsetJson.SetString("level_id", levelID);
-		requsetJson.SetSubJsonTree("team", team);
+		JsonTree requestJson = new JsonTree();
+		requestJson.SetString("area_id", areaID);
+		requestJson.SetString("dungeon_id", dungeonID);
+		requestJson.SetString("level_id", levelID);
+		requestJson.SetSubJsonTree("team", team);
 		GlobalManager.requestMgr.Request("/mainline/enter"
-			, requsetJson
+			, requestJson
 			, (string url, JsonTree req, string e, JsonTree data) =>
 			{
 				m_levelInfo = levelInfo;
@@ -188,14 +188,14 @@ public class MainlineController : XActorBehaviour, IEnumerable<JsonTree>
 	{
 		// Team entries whose hero UID is not found are skipped, so this can yield fewer heroes
 		// than the team holds.
-		JsonTree mainline_team = (JsonTree)this.gameObject.GetPropController().GetSubJsonTree("mainline.team");
+		JsonTree mainline_team = this.gameObject.GetPropController().GetSubJsonTree("mainline.team");
 		if (mainline_team == null)
 		{
             yield break;
 		}
-		foreach (var o in mainline_team)
+		foreach (var teamEntry in mainline_team)
 		{
-			JsonTree hero = this.gameObject.GetHeroController().GetHeroByUID(o.Key);
+			JsonTree hero = this.gameObject.GetHeroController().GetHeroByUID(teamEntry.Key);
 			if (hero == null)
 			{
 				continue;
@@ -210,14 +210,14 @@ public class MainlineController : XActorBehaviour, IEnumerable<JsonTree>
 
 	public List<JsonTree> GetAreaList()
 	{
-		List<JsonTree> ret = new List<JsonTree>();
+		List<JsonTree> areas = new List<JsonTree>();
 		List<string> areaIDs = ConfigManager.GetConfig("mainline").GetStringList("big_areas");
 		foreach (string areaID in areaIDs)
 		{
 			JsonTree area = this.GetArea(areaID);
-			ret.Add(area);
+			areas.Add(area);
 		}
-		return ret;
+		return areas;
 	}
 
 	public JsonTree GetArea(string areaID)
@@ -231,14 +231,14 @@ public class MainlineController : XActorBehaviour, IEnumerable<JsonTree>
 		// Player progress overlays the static config through its prototype. When the player has no
 		// entry yet, the bare config is returned, so progress fields such as "pass" or
 		// "star_level" read as their defaults.
-		JsonTree prop = this.m_mainlineProp.GetSubJsonTree("areas");
-		if (prop != null)
+		JsonTree areasProp = this.m_mainlineProp.GetSubJsonTree("areas");
+		if (areasProp != null)
 		{
-			JsonTree p = prop.GetSubJsonTree(areaID);
-			if (p != null)
+			JsonTree areaProp = areasProp.GetSubJsonTree(areaID);
+			if (areaProp != null)
 			{
-				p.prototype = areaCfg;
-				return p;
+				areaProp.prototype = areaCfg;
+				return areaProp;
 			}
 		}
 		return areaCfg;
@@ -248,23 +248,23 @@ public class MainlineController : XActorBehaviour, IEnumerable<JsonTree>
 	public int GetAreaCurStarNum(JsonTree area)
 	{
 		List<JsonTree> dungeonList = GetDungeonList(area);
-		int num = 0;
+		int starNum = 0;
 		foreach (JsonTree dungeon in dungeonList)
 		{
-			num += GetDungeonCurStarNum(area, dungeon);
+			starNum += GetDungeonCurStarNum(area, dungeon);
 		}
-		return num;
+		return starNum;
 	}
 
     public int GetAreaStarCount(JsonTree area)
 	{
 		List<JsonTree> dungeonList = this.GetDungeonList(area);
-		int num = 0;
+		int starCount = 0;
 		foreach (JsonTree dungeon in dungeonList)
 		{
-			num += this.GetDungeonStarCount(area, dungeon);
+			starCount += this.GetDungeonStarCount(area, dungeon);
 		}
-		return num;
+		return starCount;
 	}
 
 	public void OpenAreaStarBox(JsonTree area, int boxIndex, UIEventCallback cb)
@@ -304,14 +304,14 @@ public class MainlineController : XActorBehaviour, IEnumerable<JsonTree>
 			}
 			// This reads the "dungeons" progress from the given area tree, so the area should come
 			// from GetArea to include player data.
-			JsonTree prop = area.GetSubJsonTree("dungeons");
-			if (prop != null)
+			JsonTree dungeonsProp = area.GetSubJsonTree("dungeons");
+			if (dungeonsProp != null)
 			{
-				JsonTree p = prop.GetSubJsonTree(dungeonID);
-				if (p != null)
+				JsonTree dungeonProp = dungeonsProp.GetSubJsonTree(dungeonID);
+				if (dungeonProp != null)
 				{
-					p.prototype = dungeonCfg;
-					return p;
+					dungeonProp.prototype = dungeonCfg;
+					return dungeonProp;
 				}
 			}
 			return dungeonCfg;
@@ -327,49 +327,49 @@ public class MainlineController : XActorBehaviour, IEnumerable<JsonTree>
     public int GetDungeonCurStarNum(JsonTree area , JsonTree dungeon)
 	{
         List<JsonTree> levelList = GetLevelList(area, dungeon);
-		int num = 0;
+		int starNum = 0;
 		foreach (JsonTree level in levelList)
 		{
 			// Both normal and treasure levels add to the earned stars, matching the maximum
 			// counted by GetDungeonStarCount.
-			num += level.GetInt("star_level");
+			starNum += level.GetInt("star_level");
 		}
         levelList = GetTreasureLevelList(area, dungeon);
 		foreach (JsonTree level in levelList)
 		{
-			num += level.GetInt("star_level");
+			starNum += level.GetInt("star_level");
 		}
-		return num;
+		return starNum;
 	}
 
     public int GetDungeonStarCount(JsonTree area , JsonTree dungeon)
 	{
         List<JsonTree> levelList = GetLevelList(area, dungeon);
-		int num = 0;
+		int starCount = 0;
 		foreach (JsonTree level in levelList)
 		{
 			// Every level, including treasure levels, is worth a flat 3 stars. A dungeon with 4
 			// normal levels and 1 treasure level can therefore award at most 15.
-			num += 3;
+			starCount += 3;
 		}
         levelList = GetTreasureLevelList(area, dungeon);
 		foreach (JsonTree level in levelList)
 		{
-			num += 3;
+			starCount += 3;
 		}
-        return num;
+        return starCount;
 	}
 
 	public List<JsonTree> GetDungeonList(JsonTree area)
 	{
-        List<JsonTree> ret = new List<JsonTree>();
+        List<JsonTree> dungeons = new List<JsonTree>();
 		List<string> dungeonIDs = area.GetStringList("dungeon_ids");
 		for (int i = 0; i < dungeonIDs.Count; i++)
 		{
 			JsonTree dungeon = this.GetDungeon(area, dungeonIDs[i]);
-			ret.Add(dungeon);
+			dungeons.Add(dungeon);
 		}
-		return ret;
+		return dungeons;
 	}
 
 	public JsonTree GetLevel(string levelID)
@@ -384,11 +384,11 @@ public class MainlineController : XActorBehaviour, IEnumerable<JsonTree>
 		string areaID = levelCfg.GetString("area_id");
 		// This looks up progress along the path areas, then dungeons, then levels, using the area
 		// and dungeon IDs stored in the level config itself.
-		JsonTree prop = this.m_mainlineProp.GetSubJsonTree("areas." + areaID + ".dungeons." + dungeonID + ".levels." + levelID);
-		if (prop != null)
+		JsonTree levelProp = this.m_mainlineProp.GetSubJsonTree("areas." + areaID + ".dungeons." + dungeonID + ".levels." + levelID);
+		if (levelProp != null)
 		{
-			prop.prototype = levelCfg;
-			return prop;
+			levelProp.prototype = levelCfg;
+			return levelProp;
 		}
 		return levelCfg;
 	}
@@ -403,14 +403,14 @@ public class MainlineController : XActorBehaviour, IEnumerable<JsonTree>
 		}
 		// This variant trusts the dungeon it is given and does not check that the level belongs to
 		// it.
-		JsonTree prop = dungeon.GetSubJsonTree("levels");
-		if (prop != null)
+		JsonTree levelsProp = dungeon.GetSubJsonTree("levels");
+		if (levelsProp != null)
 		{
-			JsonTree p = prop.GetSubJsonTree(levelID);
-			if (p != null)
+			JsonTree levelProp = levelsProp.GetSubJsonTree(levelID);
+			if (levelProp != null)
 			{
-				p.prototype = levelCfg;
-				return p;
+				levelProp.prototype = levelCfg;
+				return levelProp;
 			}
 		}
 		return levelCfg;
@@ -584,28 +584,28 @@ public class MainlineController : XActorBehaviour, IEnumerable<JsonTree>
 
 	public List<JsonTree> GetLevelList(JsonTree area, JsonTree dungeon)
 	{
-        List<JsonTree> ret = new List<JsonTree>();
+        List<JsonTree> levels = new List<JsonTree>();
 		List<string> levelIDs = dungeon.GetStringList("level_ids");
 		for (int i = 0; i < levelIDs.Count; i++)
 		{
 			string levelID = levelIDs[i];
 			JsonTree level = this.GetLevel(dungeon, levelID);
-			ret.Add(level);
+			levels.Add(level);
 		}
-		return ret;
+		return levels;
 	}
 
 	public List<JsonTree> GetTreasureLevelList(JsonTree area, JsonTree dungeon)
 	{
-		List<JsonTree> ret = new List<JsonTree>();
+		List<JsonTree> levels = new List<JsonTree>();
 		List<string> levelIDs = dungeon.GetStringList("treasure_level_ids");
 		for (int i = 0; i < levelIDs.Count; i++)
 		{
 			string levelID = levelIDs[i];
 			JsonTree level = this.GetLevel(dungeon, levelID);
-			ret.Add(level);
+			levels.Add(level);
 		}
-        return ret;
+        return levels;
 	}
 
 	public void ResetBossLevel(string areaID, string dungeonID, string levelID , EventDelegate.Callback cb)
@@ -810,9 +810,9 @@ public class MainlineController : XActorBehaviour, IEnumerable<JsonTree>
 
 	public bool IsInTeam(JsonTree hero)
 	{
-		foreach (var item in this.team)
+		foreach (var teamEntry in this.team)
 		{
-			if(item.Key == hero.GetString("uid"))
+			if(teamEntry.Key == hero.GetString("uid"))
 			{
 				return true;
 			}
@@ -828,30 +828,30 @@ public class MainlineController : XActorBehaviour, IEnumerable<JsonTree>
 	public JsonTree team { get { return this.m_propCtrl.GetSubJsonTree("mainline.team");} }
 	public List<JsonTree> GetTeamHeros()
 	{
-		List<JsonTree> ret = new List<JsonTree>();
+		List<JsonTree> teamHeros = new List<JsonTree>();
 		if (team == null)
 		{
-			return ret;
+			return teamHeros;
 		}
 		HeroController heroCtrl = this.gameObject.GetHeroController();
-		foreach (var item in team)
+		foreach (var teamEntry in team)
 		{
 			// The result is sorted into formation order before it is returned.
-			ret.Add(heroCtrl.GetHeroByUID(item.Key));
+			teamHeros.Add(heroCtrl.GetHeroByUID(teamEntry.Key));
 		}
-		FormationController.SortHeros(ret);
-		return ret;
+		FormationController.SortHeros(teamHeros);
+		return teamHeros;
 	}
 
 	public int GetTeamCombatPower()
 	{
 		List<JsonTree> teamHeros = GetTeamHeros();
-		int ret = 0;
+		int combatPower = 0;
 		foreach (JsonTree hero in teamHeros)
 		{
-			ret += HeroController.GetCombatPower(hero);
+			combatPower += HeroController.GetCombatPower(hero);
 		}
-		return ret;
+		return combatPower;
 	}
 
 	private string GetLastActivateLevelID()
