@@ -112,9 +112,9 @@ public class UIAdjustTeam : XUI
                 }
             }
         });
-        int fORMATION_LENGTH = FormationController.FORMATION_LENGTH;
-        m_layout = new UIAdjustTeam.FormationPos[fORMATION_LENGTH, 3];
-        for (int i = 0; i < fORMATION_LENGTH; i++)
+        int formationLength = FormationController.FORMATION_LENGTH;
+        m_layout = new UIAdjustTeam.FormationPos[formationLength, 3];
+        for (int i = 0; i < formationLength; i++)
         {
             for (int j = 0; j < 3; j++)
             {
@@ -139,31 +139,31 @@ public class UIAdjustTeam : XUI
             }
             m_hireHeroLimit = xevent.ps.GetInt("hireHeroLimit");
             m_friendList = new JsonTree();
-            foreach (KeyValuePair<string, object> item in friendList)
+            foreach (KeyValuePair<string, object> friend in friendList)
             {
-                m_friendList.SetSubJsonTree(item.Key, item.Value as JsonTree);
+                m_friendList.SetSubJsonTree(friend.Key, friend.Value as JsonTree);
             }
-            foreach (KeyValuePair<string, object> item2 in m_hiredFriends)
+            foreach (KeyValuePair<string, object> hiredFriend in m_hiredFriends)
             {
-                m_friendList.SetSubJsonTree(item2.Key, item2.Value as JsonTree);
+                m_friendList.SetSubJsonTree(hiredFriend.Key, hiredFriend.Value as JsonTree);
             }
             m_heroListState = xevent.ps.GetSubJsonTree("herosState");
             s_team = xevent.ps.GetSubJsonTree("team");
             m_okCB = xevent.ps.GetObject("okCB") as EventDelegate.Callback;
             m_goNextCB = xevent.ps.GetObject("goNextCB") as EventDelegate.Callback;
-            bool flag = m_okCB != null;
-            bool flag2 = m_goNextCB != null;
-            goNextBtn.SetActive(flag2);
-            okBtn.SetActive(flag);
+            bool hasOkCB = m_okCB != null;
+            bool hasGoNextCB = m_goNextCB != null;
+            goNextBtn.SetActive(hasGoNextCB);
+            okBtn.SetActive(hasOkCB);
             UpdateMyTeamPreview();
-            GameObject gameObject = base.gameObject.FindSubObjectRecursive("Friend");
+            GameObject friendTab = base.gameObject.FindSubObjectRecursive("Friend");
             if (m_hireHeroLimit == 0)
             {
-                gameObject.SetActive(value: false);
+                friendTab.SetActive(value: false);
             }
             else
             {
-                gameObject.SetActive(value: true);
+                friendTab.SetActive(value: true);
             }
             m_heroFilterTab.SetTab("All");
         }
@@ -189,8 +189,8 @@ public class UIAdjustTeam : XUI
     private void UpdateHeroList()
     {
         m_heroUIDVbMap.Clear();
-        string name = m_heroFilterTab.currentTab.name;
-        if (name == "Friend")
+        string tabName = m_heroFilterTab.currentTab.name;
+        if (tabName == "Friend")
         {
             UpdateFriendHeroList();
         }
@@ -205,19 +205,19 @@ public class UIAdjustTeam : XUI
     {
         try
         {
-            GameObject gameObject = base.gameObject.FindSubObjectRecursive("FriendHero");
-            gameObject.SetActive(value: false);
-            string name = m_heroFilterTab.currentTab.name;
+            GameObject friendHeroPanel = base.gameObject.FindSubObjectRecursive("FriendHero");
+            friendHeroPanel.SetActive(value: false);
+            string tabName = m_heroFilterTab.currentTab.name;
             m_selectAll = false;
-            if (name == "Front")
+            if (tabName == "Front")
             {
                 m_lineupType = HERO_LINEUP_TYPE.FRONT;
             }
-            else if (name == "Middle")
+            else if (tabName == "Middle")
             {
                 m_lineupType = HERO_LINEUP_TYPE.MIDDLE;
             }
-            else if (name == "Back")
+            else if (tabName == "Back")
             {
                 m_lineupType = HERO_LINEUP_TYPE.BACK;
             }
@@ -227,56 +227,56 @@ public class UIAdjustTeam : XUI
             }
             List<JsonTree> ownHeros = m_heroCtrl.GetOwnHeros(IsHeroInFilter);
             ownHeros.Sort(CompareOwnHeros);
-            GameObject gameObject2 = base.gameObject.FindSubObjectRecursive("MyHeroList");
-            gameObject2.SetActive(value: true);
-            XList component = gameObject2.GetComponent<XList>();
-            component.Resize(ownHeros.Count);
+            GameObject myHeroListObj = base.gameObject.FindSubObjectRecursive("MyHeroList");
+            myHeroListObj.SetActive(value: true);
+            XList myHeroList = myHeroListObj.GetComponent<XList>();
+            myHeroList.Resize(ownHeros.Count);
             for (int i = 0; i < ownHeros.Count; i++)
             {
                 JsonTree hero = ownHeros[i];
-                XViewBox componentInChildren = component[i].GetComponentInChildren<XViewBox>();
-                GameObject gameObject3 = component[i].gameObject.FindSubObject("hp");
-                GameObject gameObject4 = component[i].gameObject.FindSubObject("rage");
-                componentInChildren.showTip = false;
-                componentInChildren.SetHero(hero);
-                m_heroUIDVbMap.Add(hero.GetString("uid"), componentInChildren);
+                XViewBox viewBox = myHeroList[i].GetComponentInChildren<XViewBox>();
+                GameObject hpBar = myHeroList[i].gameObject.FindSubObject("hp");
+                GameObject rageBar = myHeroList[i].gameObject.FindSubObject("rage");
+                viewBox.showTip = false;
+                viewBox.SetHero(hero);
+                m_heroUIDVbMap.Add(hero.GetString("uid"), viewBox);
                 if (IsDeath(hero))
                 {
-                    componentInChildren.SetGray(true);
-                    componentInChildren.SetMidText(Localization.Get("s_hero_death"));
+                    viewBox.SetGray(true);
+                    viewBox.SetMidText(Localization.Get("s_hero_death"));
                 }
                 else
                 {
-                    componentInChildren.SetMidText(string.Empty);
-                    componentInChildren.SetGray(false);
+                    viewBox.SetMidText(string.Empty);
+                    viewBox.SetGray(false);
                     if (IsInTeam(hero))
                     {
-                        componentInChildren.SetTick(true);
+                        viewBox.SetTick(true);
                     }
                 }
                 if (m_heroListState != null)
                 {
-                    gameObject3.SetActive(value: true);
-                    gameObject4.SetActive(value: true);
+                    hpBar.SetActive(value: true);
+                    rageBar.SetActive(value: true);
                     if (IsDeath(hero))
                     {
-                        gameObject3.GetComponentInChildren<XSmoothSlideBar>().SetTargetValue(0f);
-                        gameObject4.GetComponentInChildren<XSmoothSlideBar>().SetTargetValue(0f);
+                        hpBar.GetComponentInChildren<XSmoothSlideBar>().SetTargetValue(0f);
+                        rageBar.GetComponentInChildren<XSmoothSlideBar>().SetTargetValue(0f);
                     }
                     else
                     {
-                        float @float = m_heroListState.GetFloat(hero.GetString("uid") + ".hp_percent", 1f);
-                        float float2 = m_heroListState.GetFloat(hero.GetString("uid") + ".rage_percent", 0f);
-                        gameObject3.GetComponentInChildren<XSmoothSlideBar>().SetTargetValue(@float);
-                        gameObject4.GetComponentInChildren<XSmoothSlideBar>().SetTargetValue(float2);
+                        float hpPercent = m_heroListState.GetFloat(hero.GetString("uid") + ".hp_percent", 1f);
+                        float ragePercent = m_heroListState.GetFloat(hero.GetString("uid") + ".rage_percent", 0f);
+                        hpBar.GetComponentInChildren<XSmoothSlideBar>().SetTargetValue(hpPercent);
+                        rageBar.GetComponentInChildren<XSmoothSlideBar>().SetTargetValue(ragePercent);
                     }
                 }
                 else
                 {
-                    gameObject3.SetActive(value: false);
-                    gameObject4.SetActive(value: false);
+                    hpBar.SetActive(value: false);
+                    rageBar.SetActive(value: false);
                 }
-                componentInChildren.SetListener(null, delegate
+                viewBox.SetListener(null, delegate
                 {
                     if (IsInTeam(hero))
                     {
@@ -311,86 +311,85 @@ public class UIAdjustTeam : XUI
     {
         try
         {
-            GameObject gameObject = base.gameObject.FindSubObjectRecursive("MyHeroList");
-            gameObject.SetActive(value: false);
-            GameObject gameObject2 = base.gameObject.FindSubObjectRecursive("FriendHero");
-            GameObject gameObject3 = base.gameObject.FindSubObjectRecursive("Tip");
+            GameObject myHeroListObj = base.gameObject.FindSubObjectRecursive("MyHeroList");
+            myHeroListObj.SetActive(value: false);
+            GameObject friendHeroPanel = base.gameObject.FindSubObjectRecursive("FriendHero");
+            GameObject tip = base.gameObject.FindSubObjectRecursive("Tip");
             if (m_friendList.Count == 0)
             {
-                gameObject3.SetActive(value: true);
-                gameObject2.SetActive(value: false);
+                tip.SetActive(value: true);
+                friendHeroPanel.SetActive(value: false);
                 return;
             }
-            gameObject3.SetActive(value: false);
-            gameObject2.SetActive(value: true);
-            XList widget = gameObject2.GetWidget<XList>("FriendHeroList");
-            widget.Resize(m_friendList.Count);
-            List<JsonTree> list = new List<JsonTree>();
+            tip.SetActive(value: false);
+            friendHeroPanel.SetActive(value: true);
+            XList friendHeroList = friendHeroPanel.GetWidget<XList>("FriendHeroList");
+            friendHeroList.Resize(m_friendList.Count);
+            List<JsonTree> friends = new List<JsonTree>();
             foreach (KeyValuePair<string, object> friend in m_friendList)
             {
-                list.Add(friend.Value as JsonTree);
+                friends.Add(friend.Value as JsonTree);
             }
-            list.Sort(delegate(JsonTree a, JsonTree b)
+            friends.Sort(delegate(JsonTree a, JsonTree b)
             {
-                JsonTree friendHero = m_friendCtrl.GetFriendHero(a);
-                JsonTree friendHero2 = m_friendCtrl.GetFriendHero(b);
-                int combatPower = HeroController.GetCombatPower(friendHero);
-                int combatPower2 = HeroController.GetCombatPower(friendHero2);
-                if (combatPower > combatPower2)
+                JsonTree heroA = m_friendCtrl.GetFriendHero(a);
+                JsonTree heroB = m_friendCtrl.GetFriendHero(b);
+                int powerA = HeroController.GetCombatPower(heroA);
+                int powerB = HeroController.GetCombatPower(heroB);
+                if (powerA > powerB)
                 {
                     return -1;
                 }
-                return (combatPower < combatPower2) ? 1 : 0;
+                return (powerA < powerB) ? 1 : 0;
             });
-            int num = 0;
-            foreach (JsonTree friendItem2 in list)
+            int index = 0;
+            foreach (JsonTree friendItem in friends)
             {
-                UIWidget uIWidget = widget[num];
-                JsonTree friendItem = friendItem2;
+                UIWidget itemWidget = friendHeroList[index];
                 JsonTree hero = m_friendCtrl.GetFriendHero(friendItem);
-                XViewBox componentInChildren = uIWidget.GetComponentInChildren<XViewBox>();
-                GameObject gameObject4 = widget[num].gameObject.FindSubObject("hp");
-                GameObject gameObject5 = widget[num].gameObject.FindSubObject("rage");
-                componentInChildren.SetHero(hero);
-                componentInChildren.showTip = false;
-                m_heroUIDVbMap.Add(hero.GetString("uid"), componentInChildren);
+                XViewBox viewBox = itemWidget.GetComponentInChildren<XViewBox>();
+                GameObject hpBar = friendHeroList[index].gameObject.FindSubObject("hp");
+                GameObject rageBar = friendHeroList[index].gameObject.FindSubObject("rage");
+                viewBox.SetHero(hero);
+                viewBox.showTip = false;
+                m_heroUIDVbMap.Add(hero.GetString("uid"), viewBox);
                 if (IsDeath(hero))
                 {
-                    componentInChildren.SetGray(true);
-                    componentInChildren.SetMidText(Localization.Get("s_hero_death"));
+                    viewBox.SetGray(true);
+                    viewBox.SetMidText(Localization.Get("s_hero_death"));
                 }
                 else
                 {
-                    componentInChildren.SetMidText(string.Empty);
-                    componentInChildren.SetGray(false);
+                    viewBox.SetMidText(string.Empty);
+                    viewBox.SetGray(false);
                     if (IsInTeam(hero))
                     {
-                        componentInChildren.SetTick(true);
+                        viewBox.SetTick(true);
                     }
                 }
                 if (m_heroListState != null)
                 {
-                    gameObject4.SetActive(value: true);
-                    gameObject5.SetActive(value: true);
+                    hpBar.SetActive(value: true);
+                    rageBar.SetActive(value: true);
                     if (IsDeath(hero))
                     {
-                        gameObject4.GetComponentInChildren<XSmoothSlideBar>().SetTargetValue(0f);
-                        gameObject5.GetComponentInChildren<XSmoothSlideBar>().SetTargetValue(0f);
+                        hpBar.GetComponentInChildren<XSmoothSlideBar>().SetTargetValue(0f);
+                        rageBar.GetComponentInChildren<XSmoothSlideBar>().SetTargetValue(0f);
                     }
                     else
                     {
-                        float @float = m_heroListState.GetFloat(hero.GetString("uid") + ".hp_percent", 1f);
-                        float float2 = m_heroListState.GetFloat(hero.GetString("uid") + ".rage_percent", 1f);
-                        gameObject4.GetComponentInChildren<XSmoothSlideBar>().SetTargetValue(@float);
-                        gameObject5.GetComponentInChildren<XSmoothSlideBar>().SetTargetValue(float2);
+                        float hpPercent = m_heroListState.GetFloat(hero.GetString("uid") + ".hp_percent", 1f);
+                        float ragePercent = m_heroListState.GetFloat(hero.GetString("uid") + ".rage_percent", 1f);
+                        hpBar.GetComponentInChildren<XSmoothSlideBar>().SetTargetValue(hpPercent);
+                        rageBar.GetComponentInChildren<XSmoothSlideBar>().SetTargetValue(ragePercent);
                     }
                 }
                 else
                 {
-                    gameObject4.SetActive(value: false);
-                    gameObject5.SetActive(value: false);
+                    hpBar.SetActive(value: false);
+                    rageBar.SetActive(value: false);
                 }
-                componentInChildren.SetListener(null, delegate
+                viewBox.SetListener(null, delegate
                 {
                     if (IsInTeam(hero))
                     {
@@ -412,8 +411,8 @@ public class UIAdjustTeam : XUI
                         }
                     }
                 });
-                uIWidget.GetWidget<UILabel>("ActorName").text = friendItem.GetString("name");
-                num++;
+                itemWidget.GetWidget<UILabel>("ActorName").text = friendItem.GetString("name");
+                index++;
             }
         }
         catch (Exception ex)
@@ -427,82 +426,80 @@ public class UIAdjustTeam : XUI
         try
         {
             List<JsonTree> teamHeros = GetTeamHeros();
-            UIAdjustTeam.FormationPos[,] array = m_layout;
-            int num = array.GetLength(0);
-            int num2 = array.GetLength(1);
-            for (int i = 0; i < num; i++)
+            int rowCount = m_layout.GetLength(0);
+            int columnCount = m_layout.GetLength(1);
+            for (int i = 0; i < rowCount; i++)
             {
-                for (int j = 0; j < num2; j++)
+                for (int j = 0; j < columnCount; j++)
                 {
-                    UIAdjustTeam.FormationPos formationPos = array[i, j];
+                    UIAdjustTeam.FormationPos formationPos = m_layout[i, j];
                     formationPos.Clear();
                 }
             }
-            int fORMATION_LENGTH = FormationController.FORMATION_LENGTH;
-            int num3 = 0;
+            int formationLength = FormationController.FORMATION_LENGTH;
+            int column = 0;
             int formation_row = 0;
             for (int k = 0; k < teamHeros.Count; k++)
             {
-                JsonTree jsonTree = teamHeros[k];
-                formation_row = jsonTree.GetInt("formation_row");
-                if (formation_row > fORMATION_LENGTH)
+                JsonTree teamHero = teamHeros[k];
+                formation_row = teamHero.GetInt("formation_row");
+                if (formation_row > formationLength)
                 {
-                    formation_row = fORMATION_LENGTH;
+                    formation_row = formationLength;
                 }
                 formation_row--;
-                UIAdjustTeam.FormationPos formationPos2 = m_layout[formation_row, num3++ % 3];
-                formationPos2.AddHero(jsonTree);
+                UIAdjustTeam.FormationPos heroPos = m_layout[formation_row, column++ % 3];
+                heroPos.AddHero(teamHero);
             }
             formation_row = 0;
-            for (; formation_row < fORMATION_LENGTH - 1; formation_row++)
+            for (; formation_row < formationLength - 1; formation_row++)
             {
-                num3 = 0;
-                for (; num3 < 3; num3++)
+                column = 0;
+                for (; column < 3; column++)
                 {
-                    UIAdjustTeam.FormationPos formationPos3;
-                    while ((formationPos3 = m_layout[formation_row, num3]).heroList != null && formationPos3.heroList.Count > 1)
+                    UIAdjustTeam.FormationPos crowdedPos;
+                    while ((crowdedPos = m_layout[formation_row, column]).heroList != null && crowdedPos.heroList.Count > 1)
                     {
-                        JsonTree item = formationPos3.heroList[0];
-                        formationPos3.heroList.RemoveAt(0);
-                        UIAdjustTeam.FormationPos formationPos4 = m_layout[formation_row + 1, num3];
-                        formationPos4.AddHero(item);
+                        JsonTree movedHero = crowdedPos.heroList[0];
+                        crowdedPos.heroList.RemoveAt(0);
+                        UIAdjustTeam.FormationPos nextRowPos = m_layout[formation_row + 1, column];
+                        nextRowPos.AddHero(movedHero);
                     }
                 }
             }
             formation_row = 0;
-            for (; formation_row < fORMATION_LENGTH; formation_row++)
+            for (; formation_row < formationLength; formation_row++)
             {
-                num3 = 0;
-                for (; num3 < 3; num3++)
+                column = 0;
+                for (; column < 3; column++)
                 {
-                    int num4 = formation_row * 3 + num3;
-                    GameObject gameObject = xMyteam.FindSubObject(num4.ToString());
-                    UIAdjustTeam.FormationPos formationPos5 = m_layout[formation_row, num3];
-                    if (formationPos5.heroList == null || formationPos5.heroList.Count == 0)
+                    int slotIndex = formation_row * 3 + column;
+                    GameObject slotObj = xMyteam.FindSubObject(slotIndex.ToString());
+                    UIAdjustTeam.FormationPos slotPos = m_layout[formation_row, column];
+                    if (slotPos.heroList == null || slotPos.heroList.Count == 0)
                     {
-                        if (gameObject.activeSelf)
+                        if (slotObj.activeSelf)
                         {
-                            XModelPreviewer componentInChildren = gameObject.GetComponentInChildren<XModelPreviewer>();
-                            if (componentInChildren != null)
+                            XModelPreviewer oldPreviewer = slotObj.GetComponentInChildren<XModelPreviewer>();
+                            if (oldPreviewer != null)
                             {
-                                componentInChildren.rttNo = 0;
+                                oldPreviewer.rttNo = 0;
                             }
-                            gameObject.SetActive(value: false);
+                            slotObj.SetActive(value: false);
                         }
                         continue;
                     }
-                    gameObject.SetActive(value: true);
-                    JsonTree hero = formationPos5.heroList[0];
-                    string @string = hero.GetString("id");
-                    gameObject.SetListener(delegate
+                    slotObj.SetActive(value: true);
+                    JsonTree hero = slotPos.heroList[0];
+                    slotObj.SetListener(delegate
                     {
                         OnClickMyTeamHero(hero);
                     });
-                    GameObject previewerObj = GetPreviewerObj(gameObject);
-                    XModelPreviewer componentInChildren2 = previewerObj.GetComponentInChildren<XModelPreviewer>();
-                    componentInChildren2.rttNo = GetNotUseRttNo(gameObject);
-                    componentInChildren2.isCanRotate = false;
-                    componentInChildren2.PreviewModel("preview_formation", hero.GetString("res_path"), hero.GetFloat("scale"));
+                    GameObject previewerObj = GetPreviewerObj(slotObj);
+                    XModelPreviewer previewer = previewerObj.GetComponentInChildren<XModelPreviewer>();
+                    previewer.rttNo = GetNotUseRttNo(slotObj);
+                    previewer.isCanRotate = false;
+                    previewer.PreviewModel("preview_formation", hero.GetString("res_path"), hero.GetFloat("scale"));
                 }
             }
         }
@@ -530,30 +527,30 @@ public class UIAdjustTeam : XUI
 
     private int GetNotUseRttNo(GameObject go)
     {
-        XModelPreviewer componentInChildren = go.GetComponentInChildren<XModelPreviewer>();
-        if (componentInChildren != null && componentInChildren.rttNo != 0)
+        XModelPreviewer previewer = go.GetComponentInChildren<XModelPreviewer>();
+        if (previewer != null && previewer.rttNo != 0)
         {
-            return componentInChildren.rttNo;
+            return previewer.rttNo;
         }
-        int num = 7;
-        for (int i = 1; i <= num; i++)
+        int maxRttNo = 7;
+        for (int i = 1; i <= maxRttNo; i++)
         {
-            bool flag = true;
-            int num2 = FormationController.FORMATION_LENGTH * 3;
-            for (int j = 0; j < num2; j++)
+            bool isFree = true;
+            int slotCount = FormationController.FORMATION_LENGTH * 3;
+            for (int j = 0; j < slotCount; j++)
             {
-                GameObject gameObject = xMyteam.FindSubObject(j.ToString());
-                if (gameObject.activeSelf)
+                GameObject slotObj = xMyteam.FindSubObject(j.ToString());
+                if (slotObj.activeSelf)
                 {
-                    componentInChildren = gameObject.GetComponentInChildren<XModelPreviewer>();
-                    if (componentInChildren != null && i == componentInChildren.rttNo)
+                    previewer = slotObj.GetComponentInChildren<XModelPreviewer>();
+                    if (previewer != null && i == previewer.rttNo)
                     {
-                        flag = false;
+                        isFree = false;
                         break;
                     }
                 }
             }
-            if (flag)
+            if (isFree)
             {
                 return i;
             }
@@ -577,9 +574,9 @@ public class UIAdjustTeam : XUI
         s_team.SetSubJsonTree(hero.GetString("uid"), hero);
         xWidget<UILabel>("my_total_combat_power").text = GetTeamCombatPower().ToString();
         UpdateMyTeamPreview();
-        if (m_heroUIDVbMap.TryGetValue(hero.GetString("uid"), out XViewBox value))
+        if (m_heroUIDVbMap.TryGetValue(hero.GetString("uid"), out XViewBox viewBox))
         {
-            value.SetTick(true);
+            viewBox.SetTick(true);
         }
     }
 
@@ -588,9 +585,9 @@ public class UIAdjustTeam : XUI
         s_team.Remove(hero.GetString("uid"));
         xWidget<UILabel>("my_total_combat_power").text = GetTeamCombatPower().ToString();
         UpdateMyTeamPreview();
-        if (m_heroUIDVbMap.TryGetValue(hero.GetString("uid"), out XViewBox value))
+        if (m_heroUIDVbMap.TryGetValue(hero.GetString("uid"), out XViewBox viewBox))
         {
-            value.SetTick(false);
+            viewBox.SetTick(false);
         }
     }
 
@@ -612,11 +609,11 @@ public class UIAdjustTeam : XUI
     private bool IsCanFight(JsonTree hero, out string error)
     {
         error = string.Empty;
-        string @string = hero.GetString("id");
-        foreach (KeyValuePair<string, object> item in s_team)
+        string heroId = hero.GetString("id");
+        foreach (KeyValuePair<string, object> member in s_team)
         {
-            JsonTree jsonTree = item.Value as JsonTree;
-            if (jsonTree.GetString("id") == @string)
+            JsonTree teamHero = member.Value as JsonTree;
+            if (teamHero.GetString("id") == heroId)
             {
                 error = "s_error_can_not_use_same_hero";
                 return false;
@@ -628,23 +625,22 @@ public class UIAdjustTeam : XUI
 
     private bool IsCanHire(JsonTree friendHero, out string error)
     {
-        string @string = friendHero.GetString("id");
-        string string2 = friendHero.GetString("uid");
+        string uid = friendHero.GetString("uid");
         error = string.Empty;
         if (friendHero.GetInt("level") > m_propCtrl.GetInt("level"))
         {
             error = "s_error_hire_level_limit";
             return false;
         }
-        int num = 0;
+        int newHireCount = 0;
         foreach (KeyValuePair<string, object> item in s_team)
         {
             if (!m_heroCtrl.IsOwnHeroByUID(item.Key) && !IsInHire(item.Key))
             {
-                num++;
+                newHireCount++;
             }
         }
-        if (!IsInHire(string2) && m_hiredFriends.Count + num >= m_hireHeroLimit)
+        if (!IsInHire(uid) && m_hiredFriends.Count + newHireCount >= m_hireHeroLimit)
         {
             error = string.Format(Localization.Get("s_error_hire_limit"), m_hireHeroLimit);
             return false;
@@ -663,12 +659,12 @@ public class UIAdjustTeam : XUI
         {
             return "ok";
         }
-        JsonTree subJsonTree = m_heroListState.GetSubJsonTree(hero.GetString("uid"));
-        if (subJsonTree == null)
+        JsonTree heroState = m_heroListState.GetSubJsonTree(hero.GetString("uid"));
+        if (heroState == null)
         {
             return "ok";
         }
-        if (subJsonTree.GetBool("death"))
+        if (heroState.GetBool("death"))
         {
             return "death";
         }
@@ -682,66 +678,66 @@ public class UIAdjustTeam : XUI
 
     private int GetTeamCombatPower()
     {
-        int num = 0;
+        int combatPower = 0;
         foreach (KeyValuePair<string, object> item in s_team)
         {
-            JsonTree jsonTree = item.Value as JsonTree;
-            num += HeroController.GetCombatPower(jsonTree);
+            JsonTree hero = item.Value as JsonTree;
+            combatPower += HeroController.GetCombatPower(hero);
         }
-        return num;
+        return combatPower;
     }
 
     public List<JsonTree> GetTeamHeros()
     {
-        List<JsonTree> list = new List<JsonTree>();
+        List<JsonTree> heros = new List<JsonTree>();
         if (s_team == null)
         {
-            return list;
+            return heros;
         }
         foreach (KeyValuePair<string, object> item in s_team)
         {
-            list.Add(item.Value as JsonTree);
+            heros.Add(item.Value as JsonTree);
         }
-        FormationController.SortHeros(list);
-        return list;
+        FormationController.SortHeros(heros);
+        return heros;
     }
 
     public static JsonTree GetTeam()
     {
-        JsonTree jsonTree = new JsonTree();
+        JsonTree team = new JsonTree();
         foreach (KeyValuePair<string, object> item in s_team)
         {
-            jsonTree.SetSubJsonTree(item.Key, new JsonTree());
+            team.SetSubJsonTree(item.Key, new JsonTree());
         }
-        return jsonTree;
+        return team;
     }
 
     public static JsonTree GetMyTeam()
     {
-        JsonTree jsonTree = new JsonTree();
+        JsonTree myTeam = new JsonTree();
         foreach (KeyValuePair<string, object> item in s_team)
         {
-            JsonTree jsonTree2 = item.Value as JsonTree;
-            if (!jsonTree2.GetBool("friend_hero"))
+            JsonTree hero = item.Value as JsonTree;
+            if (!hero.GetBool("friend_hero"))
             {
-                jsonTree.SetSubJsonTree(jsonTree2.GetString("uid"), jsonTree2);
+                myTeam.SetSubJsonTree(hero.GetString("uid"), hero);
             }
         }
-        return jsonTree;
+        return myTeam;
     }
 
     public static JsonTree GetFriendHeros()
     {
-        JsonTree jsonTree = new JsonTree();
+        JsonTree friendHeros = new JsonTree();
         foreach (KeyValuePair<string, object> item in s_team)
         {
-            JsonTree jsonTree2 = item.Value as JsonTree;
-            if (jsonTree2.GetBool("friend_hero"))
+            JsonTree hero = item.Value as JsonTree;
+            if (hero.GetBool("friend_hero"))
             {
-                jsonTree.SetSubJsonTree(jsonTree2.GetString("uid"), jsonTree2);
+                friendHeros.SetSubJsonTree(hero.GetString("uid"), hero);
             }
         }
-        return jsonTree;
+        return friendHeros;
     }
 
     public static void ShowAdjustTeamUI(JsonTree team, EventDelegate.Callback okCB, EventDelegate.Callback goNextCB = null)
@@ -751,14 +747,14 @@ public class UIAdjustTeam : XUI
 
     public static void ShowAdjustTeamUI(JsonTree team, JsonTree herosState, EventDelegate.Callback okCB, EventDelegate.Callback goNextCB)
     {
-        JsonTree jsonTree = new JsonTree();
+        JsonTree heroList = new JsonTree();
         HeroController heroController = GlobalManager.main_actor.GetHeroController();
         foreach (KeyValuePair<string, object> item in team)
         {
             JsonTree heroByUID = heroController.GetHeroByUID(item.Key);
-            jsonTree.SetSubJsonTree(item.Key, heroByUID);
+            heroList.SetSubJsonTree(item.Key, heroByUID);
         }
-        ShowAdjustTeamUIByHeroList(jsonTree, herosState, null, 0, okCB, goNextCB);
+        ShowAdjustTeamUIByHeroList(heroList, herosState, null, 0, okCB, goNextCB);
     }
 
     public static void ShowAdjustTeamUIByHeroList(JsonTree heroList, JsonTree herosState, JsonTree hiredFriends, int hireHeroLimit, EventDelegate.Callback okCB, EventDelegate.Callback goNextCB)
@@ -781,22 +777,22 @@ public class UIAdjustTeam : XUI
         {
             return (!IsDeath(e1)) ? (-1) : 1;
         }
-        int num = e1.GetInt("level");
-        int num2 = e2.GetInt("level");
-        return -num.CompareTo(num2);
+        int level1 = e1.GetInt("level");
+        int level2 = e2.GetInt("level");
+        return -level1.CompareTo(level2);
     }
 
     private int CompareFriendHeros(JsonTree a, JsonTree b)
     {
-        JsonTree friendHero = m_friendCtrl.GetFriendHero(a);
-        JsonTree friendHero2 = m_friendCtrl.GetFriendHero(b);
-        int combatPower = HeroController.GetCombatPower(friendHero);
-        int combatPower2 = HeroController.GetCombatPower(friendHero2);
-        if (combatPower > combatPower2)
+        JsonTree heroA = m_friendCtrl.GetFriendHero(a);
+        JsonTree heroB = m_friendCtrl.GetFriendHero(b);
+        int powerA = HeroController.GetCombatPower(heroA);
+        int powerB = HeroController.GetCombatPower(heroB);
+        if (powerA > powerB)
         {
             return -1;
         }
-        return (combatPower < combatPower2) ? 1 : 0;
+        return (powerA < powerB) ? 1 : 0;
     }
 
     private class FormationPos
