@@ -47,14 +47,12 @@ public class XLayout : UIWidget
 
 	public XLayout AddVertical()
 	{
-		XLayout result = this.AddLayout(XLayout.Direction.Vertical);
-		return result;
+		return this.AddLayout(XLayout.Direction.Vertical);
 	}
 
 	public XLayout AddHorizontal()
 	{
-		XLayout result = this.AddLayout(XLayout.Direction.Horizontal);
-		return result;
+		return this.AddLayout(XLayout.Direction.Horizontal);
 	}
 
 	/// <summary>
@@ -101,8 +99,8 @@ public class XLayout : UIWidget
 
 	public XLayout AddText(string text)
 	{
-		UILabel result;
-		return this.AddText(text, out result);
+		UILabel label;
+		return this.AddText(text, out label);
 	}
 
 	public XLayout AddTextKey(string text, out UILabel widget)
@@ -119,8 +117,8 @@ public class XLayout : UIWidget
 
 	public XLayout AddTextKey(string text)
 	{
-		UILabel result;
-		return this.AddTextKey(text, out result);
+		UILabel label;
+		return this.AddTextKey(text, out label);
 	}
 
 	/// <summary>
@@ -129,10 +127,10 @@ public class XLayout : UIWidget
 	/// </summary>
 	private string __AddBBCode(string text)
 	{
-		string text2 = this.css.GetString("text_color");
-		if (!this.m_textColor.HasValue && !string.IsNullOrEmpty(text2))
+		string cssColor = this.css.GetString("text_color");
+		if (!this.m_textColor.HasValue && !string.IsNullOrEmpty(cssColor))
 		{
-			this.m_textColor = new Color?(XColorTable.NameToColor(text2));
+			this.m_textColor = new Color?(XColorTable.NameToColor(cssColor));
 		}
 		if (this.m_textColor.HasValue)
 		{
@@ -147,8 +145,8 @@ public class XLayout : UIWidget
 
 	public XLayout AddAtlasSprite(string name)
 	{
-		UISprite uisprite;
-		return this.AddAtlasSprite(name, out uisprite);
+		UISprite sprite;
+		return this.AddAtlasSprite(name, out sprite);
 	}
 
 	public XLayout AddAtlasSprite(string name, out UISprite sprite)
@@ -173,8 +171,8 @@ public class XLayout : UIWidget
 
 	public XLayout AddSprite(string name)
 	{
-		UISprite uisprite;
-		return this.AddSprite(name, out uisprite);
+		UISprite sprite;
+		return this.AddSprite(name, out sprite);
 	}
 
 	public XLayout AddWidget(string widget_style, out UIWidget widget)
@@ -216,11 +214,11 @@ public class XLayout : UIWidget
 
 	public XLayout AddButton(string text, EventDelegate.Callback cb)
 	{
-		UIButton uibutton;
-		this.AddButton(text, out uibutton);
-		if (uibutton)
+		UIButton button;
+		this.AddButton(text, out button);
+		if (button)
 		{
-			uibutton.SetListener(cb);
+			button.SetListener(cb);
 		}
 		return this;
 	}
@@ -242,60 +240,60 @@ public class XLayout : UIWidget
 	/// </summary>
 	private void __Layout()
 	{
-		Vector2 zero = Vector2.zero;
-		foreach (UIWidget uiwidget in this.m_children)
+		Vector2 size = Vector2.zero;
+		foreach (UIWidget child in this.m_children)
 		{
-			XLayout xlayout = uiwidget as XLayout;
-			if (xlayout)
+			XLayout childLayout = child as XLayout;
+			if (childLayout)
 			{
-				xlayout.__Layout();
+				childLayout.__Layout();
 			}
-			UILabel uilabel = uiwidget as UILabel;
-			if (uilabel != null)
+			UILabel label = child as UILabel;
+			if (label != null)
 			{
-				uilabel.pivot = this.align;
+				label.pivot = this.align;
 				if (this.font_size > 0)
 				{
-					uilabel.fontSize = this.font_size;
+					label.fontSize = this.font_size;
 				}
 			}
 			// Horizontal sums widths and takes the tallest height; vertical does the reverse.
 			// Example: children 100x20 and 50x40 in a row give 150x40 before clamping.
 			if (this.auto_adjust_size)
 			{
-				uiwidget.width = (int)Mathf.Min((float)uiwidget.width, this.max_size.x);
-				uiwidget.height = (int)Math.Min((float)uiwidget.height, this.max_size.y);
-				if (uilabel != null)
+				child.width = (int)Mathf.Min((float)child.width, this.max_size.x);
+				child.height = (int)Math.Min((float)child.height, this.max_size.y);
+				if (label != null)
 				{
-					uilabel.overflowMethod = UILabel.Overflow.ShrinkContent;
+					label.overflowMethod = UILabel.Overflow.ShrinkContent;
 				}
 				if (this.m_dir == XLayout.Direction.Horizontal)
 				{
-					zero.x += (float)uiwidget.width;
-					zero.y = Mathf.Max(zero.y, (float)uiwidget.height);
+					size.x += (float)child.width;
+					size.y = Mathf.Max(size.y, (float)child.height);
 				}
 				else
 				{
-					zero.x = Mathf.Max(zero.x, (float)uiwidget.width);
-					zero.y += (float)uiwidget.height;
+					size.x = Mathf.Max(size.x, (float)child.width);
+					size.y += (float)child.height;
 				}
 			}
 			// Widening to min_size runs after the sum, so that growth is not counted in this
 			// layout's own size.
 			if (this.adjust_widget)
 			{
-				uiwidget.width = (int)Mathf.Max((float)uiwidget.width, this.min_size.x);
-				uiwidget.height = (int)Math.Max((float)uiwidget.height, this.min_size.y);
+				child.width = (int)Mathf.Max((float)child.width, this.min_size.x);
+				child.height = (int)Math.Max((float)child.height, this.min_size.y);
 			}
 		}
 		// The summed size is clamped between min_size and max_size; without auto_adjust_size the
 		// layout keeps its current size.
 		if (this.auto_adjust_size)
 		{
-			zero = Vector2.Max(this.min_size, zero);
-			zero = Vector2.Min(this.max_size, zero);
-			this.width = (int)zero.x;
-			this.height = (int)zero.y;
+			size = Vector2.Max(this.min_size, size);
+			size = Vector2.Min(this.max_size, size);
+			this.width = (int)size.x;
+			this.height = (int)size.y;
 		}
 		// The background is stretched only after the final size is known, before children are
 		// positioned.
@@ -319,9 +317,9 @@ public class XLayout : UIWidget
 	/// </summary>
 	public void Clear()
 	{
-		foreach (UIWidget uiwidget in this.m_children)
+		foreach (UIWidget child in this.m_children)
 		{
-			UnityEngine.Object.Destroy(uiwidget.gameObject);
+			UnityEngine.Object.Destroy(child.gameObject);
 		}
 		this.m_children.Clear();
 	}
@@ -394,7 +392,7 @@ public class XLayout : UIWidget
 	{
 		get
 		{
-			return new Vector2((float)this.css.GetInt("max_width", 2147483647), (float)this.css.GetInt("max_height", 2147483647));
+			return new Vector2((float)this.css.GetInt("max_width", int.MaxValue), (float)this.css.GetInt("max_height", int.MaxValue));
 		}
 	}
 
@@ -466,9 +464,8 @@ public class XLayout : UIWidget
 			{
 				return this.m_align.Value;
 			}
-			string @string = this.css.GetString("align", "left");
-			UIWidget.Pivot result = (UIWidget.Pivot)Enum.Parse(typeof(UIWidget.Pivot), @string, true);
-			return result;
+			string alignName = this.css.GetString("align", "left");
+			return (UIWidget.Pivot)Enum.Parse(typeof(UIWidget.Pivot), alignName, true);
 		}
 		set
 		{
@@ -509,17 +506,17 @@ public class XLayout : UIWidget
 	/// </summary>
 	public void AddEmptyRow(int height)
 	{
-		XLayout xlayout = this.AddHorizontal();
-		xlayout.m_minSize = new Vector2?(new Vector2(0f, (float)height));
+		XLayout row = this.AddHorizontal();
+		row.m_minSize = new Vector2?(new Vector2(0f, (float)height));
 	}
 
 	public void AddSeperateBar(string name, int width, int height)
 	{
-		XLayout xlayout = this.AddHorizontal();
-		xlayout.m_minSize = new Vector2?(new Vector2(0f, (float)height));
-		UISprite uisprite;
-		xlayout.AddSprite(name, out uisprite);
-		uisprite.width = width;
+		XLayout row = this.AddHorizontal();
+		row.m_minSize = new Vector2?(new Vector2(0f, (float)height));
+		UISprite bar;
+		row.AddSprite(name, out bar);
+		bar.width = width;
 	}
 
 	public void AddMaxSkillPoints(int count)
@@ -535,9 +532,9 @@ public class XLayout : UIWidget
 
 	public void AddItemList(List<ID_Count> item_list, int columns = 0)
 	{
-		XViewboxList xviewboxList;
-		this.AddViewboxList("viewbox_list_style", out xviewboxList);
-		xviewboxList.SetItemList(item_list, true, columns);
+		XViewboxList viewboxList;
+		this.AddViewboxList("viewbox_list_style", out viewboxList);
+		viewboxList.SetItemList(item_list, true, columns);
 	}
 
 	public bool AddItemNeedList(List<string> item_list)
@@ -551,7 +548,7 @@ public class XLayout : UIWidget
 	/// </summary>
 	public bool AddItemNeedList(List<ID_Count> ids)
 	{
-		XLayout xlayout = this.AddHorizontal();
+		XLayout row = this.AddHorizontal();
 		ItemController itemController = GlobalManager.main_actor.GetItemController();
 		bool result = true;
 		for (int i = 0; i < ids.Count; i++)
@@ -560,10 +557,10 @@ public class XLayout : UIWidget
 			if (count > 0)
 			{
 				UIWidget widget;
-				xlayout.AddWidget("item_need_style", out widget);
-				XItemNeed componentInChildren = widget.GetComponentInChildren<XItemNeed>();
-				componentInChildren.item_id = ids[i].id;
-				componentInChildren.need_count = count;
+				row.AddWidget("item_need_style", out widget);
+				XItemNeed itemNeed = widget.GetComponentInChildren<XItemNeed>();
+				itemNeed.item_id = ids[i].id;
+				itemNeed.need_count = count;
 				if (itemController.GetItemCount(ids[i].id) < count)
 				{
 					result = false;
@@ -575,18 +572,18 @@ public class XLayout : UIWidget
 
 	public void AddDiamond(int count)
 	{
-		UIWidget uiwidget;
-		this.AddHorizontal().AddWidget("money_count", out uiwidget);
-		uiwidget.GetComponentInChildren<UILabel>().text = " X " + count;
-		uiwidget.GetComponentInChildren<UISprite>().SetSpriteName("Icon_diamond");
+		UIWidget countWidget;
+		this.AddHorizontal().AddWidget("money_count", out countWidget);
+		countWidget.GetComponentInChildren<UILabel>().text = " X " + count;
+		countWidget.GetComponentInChildren<UISprite>().SetSpriteName("Icon_diamond");
 	}
 
 	public void AddTW(int count)
 	{
-		UIWidget uiwidget;
-		this.AddHorizontal().AddWidget("money_count", out uiwidget);
-		uiwidget.GetComponentInChildren<UILabel>().text = " X " + count;
-		uiwidget.GetComponentInChildren<UISprite>().SetSpriteName("tw");
+		UIWidget countWidget;
+		this.AddHorizontal().AddWidget("money_count", out countWidget);
+		countWidget.GetComponentInChildren<UILabel>().text = " X " + count;
+		countWidget.GetComponentInChildren<UISprite>().SetSpriteName("tw");
 	}
 
 	/// <summary>
@@ -595,73 +592,73 @@ public class XLayout : UIWidget
 	/// </summary>
 	public bool AddDiamondNeed(int count)
 	{
-		UIWidget uiwidget;
-		this.AddHorizontal().AddWidget("money_need_style", out uiwidget);
-		UILabel componentInChildren = uiwidget.GetComponentInChildren<UILabel>();
-		componentInChildren.text = count.ToString();
-		uiwidget.GetComponentInChildren<UISprite>().SetSpriteName("Icon_diamond");
-		componentInChildren.text = count.ToString();
-		bool flag = GlobalManager.main_actor.GetPropController().GetInt("diamond") >= count;
-		componentInChildren.color = ((!flag) ? Color.red : Color.white);
-		return flag;
+		UIWidget needWidget;
+		this.AddHorizontal().AddWidget("money_need_style", out needWidget);
+		UILabel countLabel = needWidget.GetComponentInChildren<UILabel>();
+		countLabel.text = count.ToString();
+		needWidget.GetComponentInChildren<UISprite>().SetSpriteName("Icon_diamond");
+		countLabel.text = count.ToString();
+		bool canAfford = GlobalManager.main_actor.GetPropController().GetInt("diamond") >= count;
+		countLabel.color = ((!canAfford) ? Color.red : Color.white);
+		return canAfford;
 	}
 
 	public void AddMoney(int count)
 	{
-		UIWidget uiwidget;
-		this.AddHorizontal().AddWidget("money_count", out uiwidget);
-		uiwidget.GetComponentInChildren<UILabel>().text = " X " + count;
-		uiwidget.GetComponentInChildren<UISprite>().SetSpriteName("Icon_coin");
+		UIWidget countWidget;
+		this.AddHorizontal().AddWidget("money_count", out countWidget);
+		countWidget.GetComponentInChildren<UILabel>().text = " X " + count;
+		countWidget.GetComponentInChildren<UISprite>().SetSpriteName("Icon_coin");
 	}
 
 	public bool AddMoneyNeed(int count)
 	{
-		UIWidget uiwidget;
-		this.AddHorizontal().AddWidget("money_need_style", out uiwidget);
-		XMoneyNeed xmoneyNeed = uiwidget.gameObject.CheckAddComponent<XMoneyNeed>();
-		xmoneyNeed.SetMoneyCount(count);
-		uiwidget.GetComponentInChildren<UISprite>().SetSpriteName("Icon_coin");
+		UIWidget needWidget;
+		this.AddHorizontal().AddWidget("money_need_style", out needWidget);
+		XMoneyNeed moneyNeed = needWidget.gameObject.CheckAddComponent<XMoneyNeed>();
+		moneyNeed.SetMoneyCount(count);
+		needWidget.GetComponentInChildren<UISprite>().SetSpriteName("Icon_coin");
 		return GlobalManager.main_actor.GetPropController().GetInt("money") >= count;
 	}
 
 	public void AddHonor(int count)
 	{
-		UIWidget uiwidget;
-		this.AddHorizontal().AddWidget("money_count", out uiwidget);
-		uiwidget.GetComponentInChildren<UILabel>().text = " X " + count;
-		uiwidget.GetComponentInChildren<UISprite>().SetSpriteName("arena_honor");
+		UIWidget countWidget;
+		this.AddHorizontal().AddWidget("money_count", out countWidget);
+		countWidget.GetComponentInChildren<UILabel>().text = " X " + count;
+		countWidget.GetComponentInChildren<UISprite>().SetSpriteName("arena_honor");
 	}
 
 	public void AddEMedal(int count)
 	{
-		UIWidget uiwidget;
-		this.AddHorizontal().AddWidget("money_count", out uiwidget);
-		uiwidget.GetComponentInChildren<UILabel>().text = " X " + count;
-		uiwidget.GetComponentInChildren<UISprite>().SetSpriteName("icon_adventure_medal");
+		UIWidget countWidget;
+		this.AddHorizontal().AddWidget("money_count", out countWidget);
+		countWidget.GetComponentInChildren<UILabel>().text = " X " + count;
+		countWidget.GetComponentInChildren<UISprite>().SetSpriteName("icon_adventure_medal");
 	}
 
 	public void AddEnergy(int count)
 	{
-		UIWidget uiwidget;
-		this.AddHorizontal().AddWidget("money_count", out uiwidget);
-		uiwidget.GetComponentInChildren<UILabel>().text = " X " + count;
-		uiwidget.GetComponentInChildren<UISprite>().SetSpriteName("icon_energy");
+		UIWidget countWidget;
+		this.AddHorizontal().AddWidget("money_count", out countWidget);
+		countWidget.GetComponentInChildren<UILabel>().text = " X " + count;
+		countWidget.GetComponentInChildren<UISprite>().SetSpriteName("icon_energy");
 	}
 
 	public void AddExp(int count)
 	{
-		UIWidget uiwidget;
-		this.AddHorizontal().AddWidget("money_count", out uiwidget);
-		uiwidget.GetComponentInChildren<UILabel>().text = " X " + count;
-		uiwidget.GetComponentInChildren<UISprite>().SetSpriteName("EXP");
+		UIWidget countWidget;
+		this.AddHorizontal().AddWidget("money_count", out countWidget);
+		countWidget.GetComponentInChildren<UILabel>().text = " X " + count;
+		countWidget.GetComponentInChildren<UISprite>().SetSpriteName("EXP");
 	}
 
 	public void AddStamina(int count)
 	{
-		UIWidget uiwidget;
-		this.AddHorizontal().AddWidget("money_count", out uiwidget);
-		uiwidget.GetComponentInChildren<UILabel>().text = " X " + count;
-		uiwidget.GetComponentInChildren<UISprite>().SetSpriteName("Icon_stamina");
+		UIWidget countWidget;
+		this.AddHorizontal().AddWidget("money_count", out countWidget);
+		countWidget.GetComponentInChildren<UILabel>().text = " X " + count;
+		countWidget.GetComponentInChildren<UISprite>().SetSpriteName("Icon_stamina");
 	}
 
 	/// <summary>
@@ -669,46 +666,45 @@ public class XLayout : UIWidget
 	/// </summary>
 	public void AddRewards(JsonTree cfg)
 	{
-		XLayout xlayout = this;
-		int @int = cfg.GetInt("money");
-		if (@int != 0)
+		int money = cfg.GetInt("money");
+		if (money != 0)
 		{
-			xlayout.AddMoney(@int);
+			this.AddMoney(money);
 		}
-		int int2 = cfg.GetInt("diamond");
-		if (int2 != 0)
+		int diamond = cfg.GetInt("diamond");
+		if (diamond != 0)
 		{
-			xlayout.AddDiamond(int2);
+			this.AddDiamond(diamond);
 		}
-		int int3 = cfg.GetInt("exp");
-		if (int3 != 0)
+		int exp = cfg.GetInt("exp");
+		if (exp != 0)
 		{
-			xlayout.AddExp(int3);
+			this.AddExp(exp);
 		}
-		int int4 = cfg.GetInt("honor");
-		if (int4 != 0)
+		int honor = cfg.GetInt("honor");
+		if (honor != 0)
 		{
-			xlayout.AddHonor(int4);
+			this.AddHonor(honor);
 		}
-		int int5 = cfg.GetInt("energy");
-		if (int5 != 0)
+		int energy = cfg.GetInt("energy");
+		if (energy != 0)
 		{
-			xlayout.AddEnergy(int5);
+			this.AddEnergy(energy);
 		}
-		int int6 = cfg.GetInt("stamina");
-		if (int6 != 0)
+		int stamina = cfg.GetInt("stamina");
+		if (stamina != 0)
 		{
-			xlayout.AddStamina(int6);
+			this.AddStamina(stamina);
 		}
-		int int7 = cfg.GetInt("e_medal");
-		if (int7 != 0)
+		int eMedal = cfg.GetInt("e_medal");
+		if (eMedal != 0)
 		{
-			xlayout.AddEMedal(int7);
+			this.AddEMedal(eMedal);
 		}
-		List<string> stringList = cfg.GetStringList("item_list");
-		if (stringList.Count != 0)
+		List<string> itemList = cfg.GetStringList("item_list");
+		if (itemList.Count != 0)
 		{
-			xlayout.AddItemList(stringList);
+			this.AddItemList(itemList);
 		}
 	}
 
