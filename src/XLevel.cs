@@ -151,36 +151,36 @@ public class XLevel : XUIBehaviour
 	{
 		try
 		{
-			MAINLINE_LEVEL_TYPE @enum = level.GetEnum<MAINLINE_LEVEL_TYPE>("type");
-			int @int = level.GetInt("star_level");
+			MAINLINE_LEVEL_TYPE levelType = level.GetEnum<MAINLINE_LEVEL_TYPE>("type");
+			int starCount = level.GetInt("star_level");
 			// Stars are hidden when star_level is 0 and always for Treasure stages.
-			if (@int == 0 || @enum == MAINLINE_LEVEL_TYPE.Treasure)
+			if (starCount == 0 || levelType == MAINLINE_LEVEL_TYPE.Treasure)
 			{
 				this.starLevel.SetActive(false);
 			}
 			else
 			{
 				this.starLevel.SetActive(true);
-				this.starLevel.GetComponent<XStarLevel>().SetStarLevel(@int);
+				this.starLevel.GetComponent<XStarLevel>().SetStarLevel(starCount);
 			}
 			this.highlight.SetActive(false);
-			List<string> stringList = level.GetStringList("drop_item_ids");
-			XList component = this.itemList.GetComponent<XList>();
+			List<string> dropItemIds = level.GetStringList("drop_item_ids");
+			XList dropList = this.itemList.GetComponent<XList>();
 			// Resize reuses existing drop slots and only adds or removes the difference.
-			component.Resize(stringList.Count);
-			for (int i = 0; i < stringList.Count; i++)
+			dropList.Resize(dropItemIds.Count);
+			for (int i = 0; i < dropItemIds.Count; i++)
 			{
-				XViewBox componentInChildren = component[i].GetComponentInChildren<XViewBox>();
-				componentInChildren.showTip = false;
-				componentInChildren.SetItem(stringList[i]);
+				XViewBox viewBox = dropList[i].GetComponentInChildren<XViewBox>();
+				viewBox.showTip = false;
+				viewBox.SetItem(dropItemIds[i]);
 			}
-			XViewBox component2 = this.box.GetComponent<XViewBox>();
-			component2.SetIcon(level.GetString("icon"));
+			XViewBox boxViewBox = this.box.GetComponent<XViewBox>();
+			boxViewBox.SetIcon(level.GetString("icon"));
 			// "border" defaults to 1 and indexes s_findingQualityBorders directly; an out-of-range
 			// value throws and is logged.
-			component2.SetBorder(XViewBox.s_findingQualityBorders[level.GetInt("border", 1)]);
-			this.SetBg(@enum);
-			if (@enum == MAINLINE_LEVEL_TYPE.Boss)
+			boxViewBox.SetBorder(XViewBox.s_findingQualityBorders[level.GetInt("border", 1)]);
+			this.SetBg(levelType);
+			if (levelType == MAINLINE_LEVEL_TYPE.Boss)
 			{
 				this.bossTag.SetActive(true);
 			}
@@ -189,7 +189,7 @@ public class XLevel : XUIBehaviour
 				this.bossTag.SetActive(false);
 			}
 			this.levelName.GetComponent<UILabel>().SetTextKey(level.GetString("name"));
-			if (@enum == MAINLINE_LEVEL_TYPE.Treasure)
+			if (levelType == MAINLINE_LEVEL_TYPE.Treasure)
 			{
 				// The pass mark applies only to Treasure stages, shown when "once" is set.
 				this.pass.SetActive(level.GetBool("once"));
@@ -219,13 +219,13 @@ public class XLevel : XUIBehaviour
 	/// </summary>
 	public void SetGray(bool b)
 	{
-		XList component = this.itemList.GetComponent<XList>();
-		foreach (UIWidget uiwidget in component)
+		XList dropList = this.itemList.GetComponent<XList>();
+		foreach (UIWidget dropSlot in dropList)
 		{
-			uiwidget.GetComponent<XViewBox>().SetGray(!b);
+			dropSlot.GetComponent<XViewBox>().SetGray(!b);
 		}
-		XViewBox component2 = this.box.GetComponent<XViewBox>();
-		component2.SetGray(!b);
+		XViewBox boxViewBox = this.box.GetComponent<XViewBox>();
+		boxViewBox.SetGray(!b);
 		if (b)
 		{
 			this.levelName.GetComponent<UILabel>().color = Color.white;
