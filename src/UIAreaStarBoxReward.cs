@@ -13,39 +13,37 @@ public class UIAreaStarBoxReward : XUI
         base.OnShow(e);
         try
         {
-            List<ID_Count> list = JsonTree.ToID_CountArray(e.ps.GetSubJsonTree("items"));
-            int @int = e.ps.GetInt("money");
-            int int2 = e.ps.GetInt("diamonds");
+            List<ID_Count> items = JsonTree.ToID_CountArray(e.ps.GetSubJsonTree("items"));
+            int money = e.ps.GetInt("money");
+            int diamonds = e.ps.GetInt("diamonds");
             XLayout layout = xWidget<XLayout>("Layout");
             layout.Clear();
             layout.auto_adjust_size = false;
-            XLayout xLayout = layout.AddHorizontal();
-            if (@int > 0)
+            XLayout row = layout.AddHorizontal();
+            if (money > 0)
             {
-                xLayout.AddHorizontal().AddWidget("money_count", out UIWidget widget);
-                widget.GetComponentInChildren<UILabel>().text = "X " + @int;
+                row.AddHorizontal().AddWidget("money_count", out UIWidget moneyWidget);
+                moneyWidget.GetComponentInChildren<UILabel>().text = "X " + money;
             }
-            if (int2 > 0)
+            if (diamonds > 0)
             {
-                xLayout.AddHorizontal().AddWidget("diamond_count", out UIWidget widget2);
-                widget2.GetComponentInChildren<UILabel>().text = "X " + int2;
+                row.AddHorizontal().AddWidget("diamond_count", out UIWidget diamondWidget);
+                diamondWidget.GetComponentInChildren<UILabel>().text = "X " + diamonds;
             }
             layout.Layout();
-            List<string> list2 = new List<string>();
-            foreach (ID_Count item in list)
+            List<string> itemIds = new List<string>();
+            foreach (ID_Count item in items)
             {
-                ID_Count iD_Count = item;
-                for (int i = 0; i < iD_Count.count; i++)
+                for (int i = 0; i < item.count; i++)
                 {
-                    list2.Add(iD_Count.id);
+                    itemIds.Add(item.id);
                 }
             }
-            XList xList = xWidget<XList>("ItemList");
-            xList.Resize(list2.Count);
-            for (int j = 0; j < list2.Count; j++)
+            XList itemList = xWidget<XList>("ItemList");
+            itemList.Resize(itemIds.Count);
+            for (int j = 0; j < itemIds.Count; j++)
             {
-                UIWidget widget3 = xList[j];
-                widget3.GetComponent<XViewBox>().SetItem(list2[j]);
+                itemList[j].GetComponent<XViewBox>().SetItem(itemIds[j]);
             }
         }
         catch (Exception ex)
