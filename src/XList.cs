@@ -36,10 +36,9 @@ public class XList : MonoBehaviour, IEnumerable, IEnumerable<UIWidget>
 			if (this.m_children == null)
 			{
 				this.m_children = new List<UIWidget>();
-				IEnumerable<GameObject> subObjects = base.gameObject.GetSubObjects();
-				foreach (GameObject gameObject in subObjects)
+				foreach (GameObject child in base.gameObject.GetSubObjects())
 				{
-					this.m_children.Add(gameObject.GetComponent<UIWidget>());
+					this.m_children.Add(child.GetComponent<UIWidget>());
 				}
 			}
 			return this.m_children;
@@ -86,12 +85,12 @@ public class XList : MonoBehaviour, IEnumerable, IEnumerable<UIWidget>
 
 	public UIWidget AddElement()
 	{
-		UIWidget uiwidget = this.__CreateElement();
-		if (uiwidget)
+		UIWidget widget = this.__CreateElement();
+		if (widget)
 		{
 			this.Layout();
 		}
-		return uiwidget;
+		return widget;
 	}
 
 	public void Resize(int count)
@@ -121,7 +120,6 @@ public class XList : MonoBehaviour, IEnumerable, IEnumerable<UIWidget>
 	/// </summary>
 	public void RemoveElement(int count)
 	{
-		GameObject gameObject = base.gameObject;
 		count = Mathf.Min(this.children.Count, count);
 		for (int i = this.children.Count - count; i < this.children.Count; i++)
 		{
@@ -137,16 +135,14 @@ public class XList : MonoBehaviour, IEnumerable, IEnumerable<UIWidget>
 	/// </summary>
 	public void Clear()
 	{
-		GameObject gameObject = base.gameObject;
-		List<GameObject> list = new List<GameObject>(gameObject.transform.childCount);
-		foreach (object obj in gameObject.transform)
+		List<GameObject> childObjects = new List<GameObject>(base.gameObject.transform.childCount);
+		foreach (Transform child in base.gameObject.transform)
 		{
-			Transform transform = (Transform)obj;
-			list.Add(transform.gameObject);
+			childObjects.Add(child.gameObject);
 		}
-		foreach (GameObject gameObject2 in list)
+		foreach (GameObject childObject in childObjects)
 		{
-			NGUITools.Destroy(gameObject2);
+			NGUITools.Destroy(childObject);
 		}
 		this.children.Clear();
 	}
@@ -155,8 +151,7 @@ public class XList : MonoBehaviour, IEnumerable, IEnumerable<UIWidget>
 	public void Generate()
 	{
 		this.Clear();
-		UIWidget uiwidget = base.gameObject.CheckAddComponent<UIWidget>();
-		GameObject gameObject = base.gameObject;
+		base.gameObject.CheckAddComponent<UIWidget>();
 		for (int i = 0; i < this.m_initCount; i++)
 		{
 			this.__CreateElement();
@@ -169,19 +164,18 @@ public class XList : MonoBehaviour, IEnumerable, IEnumerable<UIWidget>
 	/// </summary>
 	private UIWidget __CreateElement()
 	{
-		GameObject gameObject = base.gameObject;
-		GameObject gameObject2 = NGUITools.AddChild(gameObject, this.m_element);
-		UIWidget component = gameObject2.GetComponent<UIWidget>();
-		if (component)
+		GameObject clone = NGUITools.AddChild(base.gameObject, this.m_element);
+		UIWidget widget = clone.GetComponent<UIWidget>();
+		if (widget)
 		{
-			this.children.Add(component);
-			component.name = (this.children.Count - 1).ToString();
+			this.children.Add(widget);
+			widget.name = (this.children.Count - 1).ToString();
 		}
 		else
 		{
-			NGUITools.Destroy(gameObject2);
+			NGUITools.Destroy(clone);
 		}
-		return component;
+		return widget;
 	}
 
 	public void Layout()
@@ -189,12 +183,12 @@ public class XList : MonoBehaviour, IEnumerable, IEnumerable<UIWidget>
 		UIMgr.AdjustDepthRecursive(base.gameObject, true, 0);
 		// For Horizontal, m_columns is used as the row count and converted to columns. Example: 7
 		// elements with m_columns 3 give (7+3-1)/3 = 3 columns. m_columns 0 divides by zero.
-		int num = this.m_columns;
+		int columns = this.m_columns;
 		if (this.m_dir == XList.DIR.Horizontal)
 		{
-			num = (this.children.Count + this.m_columns - 1) / this.m_columns;
+			columns = (this.children.Count + this.m_columns - 1) / this.m_columns;
 		}
-		UIGridEx.TableLayout(this.parentWidget, this.children, num, this.x_padding, this.y_padding, this.m_align, this.m_autoAdjustSize);
+		UIGridEx.TableLayout(this.parentWidget, this.children, columns, this.x_padding, this.y_padding, this.m_align, this.m_autoAdjustSize);
 	}
 
 	public UIWidget parentWidget
@@ -216,20 +210,20 @@ public class XList : MonoBehaviour, IEnumerable, IEnumerable<UIWidget>
 		}
 		if (this.m_scrollMode == XList.AUTO_SCROLL_MODE.LAST)
 		{
-			UIWidget widget = this.m_children[this.m_children.Count - 1];
-			UIScrollView uiscrollView = NGUITools.FindInParents<UIScrollView>(base.transform);
-			if (uiscrollView != null)
+			UIWidget lastWidget = this.m_children[this.m_children.Count - 1];
+			UIScrollView scrollView = NGUITools.FindInParents<UIScrollView>(base.transform);
+			if (scrollView != null)
 			{
-				uiscrollView.SetGameObjectOnView(widget.gameObject, true);
+				scrollView.SetGameObjectOnView(lastWidget.gameObject, true);
 			}
 		}
 		else if (this.m_scrollMode == XList.AUTO_SCROLL_MODE.FIRST)
 		{
-			UIWidget widget2 = this.m_children[0];
-			UIScrollView uiscrollView2 = NGUITools.FindInParents<UIScrollView>(base.transform);
-			if (uiscrollView2 != null)
+			UIWidget firstWidget = this.m_children[0];
+			UIScrollView scrollView = NGUITools.FindInParents<UIScrollView>(base.transform);
+			if (scrollView != null)
 			{
-				uiscrollView2.SetGameObjectOnView(widget2.gameObject, true);
+				scrollView.SetGameObjectOnView(firstWidget.gameObject, true);
 			}
 		}
 	}
