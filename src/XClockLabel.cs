@@ -17,7 +17,7 @@ public class XClockLabel : MonoBehaviour {
         {
             System.DateTime dt = System.DateTime.Now;
             // Local time as hours, minutes and seconds, each two digits, e.g. 09:05:03.
-            string text = string.Format("{0:D2}:{1:D2}:{2:D2}", dt.Hour, dt.Minute, dt.Second).ToString();
+            string text = string.Format("{0:D2}:{1:D2}:{2:D2}", dt.Hour, dt.Minute, dt.Second);
             m_label.text = text;
         }
     }
