@@ -141,9 +141,9 @@ public class UIWmlContract : XUI
         valueLabel.text = cfg.GetString("price");
 
         // The reduce button shows only while at least one of this item is picked.
-        int num = m_fragments.GetInt(itemID);
+        int pickedCount = m_fragments.GetInt(itemID);
         GameObject xReduceBtn = xFragmentPanel.FindSubObject("ReduceBtn");
-        if (num > 0)
+        if (pickedCount > 0)
         {
             xReduceBtn.SetActive(true);
             NGUIEx.SetListener(xReduceBtn, () =>
