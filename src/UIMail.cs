@@ -60,7 +60,7 @@ public class UIMail : XUI
 		// Up to three parameters ps_0..ps_2 are filled into the localized text, and only when
 		// ps_count is not zero.
 		if(pCount != 0){
-			text = string.Format(text, m_mail.GetString("ps_0"), m_mail.GetString("ps_1"), m_mail.GetString("ps_2")).ToString();
+			text = string.Format(text, m_mail.GetString("ps_0"), m_mail.GetString("ps_1"), m_mail.GetString("ps_2"));
 		}
 		xWidget<UILabel>("text_text").text = text;
 
