@@ -89,7 +89,6 @@ public class UILevelInfo : XUI
             // passed in dungeon "11".
             if (GlobalManager.instance.guideMgr.state == XGuideMgr.STATE.NOT_FINISHED)
             {
-                string levelId = m_level.GetString("id");
                 string dungeonId = m_level.GetString("dungeon_id");
                 if (!m_mainlineCtrl.IsLevelPass(m_level) && dungeonId == "11")
                 {
@@ -131,9 +130,9 @@ public class UILevelInfo : XUI
         // A shown boss takes one of five slots, so at most four normal monsters are listed, five
         // otherwise; extra ones are not shown.
         int max_count = (boss != null) ? 4 : 5;
-        int min = Mathf.Min(normalMonsters.Count, max_count);
+        int shownCount = Mathf.Min(normalMonsters.Count, max_count);
         XList list = xWidget<XList>("MonsterList");
-        list.Resize(min);
+        list.Resize(shownCount);
 
         int level = m_level.GetInt("level");
         // A level of 0 means monsters are shown at the player's own level.
@@ -142,7 +141,7 @@ public class UILevelInfo : XUI
             level = GlobalManager.main_actor.GetPropController().GetInt("level");
         }
 
-        for (int i = 0; i < min; i++)
+        for (int i = 0; i < shownCount; i++)
         {
             JsonTree cfg = normalMonsters[i];
             list[i].GetComponent<XViewBox>().SetMonster(cfg, level);
@@ -228,14 +227,14 @@ public class UILevelInfo : XUI
             });
 
             GameObject xMultiSweeps = GameObjectEx.FindSubObjectRecursive(gameObject, "MultiSweeps");
-            int num = m_mainlineCtrl.multiSweepsTimes;
+            int multiSweepsTimes = m_mainlineCtrl.multiSweepsTimes;
             // On boss levels the multi-sweep count is the attempts left, not the fixed multi-sweep
             // count.
             if(level_type == MAINLINE_LEVEL_TYPE.Boss)
             {
-                num = m_mainlineCtrl.GetSurplusTimes(m_level);
+                multiSweepsTimes = m_mainlineCtrl.GetSurplusTimes(m_level);
             }
-            xMultiSweeps.GetComponentInChildren<UILabel>().text = string.Format(Localization.Get("s_multi_sweeps"), num);
+            xMultiSweeps.GetComponentInChildren<UILabel>().text = string.Format(Localization.Get("s_multi_sweeps"), multiSweepsTimes);
 
             NGUIEx.SetListener(xButton("MultiSweeps"), () =>
             {
