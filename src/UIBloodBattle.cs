@@ -123,13 +123,13 @@ public class UIBloodBattle : XUI
 
     private void UpdateLevelList()
     {
-        JsonTree jsonTree = ConfigManager.GetConfig("blood_battle");
+        JsonTree levelConfigs = ConfigManager.GetConfig("blood_battle");
         XList xList = xWidget<XList>("LevelList");
         // There is one list row per configured stage, filled in config iteration order, so row i
         // always matches the i-th config entry.
-        xList.Resize(jsonTree.Count);
+        xList.Resize(levelConfigs.Count);
         int i = 0;
-        foreach (KeyValuePair<string, object> pair in jsonTree)
+        foreach (KeyValuePair<string, object> pair in levelConfigs)
         {
             JsonTree cfg = pair.Value as JsonTree;
             JsonTree prop = m_bloodBattleCtrl.GetBloodBattleLevelProp(cfg.GetString("id"));
