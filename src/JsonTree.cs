@@ -789,13 +789,13 @@ public class JsonTree : IEnumerable, IDictionary<string, object>, IResetable
     public void CopyTo(KeyValuePair<string, object>[] array, int arrayIndex)
     {
         if (array == null) throw new ArgumentNullException("array");
-        int num = Count;
+        int remaining = Count;
         // Enumeration includes prototype entries but Count does not, so copying stops after Count
         // items.
         foreach (KeyValuePair<string, object> item in this)
         {
             array[arrayIndex++] = item;
-            if ((--num) <= 0)
+            if ((--remaining) <= 0)
                 return;
         }
     }
