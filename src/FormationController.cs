@@ -415,7 +415,6 @@ public class FormationController : XActorBehaviour, IEnumerable, IEnumerable<Gam
 
         foreach (var hero in m_heros)
         {
-            int cur_rear = 0;
             if (hero == null || hero.IsDead()) continue;
             int x, z;
             gridMgr.GetGridXZ(hero, out x, out z);
@@ -442,7 +441,6 @@ public class FormationController : XActorBehaviour, IEnumerable, IEnumerable<Gam
 
         foreach (var hero in m_heros)
         {
-            int cur_rear = 0;
             if (hero == null || hero.IsDead()) continue;
             int x, z;
             gridMgr.GetGridXZ(hero, out x, out z);
@@ -488,7 +486,7 @@ public class FormationController : XActorBehaviour, IEnumerable, IEnumerable<Gam
 
 	public bool IsAllDead(bool isIncludeSummonMonster )
 	{
-		bool flag = false;
+		bool hasLivingHero = false;
 		
         foreach (var hero in m_heros)
         {
@@ -497,14 +495,14 @@ public class FormationController : XActorBehaviour, IEnumerable, IEnumerable<Gam
                 if (!isIncludeSummonMonster && hero.IsSummonMonster())
                     continue;
 
-                flag = true;
+                hasLivingHero = true;
                 break;
             }
         }
 
         // Returns true for an empty list, or when only summons are alive and
         // isIncludeSummonMonster is false.
-        return !flag;
+        return !hasLivingHero;
     }
 
     /// <summary>
