@@ -71,37 +71,26 @@ public class DevToolsTests
         }
     }
 
-    // The blood battle test enters each stage once: a stage whose config has a match calls back once.
-    [Fact]
-    public void TestBloodBattleEntersEachStageOnce()
-    {
-        using (var run = new GameRun())
-        {
-            Tester(run);
-            var routes = new List<string>();
-            run.Server.Log = s => { lock (routes) routes.Add(s); };
-            run.Play(ToTestUI.Concat(new[] { "click /Desktop/TestUI/UI/TestBloodBattle", "wait 40" }).ToArray());
-            Assert.Contains("blood battle end", run.Errors);
-            int enters = routes.Count(s => s.StartsWith("POST /blood_battle/enter ")), leaves = routes.Count(s => s.StartsWith("POST /blood_battle/leave "));
-            Assert.True(leaves > 0);
-            Assert.Equal(leaves, enters);
-        }
-    }
-
     // The total test as the tester: the controllers' tests, the blood battle stages, the tasks' screens, the formation battle; the city
     // then reopens the hero list that a task opened, going back shows MainUI, and the combat test controllers run to the finish message.
+    // The blood battle stages are entered once each: a stage whose config has a match calls back once.
     [Fact]
     public void TotalTestRunsEveryControllersTestToItsFinishMessage()
     {
         using (var run = new GameRun())
         {
             Tester(run);
+            var routes = new List<string>();
+            run.Server.Log = s => { lock (routes) routes.Add(s); };
             string o = run.Play(ToTestUI.Concat(new[] { "click /Desktop/TestUI/UI/total_test", "wait 150", "screen", "click /Desktop/SystemBar/UI/back",
                 "wait 60", "screen" }).ToArray());
             var screens = o.Split("/Desktop/HeroListUI/UI/hero_count");
             Assert.Equal(2, screens.Length);
             Assert.Contains("/Desktop/MessageBox/UI/Message: total test finish, result: NullReferenceException", screens[1]);
             Assert.Contains("combat blood battle result:success", run.Errors);
+            int enters = routes.Count(s => s.StartsWith("POST /blood_battle/enter ")), leaves = routes.Count(s => s.StartsWith("POST /blood_battle/leave "));
+            Assert.True(leaves > 0);
+            Assert.Equal(leaves, enters);
             // After the blood battle no exception but those of the monsters' AttackController freeze listener, as written.
             string after = run.Errors.Substring(run.Errors.IndexOf("blood battle end"));
             Assert.All(after.Split("[Exception]").Skip(1), e => Assert.Contains("at AttackController.<OnStart>", e));
