@@ -62,7 +62,9 @@ public class SYLoginMgr
                     password = res.GetString("password");
                 }
                 PlayerPrefs.SetString("username", username);
-                PlayerPrefs.SetString("password", password);
+                // Only a guest account's password (made by the server) is kept, for StartLogin; a
+                // player's own password is not stored on the device.
+                PlayerPrefs.SetString("password", login_mode == "guest" ? password : String.Empty);
                 PlayerPrefs.SetString("login_mode", login_mode);
                 m_userID = userID;
                 m_listener.OnLoginReturn("ok", userID, token);
@@ -86,7 +88,7 @@ public class SYLoginMgr
                 m_userID = userID;                
                 m_listener.OnLoginReturn(err, userID, token);
                 PlayerPrefs.SetString("username", username);
-                PlayerPrefs.SetString("password", password);
+                PlayerPrefs.SetString("password", PlayerPrefs.GetString("login_mode") == "guest" ? password : String.Empty);
             }
             else
             {

@@ -38,15 +38,13 @@ public class SmoothFollow : MonoBehaviour
             return;
         }
 
-        // Each frame the yaw eases from the fixed lookAtAngle toward the target's yaw, and the
-        // height eases from the camera's current height. Only height carries over between frames,
-        // so the yaw smoothing never builds up.
+        // Each frame the yaw and the height ease from the camera's current ones toward the target's.
         float wantedRotationAngle = this.target.eulerAngles.y;
         float wantedHeight = this.target.position.y + this.height;
-        float currentRotationAngle = this.lookAtAngle;
+        float currentRotationAngle = base.transform.eulerAngles.y;
         float currentHeight = base.transform.position.y;
         // The Lerp factor is damping × deltaTime. For example, damping 2 at 60 fps moves about 3%
-        // of the gap per frame. A zero rotationDamping leaves the angle at lookAtAngle.
+        // of the gap per frame. A zero rotationDamping keeps the camera's yaw.
         currentRotationAngle = Mathf.LerpAngle(currentRotationAngle, wantedRotationAngle, this.rotationDamping * Time.deltaTime);
         currentHeight = Mathf.Lerp(currentHeight, wantedHeight, this.heightDamping * Time.deltaTime);
         Quaternion rotation = Quaternion.Euler(0f, currentRotationAngle, 0f);

@@ -43,9 +43,10 @@ public class UINewFunction : XUI
         myGroup.GetWidget<UILabel>("Name").SetTextKey(activateFeature.GetString("name"));
         myGroup.GetWidget<UISprite>("Icon").SetSpriteName(activateFeature.GetString("icon"));
 
-        // Ends up holding the last open feature, in config iteration order, whose first
-        // limit_level is above the player level. It is not necessarily the lowest such level.
+        // Ends up holding the open feature with the lowest first limit_level above the player
+        // level (the first in config order on a tie).
         string nextActiveID = string.Empty;
+        int nextLevel = int.MaxValue;
         foreach (KeyValuePair<string, object> e in featureConfig)
         {
             JsonTree value = e.Value as JsonTree;
@@ -58,9 +59,10 @@ public class UINewFunction : XUI
             {
                 continue;
             }
-            if (limitLevelList[0] > levelNow)
+            if (limitLevelList[0] > levelNow && limitLevelList[0] < nextLevel)
             {
                 nextActiveID = value.GetString("id");
+                nextLevel = limitLevelList[0];
             }
         }
 

@@ -125,6 +125,8 @@ public class AdapterTests
         Assert.Equal(account.UserID, res.GetString("userID"));
         Assert.Equal(account.Token, res.GetString("token"));
         Assert.Equal("ann", PlayerPrefs.GetString("username"));
+        // A player's own password is not kept on the device.
+        Assert.Equal("", PlayerPrefs.GetString("password"));
         Assert.False(UIMgr.instance.IsUIActive("LoginUI"));
     }
 

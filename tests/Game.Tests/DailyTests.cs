@@ -89,6 +89,8 @@ public class DailyTests
                 "click /Desktop/GuideDialogUI/UI/SayArea", "wait 1", "screen", "click /Desktop/GuideClickUI/UI/Btn", "wait 2", "screen");
             Assert.Contains("/Desktop/LevelUpUI/UI/ActorLevel/curValue: 2", o);
             Assert.Contains("/Desktop/NewFunctionUI/UI/Content/XLayout/FunctionInfoPanel/Name: Daily tasks", o);
+            // The locked feature that opens soonest (Friends at 3), not the last one in config order (Explore at 8).
+            Assert.Contains("Next: Friends at level 3", o);
             Assert.Contains("/Desktop/GuideDialogUI/UI/SayArea/Words: Daily tasks are open now!", o);
             Assert.Contains("/Desktop/GuideClickUI/UI/SayArea/Words: Tap Daily to see today's tasks.", o);
             Assert.Contains("/Desktop/DailyTaskUI/", o);
@@ -135,7 +137,7 @@ public class DailyTests
                 "click /Desktop/MessageBox/UI/btnList/1", "click /Desktop/MainUI/UI/portrait_area", "wait 1", "click /Desktop/ActorDetailUI/UI/category/setting", "wait 1",
                 "click /Desktop/ActorDetailUI/UI/setting_area/sound_toggle", "click /Desktop/ActorDetailUI/UI/setting_area/lang_list/2", "wait 1", "screen",
                 "click /Desktop/MessageBox/UI/btnList/0", "wait 3", "screen", "click /Desktop/PlatformLoginUI/UI/enter_game", "wait 2", "screen",
-                "click /Desktop/LoginUI/UI/Login", "wait 5", "click /Desktop/MainUI/UI/Hero", "wait 1", "screen");
+                "input /Desktop/LoginUI/UI/password 123456", "click /Desktop/LoginUI/UI/Login", "wait 5", "click /Desktop/MainUI/UI/Hero", "wait 1", "screen");
             Assert.Contains("/Desktop/ActorDetailUI/UI/account_area/name: player", o);
             Assert.Contains("/Desktop/MessageBox/UI/Message: Do you want to quit the game?", o);
             Assert.Contains("/Desktop/MessageBox/UI/Message: Switch the language to Tiếng Việt?", o);
